@@ -1,0 +1,585 @@
+using System;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+
+namespace Echoes
+{
+	public partial class Game : Ixrero.IxreroGame
+	{
+		protected void DrawNewUIElements(GameTime gameTime)
+		{
+			Vector2 pos;
+			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, SpriteScale);
+			switch (mode)
+			{
+			case GameMode.Normal:
+				pos = new Vector2(textArea.Left + 20, textArea.Bottom - 40);
+				HackDrawTime((float)levelTime.TotalSeconds, pos);
+				pos = new Vector2(textArea.Left, textArea.Bottom - 20);
+				Vector2 vector = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, vector, 2f / 3f, SpriteEffects.None, 0f);
+				string s = player[0].GetScore() + "/" + crystalList.Count;
+				Vector2 lengthAsZerosNew = GetLengthAsZeros(s);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew.X, textArea.Top - 5);
+				HackDrawScore(s, pos);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew.X - ARROW_BOUNCE_HEIGHT, textArea.Top + 15);
+				vector = new Vector2(uiCrystalTexture.Width / 2, uiCrystalTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiCrystalTexture, pos, null, Color.White, 0f, vector, 11f / 18f, SpriteEffects.None, 0f);
+				break;
+			case GameMode.CandyStore:
+				pos = new Vector2(textArea.Left + 20, textArea.Bottom - 40);
+				HackDrawTime(candyStoreTimer, pos);
+				pos = new Vector2(textArea.Left, textArea.Bottom - 20);
+				Vector2 vector3 = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, vector3, 2f / 3f, SpriteEffects.None, 0f);
+				string text2 = player[0].GetScore().ToString();
+				Vector2 lengthAsZerosNew3 = GetLengthAsZeros(text2);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew3.X, textArea.Top - 5);
+				HackDrawScore(text2, pos);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew3.X - ARROW_BOUNCE_HEIGHT, textArea.Top + 15);
+				vector3 = new Vector2(uiJackpotTexture.Width / 2, uiJackpotTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiJackpotTexture, pos, null, Color.White, 0f, vector3, 11f / 18f, SpriteEffects.None, 0f);
+				break;
+			case GameMode.Survival:
+				pos = new Vector2(textArea.Left + 20, textArea.Bottom - 40);
+				HackDrawTime(survivalTimer, pos);
+				pos = new Vector2(textArea.Left, textArea.Bottom - 20);
+				Vector2 vector2 = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, vector2, 2f / 3f, SpriteEffects.None, 0f);
+				string text = player[0].GetScore().ToString();
+				Vector2 lengthAsZerosNew2 = GetLengthAsZeros(text);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew2.X, textArea.Top - 5);
+				HackDrawScore(text, pos);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew2.X - ARROW_BOUNCE_HEIGHT, textArea.Top + 15);
+				vector2 = new Vector2(uiSurvivalTexture.Width / 2, uiSurvivalTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiSurvivalTexture, pos, null, Color.White, 0f, vector2, 11f / 18f, SpriteEffects.None, 0f);
+				break;
+			case GameMode.Hippy:
+			{
+				string text3 = (scoreBox.text = player[0].GetScore().ToString());
+				Vector2 lengthAsZerosNew4 = GetLengthAsZeros(text3);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew4.X, textArea.Top - 5);
+				HackDrawScore(text3, pos);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew4.X - ARROW_BOUNCE_HEIGHT, textArea.Top + 15);
+				Vector2 vector4 = new Vector2(uiClockworkTexture.Width / 2, uiClockworkTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiClockworkTexture, pos, null, Color.White, 0f, vector4, 11f / 18f, SpriteEffects.None, 0f);
+				break;
+			}
+			case GameMode.Multiplayer:
+				if (multiplayerType == MultiplayerType.BOUNTY)
+				{
+					pos = new Vector2(textArea.Right + 20, textArea.Top - 5);
+					HackDrawTimeBackwards(bountyTimer, pos);
+					Vector2 lengthAsZerosNew5 = GetLengthAsZeros(FormatTimeString(bountyTimer));
+					pos = new Vector2(textArea.Right - lengthAsZerosNew5.X * GetTimeScale() + 25f, textArea.Top + 15);
+					Vector2 vector5 = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
+					Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, vector5, 2f / 3f, SpriteEffects.None, 0f);
+				}
+				break;
+			}
+			spriteBatch.End();
+		}
+
+		protected void DrawLives(GameTime gameTime)
+		{
+			if (OnMapScreen() || mode == GameMode.Survival || mode == GameMode.Hippy || mode == GameMode.CandyStore || mode == GameMode.Multiplayer || mode == GameMode.Cooperative)
+			{
+				return;
+			}
+			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, SpriteScale);
+			lifeBox.Draw(spriteBatch);
+			if (player[0].GetLives() > 0)
+			{
+				float num = MathHelper.Clamp((float)(120 / player[0].GetLives()), 0f, 40f);
+				for (int i = 0; i < player[0].GetLives(); i++)
+				{
+					Vector2 pos = new Vector2(textArea.Right - 8 - (float)i * num, textArea.Bottom - 15);
+					Vector2 vector = new Vector2(lifeTexture.Width / 2, lifeTexture.Height / 2);
+					if (player[0].ExtraLifeTimer <= 0f || i != player[0].GetLives() - 1 || (gameState != GameState.Playing && gameState != GameState.Replay))
+					{
+						Instance.spriteBatch.Draw(lifeTexture, pos, null, Color.White, 0f, vector, 2f / 3f, SpriteEffects.None, 0f);
+						continue;
+					}
+					float num3 = player[0].ExtraLifeTimer / 0.5f;
+					Vector2 position = player[0].ExtraLifePos * num3 + pos * (1f - num3);
+					Instance.spriteBatch.Draw(lifeTexture, position, null, Color.White, 0f, vector, 2f / 3f, SpriteEffects.None, 0f);
+				}
+			}
+			spriteBatch.End();
+		}
+
+		protected void DrawMarketing(GameTime gameTime)
+		{
+			int num = 0;
+			num = ((gameState != GameState.Marketing) ? viewMarketingIndex : ((imageCatgory != 0) ? fridaysImage : (3 + raskullsImage)));
+			Texture2D texture2D = marketingTexture[num];
+			Vector2 vector = new Vector2(base.GraphicsDevice.Viewport.Width, base.GraphicsDevice.Viewport.Height);
+			float num2 = vector.X / (float)texture2D.Width;
+			if (base.GraphicsDevice.Viewport.AspectRatio > 1.35f)
+			{
+				num2 *= 4f / 5f;
+			}
+			float num3 = ((float)base.GraphicsDevice.Viewport.Width - (float)texture2D.Width * num2) / 2f;
+			float num4 = ((float)base.GraphicsDevice.Viewport.Height - (float)texture2D.Height * num2) / 3f;
+			if (base.GraphicsDevice.Viewport.AspectRatio > 1.35f)
+			{
+				num4 *= 1f / 2f;
+			}
+			spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+			spriteBatch.Draw(blackTexture, new Rectangle(0, 0, (int)vector.X, (int)vector.Y), Color.White);
+			spriteBatch.Draw(texture2D, new Vector2(num3, num4), null, Color.White, 0f, Vector2.Zero, num2, SpriteEffects.None, 0f);
+			spriteBatch.End();
+			if (marketingTimer <= 0f)
+			{
+				spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, SpriteScale);
+				if (moreBox.text != null)
+				{
+					moreBox.Draw(spriteBatch);
+				}
+				spriteBatch.End();
+			}
+		}
+
+		protected void DrawUpsell(GameTime gameTime)
+		{
+			Texture2D texture2D = null;
+			texture2D = ((viewUpsellIndex < upsellTexture.Count) ? upsellTexture[viewUpsellIndex] : upsellTexture[upsellTexture.Count - 1]);
+			Vector2 vector = new Vector2(base.GraphicsDevice.Viewport.Width, base.GraphicsDevice.Viewport.Height);
+			float num = vector.X / (float)texture2D.Width;
+			if (base.GraphicsDevice.Viewport.AspectRatio > 1.35f)
+			{
+				num *= 4f / 5f;
+			}
+			float num2 = ((float)base.GraphicsDevice.Viewport.Width - (float)texture2D.Width * num) / 2f;
+			float num3 = ((float)base.GraphicsDevice.Viewport.Height - (float)texture2D.Height * num) / 3f;
+			if (base.GraphicsDevice.Viewport.AspectRatio > 1.35f)
+			{
+				num3 *= 1f / 2f;
+			}
+			spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+			spriteBatch.Draw(blackTexture, new Rectangle(0, 0, (int)vector.X, (int)vector.Y), Color.White);
+			spriteBatch.Draw(texture2D, new Vector2(num2, num3), null, Color.White, 0f, Vector2.Zero, num, SpriteEffects.None, 0f);
+			spriteBatch.End();
+			if (marketingTimer <= 0f)
+			{
+				spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, SpriteScale);
+				if (moreBox.text != null)
+				{
+					moreBox.Draw(spriteBatch);
+				}
+				spriteBatch.End();
+			}
+		}
+
+		protected void DrawCountDown(GameTime gameTime)
+		{
+			if (gameState != GameState.CountDown)
+			{
+				return;
+			}
+			int num = (int)CountDownTimer;
+			if (num <= 0 || num > 3)
+			{
+				return;
+			}
+			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState, SpriteScale);
+			Vector2 position;
+			if (mode == GameMode.Multiplayer || mode == GameMode.Cooperative)
+			{
+				position = new Vector2(textArea.Left + (textArea.Right - textArea.Left) / 2, textArea.Top + (textArea.Bottom - textArea.Top) / 2);
+			}
+			else
+			{
+				position = player[0].pos;
+			}
+			position.X -= countdownTexture[num - 1].Width / 2;
+			position.Y -= countdownTexture[num - 1].Height / 2;
+			spriteBatch.Draw(countdownTexture[num - 1], position, Color.White);
+			spriteBatch.End();
+		}
+
+		private void UpdateTrophyPos(GameTime gameTime)
+		{
+			float num = ((float)player[0].GetScore() + 6f) / 12f;
+			float num2 = num - currentTrophyRatio;
+			if (Math.Abs(num2) < 0.01f * gameTime.ElapsedGameTime.TotalSeconds)
+			{
+				currentTrophyRatio = num;
+				return;
+			}
+			float num3 = Math.Abs(num2 / trophyMaxMoveFrom);
+			if (num3 > 1f)
+			{
+				num3 = 1f;
+			}
+			float num4 = trophyMinMoveDelta + 0.14f * num3;
+			if (num2 > 0f)
+			{
+				currentTrophyRatio += num4 * (float)gameTime.ElapsedGameTime.TotalSeconds;
+			}
+			else
+			{
+				currentTrophyRatio -= num4 * (float)gameTime.ElapsedGameTime.TotalSeconds;
+			}
+		}
+
+		protected void DrawWins(GameTime gameTime)
+		{
+			Vector2 vector = new Vector2(textArea.Left, textArea.Bottom);
+			Vector2 vector2 = new Vector2(textArea.Right, textArea.Bottom);
+			if (multiplayerType == MultiplayerType.TUG_O_WAR)
+			{
+				Rectangle rectangle = new Rectangle(30, SURVIVAL_KILL_SCORE_BONUS, 740, 580);
+				vector = new Vector2(rectangle.Left, rectangle.Bottom);
+				vector2 = new Vector2(rectangle.Right, rectangle.Bottom);
+			}
+			vector.X += 48f;
+			vector2.X -= 48f;
+			if (multiplayerType != MultiplayerType.TUG_O_WAR)
+			{
+				lifeBox.text = "";
+				lifeBox.Draw(spriteBatch);
+				timeBox.text = "";
+				timeBox.Draw(spriteBatch);
+			}
+			if (multiplayerType == MultiplayerType.TUG_O_WAR)
+			{
+				Vector2 vector3 = (vector + vector2) * 0.5f;
+				vector3.Y -= ARROW_BOUNCE_HEIGHT;
+				Vector2 origin = new Vector2(ropeTexture.Width / 2, ropeTexture.Height / 2);
+				spriteBatch.Draw(ropeTexture, vector3, null, Color.White, 0f, origin, IMAGE_SCALE, SpriteEffects.None, 0f);
+				float num = 2f / 5f;
+				float rotation = 0f;
+				if (trophyBounceTimer > 0f)
+				{
+					rotation = trophyBounceTimer / 0.5f * (float)Math.PI * 4f;
+					num += GAME_OVER_TIME_JUMP_3 * MakePulsey(trophyBounceTimer, 1f / 4f);
+				}
+				vector3 = vector * currentTrophyRatio + vector2 * (1f - currentTrophyRatio);
+				vector3.Y -= ARROW_BOUNCE_HEIGHT;
+				Vector2 origin2 = new Vector2(trophyTexture.Width / 2, trophyTexture.Height / 2);
+				spriteBatch.Draw(trophyTexture, vector3, null, Color.White, rotation, origin2, num * IMAGE_SCALE, SpriteEffects.None, 0f);
+			}
+			foreach (Flyer flyer in flyerList)
+			{
+				flyer.Draw();
+			}
+			for (int i = 0; i < GetNumPlayers(); i++)
+			{
+				float num2 = (float)i / (float)(GetNumPlayers() - 1);
+				winBox.bkgColour = playerTint[i];
+				winBox.position = vector * (1f - num2) + vector2 * num2;
+				winBox.position.Y -= ARROW_BOUNCE_HEIGHT;
+				float scale = 0.81f;
+				Vector2 origin3 = new Vector2(winTexture[i].Width / 2, winTexture[i].Height / 2);
+				Vector2 position2 = new Vector2(winBox.position.X, winBox.position.Y);
+				if (multiplayerType != MultiplayerType.TUG_O_WAR)
+				{
+					position2.X -= ARROW_BOUNCE_HEIGHT;
+				}
+				spriteBatch.Draw(winTexture[i], position2, null, Color.White, 0f, origin3, scale * IMAGE_SCALE, SpriteEffects.None, 0f);
+			}
+			if (multiplayerType != MultiplayerType.TUG_O_WAR)
+			{
+				float num3 = (vector2.X - vector.X) / (float)(GetNumPlayers() - 1);
+				for (int j = 0; j < GetNumPlayers(); j++)
+				{
+					float num4 = 1f + 1f * player[j].GetCollectedPulseScale();
+					Vector2 vector4 = font.MeasureString("0") * num4;
+					Vector2 position3 = new Vector2(vector.X + num3 * (float)j + 15f, 573f - vector4.Y / 2f);
+					spriteBatch.DrawString(font, player[j].GetScore().ToString(), position3, txtColour, 0f, Vector2.Zero, num4, SpriteEffects.None, 0f);
+				}
+			}
+		}
+
+		public void DrawNumPlayers()
+		{
+			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Instance.SpriteScale);
+			Vector2 position = new Vector2(textArea.Right, textArea.Bottom);
+			position.X -= 200f;
+			position.Y -= 50f;
+			for (int i = 0; i < Math.Max(2, GetNumPlayersToPlay()); i++)
+			{
+				Instance.spriteBatch.Draw(winTexture[i], position, null, Color.White, 0f, Vector2.Zero, 19f / 50f, SpriteEffects.None, 0f);
+				position.X += 50f;
+			}
+			spriteBatch.End();
+		}
+
+		public static string FormatTimeString(TimeSpan time)
+		{
+			if (time.Hours >= 1)
+			{
+				return "forever";
+			}
+			int minutes = time.Minutes;
+			int seconds = time.Seconds;
+			int milliseconds = time.Milliseconds;
+			string text = "0";
+			string text2 = minutes + ":";
+			if (seconds < SURVIVAL_KILL_SCORE_BONUS)
+			{
+				text2 += text;
+			}
+			text2 = text2 + seconds + ":";
+			if (milliseconds < SURVIVAL_KILL_SCORE_BONUS)
+			{
+				text2 = text2 + text + text;
+			}
+			else if (milliseconds < 100)
+			{
+				text2 = text2 + text + milliseconds.ToString().Substring(0, 1);
+			}
+			else
+			{
+				text2 += milliseconds.ToString().Substring(0, 2);
+			}
+			return text2;
+		}
+
+		public static string FormatTimeString(float time)
+		{
+			TimeSpan time2 = new TimeSpan((long)(time * 100000f));
+			return FormatTimeString(time2);
+		}
+
+		protected override void OnDeactivated(object sender, EventArgs args)
+		{
+			base.OnDeactivated(sender, args);
+			isActive = false;
+		}
+
+		protected override void OnActivated(object sender, EventArgs args)
+		{
+			base.OnActivated(sender, args);
+			isActive = true;
+		}
+
+		public void AddEcho(Echo echo)
+		{
+			echoList.Add(echo);
+		}
+
+		public void AddPulseRing(PulseRing pulseRing)
+		{
+			pulseRingList.Add(pulseRing);
+			soundBank.PlayCue("Pulse Ring");
+		}
+
+		public void AddCrack(Crack crack)
+		{
+			crackList.Add(crack);
+		}
+
+		public void AddFlyer(Flyer flyer)
+		{
+			flyerList.Add(flyer);
+		}
+
+		public void AddRiser(Riser riser)
+		{
+			riserList.Add(riser);
+		}
+
+		public void OnCrystalSpawned(Crystal crystal)
+		{
+			totalCrystalsSpawned++;
+		}
+
+		public void OnCrystalCollected(Crystal crystal)
+		{
+			if (mode == GameMode.Overworld && crystal.GetScoreToSpawn() == 4)
+			{
+				ProgressRecord progress = Progress.Instance.GetProgress();
+				if (progress.TutorialStage < 4 && currentLevelName.CompareTo("CrashCourse") == 0)
+				{
+					progress.TutorialStage = 4;
+					progress.SetModeProgress(GameMode.Normal, 0);
+					Progress.Instance.SubmitProgress(progress);
+				}
+			}
+			if (crystal.GetPowerupType() == PowerupType.Secret)
+			{
+				ProgressRecord progress2 = Progress.Instance.GetProgress();
+				progress2.SetSecretCollected(crystal.GetSecretCrystalNumber());
+				Progress.Instance.SubmitProgress(progress2);
+			}
+			if (Instance.GetMode() == GameMode.Hippy)
+			{
+				ProgressRecord progress3 = Progress.Instance.GetProgress();
+				if (!progress3.GetSecretCollected(3) && player[0].GetScore() == 100 && Instance.GetLevelName().CompareTo("CCrow") == 0)
+				{
+					Crystal crystal2 = new Crystal((int)zoneList[0].GetPos().X, (int)zoneList[0].GetPos().Y, 0, PowerupType.Secret, false);
+					crystal2.SetSecretCrystalNumber(3);
+					crystalList.Add(crystal2);
+				}
+			}
+			if (mode == GameMode.Survival)
+			{
+				float amount = 1f - (float)levelTime.TotalSeconds / SURVIVAL_MAX_TIME;
+				amount = MathHelper.Clamp(amount, 0f, 1f);
+				survivalTimer += 2f * amount;
+			}
+			if (!crystal.IsSecretCrystal() && !crystal.WasDropped())
+			{
+				crystalsCollected++;
+			}
+			if (!crystal.IsSecretCrystal())
+			{
+				totalCrystalsCollected++;
+			}
+			int numCrystalsRemaining = GetNumCrystalsRemaining();
+			if (crystal.GetPowerupType() == PowerupType.None && (numCrystalsRemaining < 1 || numCrystalsRemaining > 3))
+			{
+				return;
+			}
+			string iText = "";
+			switch (crystal.GetPowerupType())
+			{
+			case PowerupType.PulseRing:
+				iText = "Single Pulse";
+				break;
+			case PowerupType.MultiRing:
+				iText = "Pulse Chain";
+				break;
+			case PowerupType.Shrink:
+				iText = "Shrink";
+				break;
+			case PowerupType.Stench:
+				iText = "Stench";
+				break;
+			case PowerupType.CrystalMagnet:
+				iText = "Crystal Magnet";
+				break;
+			case PowerupType.ExtraLife:
+				iText = "Extra Life";
+				break;
+			case PowerupType.Secret:
+				iText = "Secret Collected";
+				break;
+			case PowerupType.TimeFreeze:
+				iText = "Time Freeze";
+				break;
+			case PowerupType.PlayerGhost:
+				iText = "Blade";
+				break;
+			case PowerupType.Last:
+				iText = "";
+				break;
+			default:
+				if (mode == GameMode.Normal)
+				{
+					switch (numCrystalsRemaining)
+					{
+					case 1:
+						iText = "1 To Go";
+						break;
+					case 2:
+						iText = "2 To Go";
+						break;
+					case 3:
+						iText = "3 To Go";
+						break;
+					}
+				}
+				break;
+			}
+			Vector2 iRiseDir = new Vector2(0f, -1f);
+			Riser riser = new Riser(iText, crystal.GetPos(), iRiseDir, 0.5f, 1f, Color.White);
+			AddRiser(riser);
+		}
+
+		public void OnScoreCollected(string text, Vector2 pos, float scale, Color col)
+		{
+			Vector2 iRiseDir = new Vector2(0f, 0f - scale);
+			Riser riser = new Riser(text, pos, iRiseDir, 0.5f, scale, col);
+			AddRiser(riser);
+		}
+
+		public void StartTrophyBounce()
+		{
+			trophyBounceTimer = 0.5f;
+		}
+
+		public void OnEchoCollided(Echo echo)
+		{
+			if (mode == GameMode.Survival)
+			{
+				survivalTimer -= 4f;
+			}
+		}
+
+		public int GetCrystalsCollected()
+		{
+			return crystalsCollected;
+		}
+
+		public int GetTotalCrystalsCollected()
+		{
+			return totalCrystalsCollected;
+		}
+
+		public int GetTotalCrystalsSpawned()
+		{
+			return totalCrystalsSpawned;
+		}
+
+		public GameMode GetMode()
+		{
+			return mode;
+		}
+
+		public void DrawFPS(GameTime gameTime)
+		{
+			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState, SpriteScale);
+			totalFrames++;
+			elapsedTime += gameTime.ElapsedGameTime.TotalSeconds;
+			if (elapsedTime > 0.25)
+			{
+				frameRate = totalFrames / elapsedTime;
+				totalFrames = 0;
+				elapsedTime = 0.0;
+			}
+			string text = (int)Math.Round(frameRate) + " FPS";
+			Vector2 position = new Vector2(0f, 64f);
+			spriteBatch.DrawString(font, text, position, Color.White);
+			spriteBatch.End();
+		}
+
+		public static bool TestCollision(Vector2 c1, float r1, Vector2 c2, float r2)
+		{
+			float num = r1 + r2;
+			num *= num;
+			float num2 = (c1 - c2).LengthSquared();
+			return num2 <= num;
+		}
+
+		public static float GetCollisionOverlap(Vector2 c1, float r1, Vector2 c2, float r2)
+		{
+			float num = r1 + r2;
+			num *= num;
+			float num2 = (c1 - c2).LengthSquared();
+			return num - num2;
+		}
+
+		public static Vector2 GetCollisionPoint(Vector2 c1, float r1, Vector2 c2, float r2)
+		{
+			float num = (r1 + r2 - (c1 - c2).Length()) / 2f;
+			return c1 + Vector2.Normalize(c2 - c1) * (r1 - num);
+		}
+
+		public int GetNumPlayers()
+		{
+			if (mode == GameMode.Multiplayer || mode == GameMode.Cooperative || currentLevelName == "NumPlayersMap" || currentLevelName == "MultiplayerMap")
+			{
+				return numPlayers;
+			}
+			return 1;
+		}
+	}
+}

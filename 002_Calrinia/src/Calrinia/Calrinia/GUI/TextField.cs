@@ -1,0 +1,41 @@
+using Microsoft.Xna.Framework;
+using Ixrero.Shapes;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Ixrero.GUI
+{
+    public class TextField : Control
+    {
+        public string Text = "";
+        public Color BackgroundColor = Color.TransparentWhite;
+        public Color TextColor = Color.Black;
+        public override void Update()
+        {
+            return;
+        }
+        public override void Draw(Microsoft.Xna.Framework.Graphics.GraphicsDevice device)
+        {
+            if (!Visible)
+            {
+                return;
+            }
+            if (BackgroundColor != Color.TransparentBlack && BackgroundColor != Color.TransparentWhite)
+            {
+                PrimitiveBatch buffer = new PrimitiveBatch(device);
+                buffer.Begin(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList);
+                buffer.AddVertex(new Vector2(Left, Top), BackgroundColor);
+                buffer.AddVertex(new Vector2((Left + Width), Top), BackgroundColor);
+                buffer.AddVertex(new Vector2(Left, (Top + Height)), BackgroundColor);
+                buffer.AddVertex(new Vector2(Left, (Top + Height)), BackgroundColor);
+                buffer.AddVertex(new Vector2((Left + Width), Top), BackgroundColor);
+                buffer.AddVertex(new Vector2((Left + Width), (Top + Height)), BackgroundColor);
+                buffer.End();
+            }
+            SpriteBatch spriteBatcher = new SpriteBatch(device);
+            spriteBatcher.Begin();
+            Vector2 textsize = Manager.Font.MeasureString(Text);
+            spriteBatcher.DrawString(Manager.Font, this.Text, new Vector2(Left + (Width - textsize.X) / 2, Top + (Height - textsize.Y) / 2), TextColor);
+            spriteBatcher.End();
+        }
+    }
+}
