@@ -103,4 +103,12 @@ namespace SwfSharp
     {
         Dictionary<int, ICharacter> Characters { get; }
     }
+
+    public interface IFilter
+    {
+    }
+
+    internal interface IShapeDef : ICharacterDef
+    {
+    }
 }
