@@ -38,7 +38,7 @@ namespace Ixrero.Shapes
         {
             device = graphicsDevice;
             //setup the 1 pixel texture;
-            pixel = new Texture2D(graphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            pixel = new Texture2D(graphicsDevice, 1, 1, false, SurfaceFormat.Color);
             pixel.SetData<Color>(new Color[] { Color.White });
             Colour = Color.White;
             Position = new Vector2(0f);
@@ -55,7 +55,7 @@ namespace Ixrero.Shapes
             device = graphicsDevice;
 
             //setup the 1 pixel texture;
-            pixel = new Texture2D(graphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            pixel = new Texture2D(graphicsDevice, 1, 1, false, SurfaceFormat.Color);
             pixel.SetData<Color>(new Color[] { Color.White });
             Colour = Color.White;
             Position = new Vector2(0f);
@@ -74,7 +74,7 @@ namespace Ixrero.Shapes
             device = graphicsDevice;
 
             //setup the 1 pixel texture;
-            pixel = new Texture2D(graphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            pixel = new Texture2D(graphicsDevice, 1, 1, false, SurfaceFormat.Color);
             pixel.SetData<Color>(new Color[] { Color.White });
             Colour = Color.White;
             Position = new Vector2(0f);
@@ -143,7 +143,7 @@ namespace Ixrero.Shapes
         /// </summary>
         /// <param name="spriteBatch">a spritebatch object to use for rendering
         /// this must be initialized</param>
-        public void Render(SpriteBatch spriteBatch, SpriteBlendMode blendMode)
+        public void Render(SpriteBatch spriteBatch, BlendState blendMode)
         {
             bool NullSpriteBatchPassed = (spriteBatch == null) ? true : false;
 
@@ -165,7 +165,7 @@ namespace Ixrero.Shapes
                 float angle = (float)Math.Atan2(pt2.Y - pt1.Y, pt2.X - pt1.X);
 
                 // I have to begin and end these, otherwise the rotation occurs around (0,0);
-                spriteBatch.Begin(blendMode, SpriteSortMode.Deferred, SaveStateMode.None);
+                spriteBatch.Begin(SpriteSortMode.Deferred, blendMode);
                 spriteBatch.Draw(pixel,
                     Position + pt1,
                     null,

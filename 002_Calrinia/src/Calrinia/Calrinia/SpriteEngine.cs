@@ -190,7 +190,7 @@ namespace Ixrero
         {
             if (tex != null)
                 tex.Dispose();
-            tex = new Texture2D(dev.GraphicsDevice, data.xs, data.ys, 0, TextureUsage.AutoGenerateMipMap, SurfaceFormat.Vector4);
+            tex = new Texture2D(dev.GraphicsDevice, data.xs, data.ys, false, SurfaceFormat.Vector4);
             tex.SetData<Vector4>(data.frames[frame].frame_buffer);
         }
 
@@ -285,7 +285,7 @@ namespace Ixrero
             if (tex != null)
             {
                 SpriteBatch spriteBatch = new SpriteBatch(dev.GraphicsDevice);
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 spriteBatch.Draw(tex, pos, null, Color.White, rotation, new Vector2(0,0), scale, fv ? SpriteEffects.FlipVertically : (fh ? SpriteEffects.FlipHorizontally : SpriteEffects.None),depth);
                 spriteBatch.End();

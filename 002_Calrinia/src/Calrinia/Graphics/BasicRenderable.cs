@@ -176,10 +176,10 @@ namespace Ixrero
 
             if (vbuff == null)
             {
-                vdecl = new VertexDeclaration(GraphicsDevice, BasicVertex.Elements);
+                vdecl = new VertexDeclaration(BasicVertex.Elements);
                 vbuff = new VertexBuffer(GraphicsDevice, typeof(BasicVertex), verts.Length, BufferUsage.WriteOnly);
                 vbuff.SetData<BasicVertex>(verts);
-                shaderEffect = new BasicEffect(GraphicsDevice, null);
+                shaderEffect = new BasicEffect(GraphicsDevice);
                 shaderEffect.FogEnabled = false;
             }
             if (vbuff != null)
@@ -193,7 +193,6 @@ namespace Ixrero
                     case PrimitiveType.LineStrip:
                         PrimCount = Verticies.Length - 1;
                         break;
-                    case PrimitiveType.TriangleFan:
                     case PrimitiveType.TriangleStrip:
                         PrimCount = Verticies.Length - 2;
                         break;
@@ -213,21 +212,14 @@ namespace Ixrero
                 shaderEffect.Projection = Projection;
 
                 // render the mesh
-                shaderEffect.Begin();
-                this.GraphicsDevice.VertexDeclaration = vdecl;
-                this.GraphicsDevice.Vertices[0].SetSource(vbuff, 0, 32);
+                this.GraphicsDevice.SetVertexBuffer(vbuff);
 
                 foreach (EffectPass pass in shaderEffect.CurrentTechnique.Passes)
                 {
-                    pass.Begin();
+                    pass.Apply();
 
                     this.GraphicsDevice.DrawPrimitives(PrimitiveType, 0, PrimCount);
-
-                    pass.End();
                 }
-
-                // stop rendering
-                shaderEffect.End();
             }
         }
 

@@ -23,7 +23,7 @@ namespace Ixrero.IO
                 B = B || Guide.IsVisible;
                 if (B)
                 {
-                    IxreroGame.Instance.GraphicsDevice.Clear(Microsoft.Xna.Framework.Graphics.Color.Black);
+                    IxreroGame.Instance.GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
                     IxreroGame.Instance.GraphicsDevice.Present();
                 }
                 cnt++;
@@ -134,7 +134,7 @@ namespace Ixrero.IO
 
                         FileInfo fi = new FileInfo(FullPath);
                         if (!fi.Directory.Exists) { fi.Directory.Create(); }
-                        Stream stream = System.IO.File.Open(FullPath, FileMode.OpenOrCreate, FileAccess.Write);
+                        Stream stream = System.IO.File.Open(FullPath, FileMode.Create, FileAccess.Write);
                         new BinaryWriter(stream).Write(m_compress);
                         if (m_compress)
                         {
@@ -250,7 +250,7 @@ namespace Ixrero.IO
                                 {
                                     filedata = new byte[filelen];
                                 }
-                                br.Read(filedata, 0, filelen);
+                                br.BaseStream.ReadExactly(filedata, 0, filelen);
 
                                 files.Add(name, new MyStream(new MemoryStream(filedata, 0, filelen, false)));
                             }
@@ -276,7 +276,7 @@ namespace Ixrero.IO
                     if (e is GamerPrivilegeException) { return IOResult.Failed_NotSignedIn; }
 
                     //BAD ERROR
-                    throw e;
+                    return IOResult.Failed_UnkownError;
 
                 }finally{
                     m_container.IsBusy = false;
@@ -293,7 +293,7 @@ namespace Ixrero.IO
             if (Asynchronous)
             {
                 return new AsyncLoadJob(
-                    StorageDeviceHelper.GetStorageDeviceAsync(ForceDeviceSelect), this, null);
+                    StorageDeviceHelper.GetStorageDeviceAsync(ForceDeviceSelect, null), this, null);
             }
             else
             {
@@ -305,7 +305,7 @@ namespace Ixrero.IO
                 }
                 else
                 {
-                    return new DummyAsyncJob<IOResult>(result, true);
+                    return new DummyAsyncJob<IOResult>(result, true, true, null);
                 }
             }
         }
@@ -314,7 +314,7 @@ namespace Ixrero.IO
             if (Asynchronous)
             {
                 return new AsyncLoadJob(
-                    StorageDeviceHelper.GetStorageDeviceAsync(player, ForceDeviceSelect), this, null);
+                    StorageDeviceHelper.GetStorageDeviceAsync(player, ForceDeviceSelect, null), this, null);
             }
             else
             {
@@ -326,7 +326,7 @@ namespace Ixrero.IO
                 }
                 else
                 {
-                    return new DummyAsyncJob<IOResult>(result, true);
+                    return new DummyAsyncJob<IOResult>(result, true, true, null);
                 }
             }
         }
@@ -336,7 +336,7 @@ namespace Ixrero.IO
             if (Asynchronous)
             {
                 return new AsyncSaveJob(
-                    StorageDeviceHelper.GetStorageDeviceAsync(ForceDeviceSelect), this, Compressed, null);
+                    StorageDeviceHelper.GetStorageDeviceAsync(ForceDeviceSelect, null), this, Compressed, null);
             }
             else
             {
@@ -348,7 +348,7 @@ namespace Ixrero.IO
                 }
                 else
                 {
-                    return new DummyAsyncJob<IOResult>(result, true);
+                    return new DummyAsyncJob<IOResult>(result, true, true, null);
                 }
             }
         }
@@ -358,7 +358,7 @@ namespace Ixrero.IO
             if (Asynchronous)
             {
                 return new AsyncSaveJob(
-                    StorageDeviceHelper.GetStorageDeviceAsync(player, ForceDeviceSelect), this, Compressed, null);
+                    StorageDeviceHelper.GetStorageDeviceAsync(player, ForceDeviceSelect, null), this, Compressed, null);
             }
             else
             {
@@ -370,7 +370,7 @@ namespace Ixrero.IO
                 }
                 else
                 {
-                    return new DummyAsyncJob<IOResult>(result, true);
+                    return new DummyAsyncJob<IOResult>(result, true, true, null);
                 }
             }
         }

@@ -55,9 +55,15 @@ namespace Ixrero.Threading
         {
             if(!this.IsCompleted)
             {
-                this.DoWork();
-                this.IsCompleted = true;
-                m_waitHandle.Set();
+                try
+                {
+                    this.DoWork();
+                }
+                finally
+                {
+                    this.IsCompleted = true;
+                    m_waitHandle.Set();
+                }
             }
             else
             {

@@ -19,7 +19,7 @@ namespace Ixrero.GUI
             }
             if (Focused && Manager.KeyboardTimeout == 0)
             {
-                if (Keyboard.GetState(Microsoft.Xna.Framework.PlayerIndex.One).IsKeyDown(Keys.Enter) ||
+                if (Keyboard.GetState().IsKeyDown(Keys.Enter) ||
                     (GamePad.GetState(PlayerIndex.One).IsConnected && GamePad.GetState(PlayerIndex.One).IsButtonDown(Buttons.A)))
                 {
                     if (ButtonPress != null)
@@ -29,7 +29,7 @@ namespace Ixrero.GUI
                     Manager.SetKeyboardTimer(250);
                 }
                 
-                if (Keyboard.GetState(Microsoft.Xna.Framework.PlayerIndex.One).IsKeyDown(Keys.Back) ||
+                if (Keyboard.GetState().IsKeyDown(Keys.Back) ||
                     (GamePad.GetState(PlayerIndex.One).IsConnected && GamePad.GetState(PlayerIndex.One).IsButtonDown(Buttons.B)))
                 {
                     if (ButtonPress != null)
@@ -39,7 +39,7 @@ namespace Ixrero.GUI
                     Manager.SetKeyboardTimer(250);
                 }
 
-                if (Keyboard.GetState(Microsoft.Xna.Framework.PlayerIndex.One).IsKeyDown(Keys.X) ||
+                if (Keyboard.GetState().IsKeyDown(Keys.X) ||
                     (GamePad.GetState(PlayerIndex.One).IsConnected && GamePad.GetState(PlayerIndex.One).IsButtonDown(Buttons.X)))
                 {
                     if (ButtonPress != null)
@@ -49,7 +49,7 @@ namespace Ixrero.GUI
                     Manager.SetKeyboardTimer(250);
                 }
 
-                if (Keyboard.GetState(Microsoft.Xna.Framework.PlayerIndex.One).IsKeyDown(Keys.Y) ||
+                if (Keyboard.GetState().IsKeyDown(Keys.Y) ||
                     (GamePad.GetState(PlayerIndex.One).IsConnected && GamePad.GetState(PlayerIndex.One).IsButtonDown(Buttons.Y)))
                 {
                     if (ButtonPress != null)
@@ -60,7 +60,7 @@ namespace Ixrero.GUI
                 }
 
 
-                if (Keyboard.GetState(Microsoft.Xna.Framework.PlayerIndex.One).IsKeyDown(Keys.Down))
+                if (Keyboard.GetState().IsKeyDown(Keys.Down))
                 {
                     Manager.NextComponent(this);
                     Manager.SetKeyboardTimer(250);
@@ -71,7 +71,7 @@ namespace Ixrero.GUI
                     Manager.NextComponent(this);
                     Manager.SetKeyboardTimer(250);
                 }
-                if (Keyboard.GetState(Microsoft.Xna.Framework.PlayerIndex.One).IsKeyDown(Keys.Up))
+                if (Keyboard.GetState().IsKeyDown(Keys.Up))
                 {
                     Manager.PreviousComponent(this);
                     Manager.SetKeyboardTimer(250);
@@ -102,7 +102,7 @@ namespace Ixrero.GUI
             new OutlineRectangle(device, new Vector2(Left, Top), new Vector2((Left + Width), Top), new Vector2((Left + Width), (Top + Height)), new Vector2(Left, (Top + Height)))
             {
                 Colour = Color.Black
-            }.Render(null, SpriteBlendMode.None);
+            }.Render(null, BlendState.Opaque);
             SpriteBatch spriteBatcher = new SpriteBatch(device);
             spriteBatcher.Begin();
             Vector2 textsize = Manager.Font.MeasureString(Text);

@@ -21,7 +21,7 @@ namespace Ixrero.GUI
         }
         public static void Update(int time)
         {
-            if (Keyboard.GetState(Microsoft.Xna.Framework.PlayerIndex.One).GetPressedKeys().Length == 0)
+            if (Keyboard.GetState().GetPressedKeys().Length == 0)
             {
                 KeyboardTimeout = 0;
             }

@@ -48,7 +48,7 @@ namespace Ixrero.GUI
             new OutlineRectangle(device, new Vector2(Left, Top), new Vector2((Left + Width), Top), new Vector2((Left + Width), (Top + Height)), new Vector2(Left, (Top + Height)))
             {
                 Colour = Color.Black
-            }.Render(null, SpriteBlendMode.None);
+            }.Render(null, BlendState.Opaque);
             foreach (Control con in Controls)
             {
                 con.Left += Left;

@@ -7,7 +7,7 @@ namespace Ixrero.GUI
     public class TextField : Control
     {
         public string Text = "";
-        public Color BackgroundColor = Color.TransparentWhite;
+        public Color BackgroundColor = Color.Transparent;
         public Color TextColor = Color.Black;
         public override void Update()
         {
@@ -19,7 +19,7 @@ namespace Ixrero.GUI
             {
                 return;
             }
-            if (BackgroundColor != Color.TransparentBlack && BackgroundColor != Color.TransparentWhite)
+            if (BackgroundColor.A != 0)
             {
                 PrimitiveBatch buffer = new PrimitiveBatch(device);
                 buffer.Begin(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList);

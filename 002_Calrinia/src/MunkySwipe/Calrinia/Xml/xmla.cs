@@ -168,7 +168,7 @@ namespace Fenvetia
 			return ret;
 		}
 
-        public Microsoft.Xna.Framework.Graphics.Color ToColor()
+        public Microsoft.Xna.Framework.Color ToColor()
 		{
 			try
 			{
@@ -197,7 +197,7 @@ namespace Fenvetia
 				else
 					alpha = int.Parse(str.Substring(i,ie-i)) * 8;
 
-                Microsoft.Xna.Framework.Graphics.Color newCol = new Microsoft.Xna.Framework.Graphics.Color((byte)red, (byte)green, (byte)blue, (byte)alpha);
+                Microsoft.Xna.Framework.Color newCol = new Microsoft.Xna.Framework.Color((byte)red, (byte)green, (byte)blue, (byte)alpha);
 
 				return newCol;
 			}

@@ -69,10 +69,10 @@ namespace Ixrero.IO
 				(
 					delegate( IAsyncResult<StorageDevice> result )
 					{
-						retVal.IsCompleted = true;
 						retVal.CompletedSynchronously = result.CompletedSynchronously;
 						retVal.Result.Device = state.currentDevice;
 						retVal.Result.Result = state.deviceSelectResult;
+						retVal.IsCompleted = true;
 						if( callback != null )
 							callback( retVal.Result );
 					},
