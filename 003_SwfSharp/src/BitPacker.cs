@@ -415,7 +415,7 @@ namespace SwfSharp
                 buffer.Add( input );
 
             if (version <= 5)
-                str = Encoding.GetEncoding(1252).GetString( buffer.ToArray(), 0, buffer.Count );
+                str = CodePagesEncodingProvider.Instance.GetEncoding(1252).GetString( buffer.ToArray(), 0, buffer.Count );
             else
                 str = Encoding.UTF8.GetString( buffer.ToArray(), 0, buffer.Count );
         }

@@ -105,7 +105,7 @@ namespace SwfSharp
                     {
                         //Read 'expectedSize' bytes directly into one buffer.
                         buffer = new byte[expectedSize];
-                        read = inflater.Read( buffer, 0, expectedSize );
+                        read = inflater.ReadAtLeast( buffer, expectedSize, false );
                         if (read < expectedSize) //Resize when needed.
                             buffer = buffer.Take( read ).ToArray();
                     }
@@ -120,9 +120,8 @@ namespace SwfSharp
                             {
                                 Array.Resize( ref buffer, startOffset + 1048576 );
                             }
-                            else
-                                Array.Resize( ref buffer, startOffset );
                         }
+                        Array.Resize( ref buffer, startOffset );
                     }
                 }
             }
@@ -220,7 +219,8 @@ namespace SwfSharp
 
                 data.Position = srcstart;
             } while (header.Type != TagType.End);
-            m_frames.RemoveAt(m_frames.Count - 1);
+            if (m_frames.Count > 1)
+                m_frames.RemoveAt(m_frames.Count - 1);
         }
 
         internal delegate void TagReader(TagHeader header, BitPacker data, SwfTemplate template, ISpriteDef spriteDef);
@@ -250,7 +250,6 @@ namespace SwfSharp
                     _tagReaders[TagType.RemoveObject2] = ControlTags.ControlRemoveObject.ReadFromTag;
                     _tagReaders[TagType.DefineSprite] = StandardDefinitions.SpriteDef.ReadFromTag;
                     _tagReaders[TagType.DefineBits] = StandardDefinitions.ImageDef.ReadFromTag;
-                    _tagReaders[TagType.JPEGTables] = StandardDefinitions.ImageDef.ReadFromTag;
                     _tagReaders[TagType.DefineBitsLossless] = StandardDefinitions.ImageDef.ReadFromTag;
                     _tagReaders[TagType.DefineBitsJPEG2] = StandardDefinitions.ImageDef.ReadFromTag;
                     _tagReaders[TagType.DefineBitsJPEG3] = StandardDefinitions.ImageDef.ReadFromTag;

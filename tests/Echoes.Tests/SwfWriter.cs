@@ -48,36 +48,45 @@ namespace Echoes.Tests
             return Bytes(b);
         }
 
-        /// <summary>Shape records of a closed axis-aligned square, with fill style 1 and a MoveTo first.</summary>
-        public SwfWriter Square(int x, int y, int size)
+        /// <summary>Shape records of a closed axis-aligned square with the given fill style 1; no MoveTo when moveTo is false.</summary>
+        public SwfWriter Square(int x, int y, int size, int fill = 1, int fillBits = 1, bool moveTo = true)
         {
-            UB(0, 1).UB(0, 1).UB(0, 1).UB(1, 1).UB(0, 1).UB(1, 1);
-            UB(16, 5).SB(x, 16).SB(y, 16).UB(1, 1);
+            UB(0, 1).UB(0, 1).UB(0, 1).UB(1, 1).UB(0, 1).UB(moveTo ? 1 : 0, 1);
+            if (moveTo) UB(16, 5).SB(x, 16).SB(y, 16);
+            UB(fill, fillBits);
             foreach (var (vert, d) in new[] { (false, size), (true, size), (false, -size), (true, -size) })
                 UB(1, 1).UB(1, 1).UB(14, 4).UB(0, 1).UB(vert ? 1 : 0, 1).SB(d, 16);
-            return UB(0, 6).Align();
+            return this;
         }
 
         /// <summary>DefineShape with one solid fill.</summary>
         public SwfWriter SolidShape(int id, int r, int g, int b, int size)
         {
-            var body = new SwfWriter().U16(id).Rect(0, size, 0, size).U8(1).U8(0).RGB(r, g, b).U8(0).UB(1, 4).UB(0, 4).Square(0, 0, size);
+            var body = new SwfWriter().U16(id).Rect(0, size, 0, size).U8(1).U8(0).RGB(r, g, b).U8(0).UB(1, 4).UB(0, 4).Square(0, 0, size).UB(0, 6);
             return Tag(2, body);
+        }
+
+        /// <summary>DefineBitsLossless2 (format 5): premultiplied ARGB pixels, zlib-compressed.</summary>
+        public SwfWriter Image(int id, int width, int height, byte[] argb)
+        {
+            return Tag(36, new SwfWriter().U16(id).U8(5).U16(width).U16(height).Bytes(Zlib(argb)));
+        }
+
+        static byte[] Zlib(byte[] data)
+        {
+            var z = new MemoryStream();
+            using (var zs = new System.IO.Compression.ZLibStream(z, System.IO.Compression.CompressionLevel.Optimal)) zs.Write(data, 0, data.Length);
+            return z.ToArray();
         }
 
         public byte[] ToArray() { return bytes.ToArray(); }
 
         /// <summary>The whole file: header, 11000x8000 twip stage at 24 fps, then the tags.</summary>
-        public static MemoryStream File(SwfWriter tags, int frames, char signature = 'F')
+        public static MemoryStream File(SwfWriter tags, int frames, char signature = 'F', int version = 8)
         {
             byte[] body = new SwfWriter().Rect(0, 11000, 0, 8000).U16(0x1800).U16(frames).Bytes(tags.ToArray()).ToArray();
-            var head = new SwfWriter().Bytes(Encoding.ASCII.GetBytes(signature + "WS")).U8(8).U32(body.Length + 8);
-            if (signature == 'C')
-            {
-                var z = new MemoryStream();
-                using (var zs = new System.IO.Compression.ZLibStream(z, System.IO.Compression.CompressionLevel.Optimal)) zs.Write(body, 0, body.Length);
-                body = z.ToArray();
-            }
+            var head = new SwfWriter().Bytes(Encoding.ASCII.GetBytes(signature + "WS")).U8(version).U32(body.Length + 8);
+            if (signature == 'C') body = Zlib(body);
             return new MemoryStream(head.Bytes(body).ToArray());
         }
     }

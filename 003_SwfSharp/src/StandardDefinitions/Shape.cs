@@ -151,7 +151,7 @@ namespace SwfSharp.StandardDefinitions
             int fill1Id = -1;
             int lineId = -1;
             int fill0a = 0, fill1a = 0, lineA = 0;
-            List<PathData.Point> current = null;
+            List<PathData.Point> current = new List<PathData.Point> { new PathData.Point(0, 0) };
             PathData.Point position = new PathData.Point(0, 0);
 
             while (true)

@@ -9,8 +9,8 @@ namespace SwfSharp.XNA
 
         public const int Size = 24;
         public static VertexElement[] elements = new[] {
-            new VertexElement(0, 0*4, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
-            new VertexElement(0, 3*4, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0)
+            new VertexElement(0*4, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+            new VertexElement(3*4, VertexElementFormat.Vector3, VertexElementUsage.TextureCoordinate, 0)
         };
 
         public DefaultVertex(Microsoft.Xna.Framework.Vector3 Position, Microsoft.Xna.Framework.Vector3 Offset)

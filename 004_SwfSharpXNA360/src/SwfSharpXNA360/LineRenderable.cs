@@ -27,8 +27,8 @@ namespace SwfSharp.XNA
             this.m_nPrimitives = vert.Length / 3;
 
             m_renderer = renderer;
-            m_vdecl = new VertexDeclaration(Device, DefaultVertex.elements);
-            m_vbuff = new VertexBuffer(Device, typeof(DefaultVertex), vert.Length, BufferUsage.WriteOnly);
+            m_vdecl = new VertexDeclaration(DefaultVertex.elements);
+            m_vbuff = new VertexBuffer(Device, m_vdecl, vert.Length, BufferUsage.WriteOnly);
             m_vbuff.SetData<DefaultVertex>(vert);
 		}
 	}

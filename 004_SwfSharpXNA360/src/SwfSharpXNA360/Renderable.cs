@@ -16,11 +16,9 @@ namespace SwfSharp.XNA
 		public void Draw()
 		{
 			if (m_nPrimitives > 0 && m_vbuff != null && m_renderer != null) {
-                Device.VertexDeclaration = m_vdecl;
-                Device.Vertices[0].SetSource(m_vbuff, 0, DefaultVertex.Size);
-                m_renderer.Effect.CurrentTechnique.Passes[0].Begin();
+                Device.SetVertexBuffer(m_vbuff);
+                m_renderer.Effect.CurrentTechnique.Passes[0].Apply();
                 Device.DrawPrimitives(PrimitiveType.TriangleList, 0, m_nPrimitives);
-                m_renderer.Effect.CurrentTechnique.Passes[0].End();
             }
 		}
 

@@ -27,23 +27,11 @@ namespace SwfSharp.XNA
 		#region Initialise
 
 		public SwfRendererEffect(GraphicsDevice graphicsDevice, Effect cloneSource)
-		: base(graphicsDevice, cloneSource)
+		: base(cloneSource)
 		{ Initialise(); }
 
-		public SwfRendererEffect(GraphicsDevice graphicsDevice, byte[] effectCode, CompilerOptions options, EffectPool pool)
-		: base(graphicsDevice, effectCode, options, pool)
-		{ Initialise(); }
-
-		public SwfRendererEffect(GraphicsDevice graphicsDevice, Stream effectCodeFileStream, CompilerOptions options, EffectPool pool)
-		: base(graphicsDevice, effectCodeFileStream, options, pool)
-		{ Initialise(); }
-
-		public SwfRendererEffect(GraphicsDevice graphicsDevice, string effectCodeFile, CompilerOptions options, EffectPool pool)
-		: base(graphicsDevice, effectCodeFile, options, pool)
-		{ Initialise(); }
-
-		public SwfRendererEffect(GraphicsDevice graphicsDevice, Stream effectCodeFileStream, int numberBytes, CompilerOptions options, EffectPool pool)
-		: base(graphicsDevice, effectCodeFileStream, numberBytes, options, pool)
+		public SwfRendererEffect(GraphicsDevice graphicsDevice, byte[] effectCode)
+		: base(graphicsDevice, effectCode)
 		{ Initialise(); }
 
 		#endregion
@@ -76,7 +64,7 @@ namespace SwfSharp.XNA
 
 		public Vector4[] ColourXFormVec4
 		{
-			get { return ColourXFormParam.GetValueVector4Array(2); }
+			get { return ColourXFormParam.GetValueVector4Array(); }
 			set { ColourXFormParam.SetValue(value); }
 		}
 
@@ -174,7 +162,7 @@ namespace SwfSharp.XNA
 			GradientRatios = Parameters["GradientRatios"];
 			GradientCount = Parameters["GradientCount"];
 
-			FillColourTexture = new Texture2D(GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+			FillColourTexture = new Texture2D(GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
 			FillColourTexture.SetData<Color>(new[]{ Color.White });
 			NullTexture = FillColourTexture;
 			

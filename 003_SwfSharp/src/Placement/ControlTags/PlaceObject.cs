@@ -125,8 +125,10 @@ namespace SwfSharp.ControlTags
                         data.Read(out obj.CharacterID);
                         data.Read(out obj.Depth);
                         obj.Xform.Read(data);
+                        obj.placeFlags = PlaceFlags.HasMatrix;
                         if (start + header.Size > data.Position)
                         {
+                            obj.placeFlags |= PlaceFlags.HasColorTransform;
                             obj.ColourXForm.Read(data);
                         }
                     }
@@ -141,7 +143,9 @@ namespace SwfSharp.ControlTags
                         }
                         else
                         {
-                            data.ReadPackedEnum(out obj.placeFlags, 16);
+                            ushort flags;
+                            data.Read(out flags);
+                            obj.placeFlags = (PlaceFlags)flags;
                             obj.placeFlags &= PlaceFlags.MASK_PlaceObject3;
                         }
                       

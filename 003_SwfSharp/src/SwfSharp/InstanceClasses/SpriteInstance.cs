@@ -16,11 +16,10 @@ namespace SwfSharp.InstanceClasses
 		{
 			m_def = def;
 			m_parent = parent;
+			Xform = Matrix.Identity;
 			ColourXForm = ColorTransform.Identity;
 			CurrentFrame = -1;
 			IsPlaying = true;
-
-			Update(Root.Definition.SecondsPerFrame);
 		}
 		public BlendModes Blending { get; set; }
 		public string ClassName { get; set; }

@@ -28,8 +28,8 @@ namespace SwfSharp.XNA
             {
                 m_renderer = renderer;
 
-                m_vdecl = new VertexDeclaration(Device, DefaultVertex.elements);
-                m_vbuff = new VertexBuffer(Device, typeof(DefaultVertex), verticies.Length, BufferUsage.WriteOnly);
+                m_vdecl = new VertexDeclaration(DefaultVertex.elements);
+                m_vbuff = new VertexBuffer(Device, m_vdecl, verticies.Length, BufferUsage.WriteOnly);
                 m_vbuff.SetData(verticies);
             }
         }

@@ -31,7 +31,7 @@ namespace SwfSharp.XNA
             {
                 list.Add(last);
 
-                PathData.BezierCurve bc = path.BezierCurves[i];
+                PathData.BezierRecord bc = path.BezierCurves[i];
                 if (!bc.IsStraight(last))
                 {
                     PathData.PointDouble

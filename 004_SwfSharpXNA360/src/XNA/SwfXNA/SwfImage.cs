@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
-using GColor = Microsoft.Xna.Framework.Graphics.Color;
+using GColor = Microsoft.Xna.Framework.Color;
 
 namespace SwfSharp.XNA
 {

@@ -1,0 +1,45 @@
+using System;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using SwfSharp;
+using SwfSharp.XNA;
+using Xunit;
+
+namespace Echoes.Tests
+{
+    public class SwfRendererTests
+    {
+        static PathData Square(int x, int y, int size)
+        {
+            return new PathData { StartPoint = new PathData.Point(x, y), BezierCurves = new[] { (size, 0), (size, size), (0, size), (0, 0) }
+                .Select(p => new PathData.BezierRecord { Control = new PathData.Point(x + p.Item1, y + p.Item2), Anchor = new PathData.Point(x + p.Item1, y + p.Item2) }).ToArray() };
+        }
+
+        [Fact]
+        public void MeshesASquareWithASquareHoleIntoTrianglesOfItsArea()
+        {
+            double area = 0;
+            SwfGeometryHelper.GenerateShapeMesh(new[] { Square(0, 0, 2000), Square(500, 500, 1000) }, 20,
+                t => area += Math.Abs((t.v2.Position - t.v1.Position).ScalarCross(t.v3.Position - t.v1.Position)) / 2);
+            Assert.Equal(3e6, area, 0);
+        }
+
+        /// <summary>Needs a display: run the tests under xvfb-run.</summary>
+        [Fact]
+        public void DrawsASolidRedShapeInAWindow()
+        {
+            using var game = new Game();
+            new GraphicsDeviceManager(game) { PreferredBackBufferWidth = 550, PreferredBackBufferHeight = 400, PreferredDepthStencilFormat = DepthFormat.Depth24Stencil8 };
+            game.RunOneFrame();
+            var tags = new SwfWriter().Tag(9, new SwfWriter().RGB(0x20, 0x40, 0x60)).SolidShape(1, 255, 0, 0, 2000)
+                .Tag(26, new SwfWriter().U8(0x06).U16(1).U16(1).Translate(100, 200)).Tag(1, new SwfWriter()).Tag(0, new SwfWriter());
+            SwfTemplate.LoadSwf(SwfWriter.File(tags, 1), 0).Create(new Renderer(game.GraphicsDevice)).Draw();
+
+            Color[] inside = new Color[1], outside = new Color[1];
+            game.GraphicsDevice.GetBackBufferData(new Rectangle(50, 50, 1, 1), inside, 0, 1);
+            game.GraphicsDevice.GetBackBufferData(new Rectangle(300, 300, 1, 1), outside, 0, 1);
+            Assert.Equal((Color.Red, new Color(0x20, 0x40, 0x60)), (inside[0], outside[0]));
+        }
+    }
+}
