@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
+using Server;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Echoes

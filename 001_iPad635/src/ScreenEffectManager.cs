@@ -18,20 +18,20 @@ namespace Echoes
         public ScreenEffectManager( GraphicsDevice GraphicsDevice )
         {
             device = GraphicsDevice;
-            target = new RenderTarget2D( device, device.Viewport.Width, device.Viewport.Height, 1, device.PresentationParameters.BackBufferFormat );
+            target = new RenderTarget2D( device, device.Viewport.Width, device.Viewport.Height, false, device.PresentationParameters.BackBufferFormat, DepthFormat.None );
         }
 
         public void BeginScreenCapture()
         {
             isInScreenCapture = true;
-            device.SetRenderTarget( 0, target );
+            device.SetRenderTarget( target );
         }
 
         public void EndScreenCapture()
         {
             isInScreenCapture = false;
-            device.SetRenderTarget( 0, null );
-            currFrame = target.GetTexture();
+            device.SetRenderTarget( null );
+            currFrame = target;
         }
 
         public void QueueEffect( DrawCall toDraw )

@@ -13,8 +13,11 @@ namespace Echoes.Tests
     {
         static CalriniaFileContainerTests()
         {
-            Environment.SetEnvironmentVariable("STORAGE_DEVICE_FOLDER", Path.Combine(Path.GetTempPath(), "calrinia-" + Guid.NewGuid().ToString("N")));
-            IxreroGame.GameName = "CalriniaTests";
+            if (IxreroGame.GameName == null)
+            {
+                Environment.SetEnvironmentVariable("STORAGE_DEVICE_FOLDER", Path.Combine(Path.GetTempPath(), "calrinia-" + Guid.NewGuid().ToString("N")));
+                IxreroGame.GameName = "CalriniaTests";
+            }
         }
 
         // The storage device selector answers from GuideHelper.Update, which the game calls every frame.

@@ -29,7 +29,7 @@ namespace Echoes.Tests
         [Fact]
         public void DrawsASolidRedShapeInAWindow()
         {
-            using var game = new Game();
+            using var game = new Microsoft.Xna.Framework.Game();
             new GraphicsDeviceManager(game) { PreferredBackBufferWidth = 550, PreferredBackBufferHeight = 400, PreferredDepthStencilFormat = DepthFormat.Depth24Stencil8 };
             game.RunOneFrame();
             var tags = new SwfWriter().Tag(9, new SwfWriter().RGB(0x20, 0x40, 0x60)).SolidShape(1, 255, 0, 0, 2000)

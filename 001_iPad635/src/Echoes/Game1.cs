@@ -16,11 +16,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
 
-using Ixrero.HD;
 #if WINDOWS_PHONE
 using System.Windows;
 #else
@@ -176,7 +174,7 @@ namespace Echoes
             profileNameBox.maxSize.Y = 35f;
             profileNameBox.text = null;
             profileNameBox.scale = GAME_OVER_TIME_JUMP_1;
-            profileNameBox.alignment = TextBox.TextAlignment.BottomLeft;
+            profileNameBox.alignment = TextBox.Alignment.Bottom | TextBox.Alignment.Left;
             profileNameBox.position = new Vector2(textArea.Left - SURVIVAL_KILL_SCORE_BONUS, textArea.Bottom);
             profileNameBox.bgPosition = new Vector2(textBGArea.Left, textBGArea.Bottom);
             profileNameBox.txtColour = txtColour;
@@ -189,7 +187,7 @@ namespace Echoes
             scoreBox.font = font;
             scoreBox.imgFont = imgFont;
             scoreBox.maxSize.Y = 35f;
-            scoreBox.alignment = TextBox.TextAlignment.TopRight;
+            scoreBox.alignment = TextBox.Alignment.Top | TextBox.Alignment.Right;
             scoreBox.position = new Vector2(textArea.Right + SURVIVAL_KILL_SCORE_BONUS, textArea.Top);
             scoreBox.bgPosition = new Vector2(textBGArea.Right, textBGArea.Top);
             scoreBox.txtColour = txtColour;
@@ -203,7 +201,7 @@ namespace Echoes
             timeBox.imgFont = imgFont;
             timeBox.minSize.X = 124f;
             timeBox.maxSize.Y = 35f;
-            timeBox.alignment = TextBox.TextAlignment.BottomLeft;
+            timeBox.alignment = TextBox.Alignment.Bottom | TextBox.Alignment.Left;
             timeBox.position = new Vector2(textArea.Left - SURVIVAL_KILL_SCORE_BONUS, textArea.Bottom);
             timeBox.bgPosition = new Vector2(textBGArea.Left, textBGArea.Bottom);
             timeBox.txtColour = txtColour;
@@ -215,7 +213,7 @@ namespace Echoes
             screenBox.imgFont = imgFont;
             screenBox.minSize.X = SURVIVAL_MAX_TIME;
             screenBox.minSize.Y = 300f;
-            screenBox.alignment = TextBox.TextAlignment.Centre;
+            screenBox.alignment = TextBox.Alignment.CenterH | TextBox.Alignment.CenterV;
 
             screenPos = new Vector2(textArea.Left + (textArea.Right - textArea.Left) / 2, textArea.Top + (textArea.Bottom - textArea.Top) / 2);
             optionsPos = new Vector2(screenPos.X + 90f, screenPos.Y);
@@ -232,7 +230,7 @@ namespace Echoes
             bigMoreBox.imgFont = imgFont;
             bigMoreBox.minSize.X = 400f;
             bigMoreBox.minSize.Y = 35f;
-            bigMoreBox.alignment = TextBox.TextAlignment.Bottom;
+            bigMoreBox.alignment = TextBox.Alignment.CenterH | TextBox.Alignment.Bottom;
             bigMoreBox.position = moreBoxDefaultPos;
             bigMoreBox.bgPosition = new Vector2(textBGArea.Left + (textBGArea.Right - textBGArea.Left) / 2, textArea.Bottom);
             bigMoreBox.txtColour = txtColour;
@@ -245,7 +243,7 @@ namespace Echoes
             lifeBox.text = "";
             lifeBox.minSize.X = 124f;
             lifeBox.minSize.Y = 35f;
-            lifeBox.alignment = TextBox.TextAlignment.BottomRight;
+            lifeBox.alignment = TextBox.Alignment.Bottom | TextBox.Alignment.Right;
             lifeBox.position = new Vector2(textArea.Right + SURVIVAL_KILL_SCORE_BONUS, textArea.Bottom);
             lifeBox.bgPosition = new Vector2(textBGArea.Right, textBGArea.Bottom);
             lifeBox.txtColour = txtColour;
@@ -260,7 +258,7 @@ namespace Echoes
             winBox.text = "";
             winBox.minSize.X = 124f;
             winBox.minSize.Y = 35f;
-            winBox.alignment = TextBox.TextAlignment.Bottom;
+            winBox.alignment = TextBox.Alignment.CenterH | TextBox.Alignment.Bottom;
             winBox.position = new Vector2(textArea.Right, textArea.Bottom);
             winBox.txtColour = txtColour;
             winBox.bkgColour = bkgColour;
@@ -432,8 +430,8 @@ namespace Echoes
         public void ClearAllParticles()
         {
             TimeSpan clear = new TimeSpan(0, 0, 5);
-            Particles.Update(new GameTime(clear, clear, clear, clear));
-            UIParticles.Update(new GameTime(clear, clear, clear, clear));
+            Particles.Update(new GameTime(clear, clear));
+            UIParticles.Update(new GameTime(clear, clear));
             Particles.ClearParticles();
             UIParticles.ClearParticles();
         }

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Storage;
-using Ixrero.Framework;
 
 namespace Echoes
 {
@@ -395,18 +394,6 @@ namespace Echoes
 			}
 
 			return true;
-		}
-
-		struct TipPair
-		{
-			public TipPair(TipIndex index, int chance)
-			{
-				this.index = index;
-				this.chance = chance;
-			}
-
-			public TipIndex index;
-			public int chance;
 		}
 
 		/// <summary>

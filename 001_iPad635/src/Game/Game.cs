@@ -148,7 +148,7 @@ namespace Echoes {
             get {
                 if (partSys == null) {
                     partSys = new Particle();
-                    partSys.LoadParticleEffects("Content\\Particles\\particles.xml",
+                    partSys.LoadParticleEffects("Content/Particles/particles.xml",
                         base.Content, base.GraphicsDevice,
                         "Particles");
                 }
@@ -161,7 +161,7 @@ namespace Echoes {
             get {
                 if (uiPartSys == null) {
                     uiPartSys = new Particle();
-                    uiPartSys.LoadParticleEffects("Content\\Particles\\particles.xml",
+                    uiPartSys.LoadParticleEffects("Content/Particles/particles.xml",
                         base.Content, base.GraphicsDevice,
                         "Particles");
                 }
@@ -383,7 +383,7 @@ namespace Echoes {
             }
 
             GraphicsManager.PreferredBackBufferFormat = SurfaceFormat.Color;
-            if (!GraphicsManager.IsFullScreen) GraphicsManager.ToggleFullScreen();
+            GraphicsManager.IsFullScreen = true;
 
             SetupScreenSize();
             
@@ -483,7 +483,7 @@ namespace Echoes {
             moreBox.imgFont = imgFont;
             moreBox.minSize.X = 400.0f;
             moreBox.minSize.Y = 35.0f;
-            moreBox.alignment = TextBox.Alignment.CentreCentre | TextBox.Alignment.MidBottom;
+            moreBox.alignment = TextBox.Alignment.CenterH | TextBox.Alignment.CenterV | TextBox.Alignment.Bottom;
             moreBoxDefaultPos = new Vector2(textArea.Left + (textArea.Right - textArea.Left) / 2, textArea.Bottom);
             moreBox.position = moreBoxDefaultPos;
             moreBox.bgPosition = new Vector2((textBGArea.Left + (textBGArea.Right - textBGArea.Left) / 2), textArea.Bottom);

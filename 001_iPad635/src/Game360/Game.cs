@@ -14,7 +14,7 @@ namespace Echoes
 		protected void DrawNewUIElements(GameTime gameTime)
 		{
 			Vector2 pos;
-			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, SpriteScale);
+			spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, SpriteScale);
 			switch (mode)
 			{
 			case GameMode.Normal:
@@ -91,7 +91,7 @@ namespace Echoes
 			{
 				return;
 			}
-			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, SpriteScale);
+			spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, SpriteScale);
 			lifeBox.Draw(spriteBatch);
 			if (player[0].GetLives() > 0)
 			{
@@ -130,13 +130,13 @@ namespace Echoes
 			{
 				num4 *= 1f / 2f;
 			}
-			spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
 			spriteBatch.Draw(blackTexture, new Rectangle(0, 0, (int)vector.X, (int)vector.Y), Color.White);
 			spriteBatch.Draw(texture2D, new Vector2(num3, num4), null, Color.White, 0f, Vector2.Zero, num2, SpriteEffects.None, 0f);
 			spriteBatch.End();
 			if (marketingTimer <= 0f)
 			{
-				spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, SpriteScale);
+				spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, SpriteScale);
 				if (moreBox.text != null)
 				{
 					moreBox.Draw(spriteBatch);
@@ -161,13 +161,13 @@ namespace Echoes
 			{
 				num3 *= 1f / 2f;
 			}
-			spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
 			spriteBatch.Draw(blackTexture, new Rectangle(0, 0, (int)vector.X, (int)vector.Y), Color.White);
 			spriteBatch.Draw(texture2D, new Vector2(num2, num3), null, Color.White, 0f, Vector2.Zero, num, SpriteEffects.None, 0f);
 			spriteBatch.End();
 			if (marketingTimer <= 0f)
 			{
-				spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, SpriteScale);
+				spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, SpriteScale);
 				if (moreBox.text != null)
 				{
 					moreBox.Draw(spriteBatch);
@@ -187,7 +187,7 @@ namespace Echoes
 			{
 				return;
 			}
-			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState, SpriteScale);
+			spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied, null, null, null, null, SpriteScale);
 			Vector2 position;
 			if (mode == GameMode.Multiplayer || mode == GameMode.Cooperative)
 			{
@@ -299,7 +299,7 @@ namespace Echoes
 
 		public void DrawNumPlayers()
 		{
-			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Instance.SpriteScale);
+			spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Instance.SpriteScale);
 			Vector2 position = new Vector2(textArea.Right, textArea.Bottom);
 			position.X -= 200f;
 			position.Y -= 50f;
@@ -434,7 +434,7 @@ namespace Echoes
 				totalCrystalsCollected++;
 			}
 			int numCrystalsRemaining = GetNumCrystalsRemaining();
-			if (crystal.GetPowerupType() == PowerupType.None && (numCrystalsRemaining < 1 || numCrystalsRemaining > 3))
+			if (crystal.GetPowerupType() == PowerupType.NoPowerup && (numCrystalsRemaining < 1 || numCrystalsRemaining > 3))
 			{
 				return;
 			}
@@ -536,7 +536,7 @@ namespace Echoes
 
 		public void DrawFPS(GameTime gameTime)
 		{
-			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState, SpriteScale);
+			spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied, null, null, null, null, SpriteScale);
 			totalFrames++;
 			elapsedTime += gameTime.ElapsedGameTime.TotalSeconds;
 			if (elapsedTime > 0.25)
@@ -571,6 +571,80 @@ namespace Echoes
 		{
 			float num = (r1 + r2 - (c1 - c2).Length()) / 2f;
 			return c1 + Vector2.Normalize(c2 - c1) * (r1 - num);
+		}
+
+		protected override void Draw(GameTime gameTime)
+		{
+			GraphicsDevice.Clear(Color.Black);
+			if (gameState == GameState.Splash || gameState == GameState.InitSignIn || gameState == GameState.MemorySelect)
+			{
+				spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, SpriteScale);
+				spriteBatch.Draw(splashScreen, new Rectangle(0, 0, 800, 600), Color.White);
+				if (!string.IsNullOrEmpty(moreBox.text))
+				{
+					moreBox.Draw(spriteBatch);
+				}
+				spriteBatch.End();
+			}
+			else if (gameState == GameState.Marketing || gameState == GameState.ViewMarketing)
+			{
+				DrawMarketing(gameTime);
+			}
+			else if (gameState == GameState.Upsell)
+			{
+				DrawUpsell(gameTime);
+			}
+			else
+			{
+				level.Draw(gameTime);
+				foreach (Zone zone in zoneList)
+				{
+					zone.Draw();
+				}
+				foreach (Echo echo in echoList)
+				{
+					echo.Draw();
+				}
+				foreach (Crystal crystal in crystalList)
+				{
+					crystal.Draw();
+				}
+				foreach (Crystal crystal in droppedCrystalList)
+				{
+					crystal.Draw();
+				}
+				foreach (PulseRing pulseRing in pulseRingList)
+				{
+					pulseRing.Draw();
+				}
+				foreach (Crack crack in crackList)
+				{
+					crack.Draw();
+				}
+				for (int i = 0; i < GetNumPlayers(); i++)
+				{
+					player[i].Draw();
+					player[i].DrawPain(gameTime);
+				}
+				ScreenEffects.DrawQueuedEffects();
+				foreach (Zone zone in zoneList)
+				{
+					zone.DrawUI();
+				}
+				Particles.Draw(spriteBatch, ParticleScale);
+				UIParticles.Draw(spriteBatch, ParticleScale);
+
+				spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, SpriteScale);
+				foreach (TextBox box in new TextBox[] { levelNameBox, profileNameBox, screenBox, moreBox, bigMoreBox })
+				{
+					if (!string.IsNullOrEmpty(box.text))
+					{
+						box.Draw(spriteBatch);
+					}
+				}
+				spriteBatch.End();
+			}
+			base.Draw(gameTime);
 		}
 
 		public int GetNumPlayers()

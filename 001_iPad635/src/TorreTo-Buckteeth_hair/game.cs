@@ -4,7 +4,7 @@ namespace Echoes
     {
         private void DrawMultiplayerGameOver(Microsoft.Xna.Framework.GameTime gameTime)
         {
-            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteBlendMode.Additive, Microsoft.Xna.Framework.Graphics.SpriteSortMode.Texture, Microsoft.Xna.Framework.Graphics.SaveStateMode.None, SpriteScale);
+            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteSortMode.Texture, Microsoft.Xna.Framework.Graphics.BlendState.Additive, null, null, null, null, SpriteScale);
             string modeName = GetMultiplayerModeString(multiplayerType);
             MultiplayerStatsRecord stats = MultiplayerStats.Instance.GetMultiplayerStats(modeName, pendingLevel);
             string firstName = CropPlayerName(GetPlayerName(0), SURVIVAL_CLEAR_SCORE_BONUS);
@@ -50,12 +50,12 @@ namespace Echoes
             Microsoft.Xna.Framework.Vector2 hatPosition = new Microsoft.Xna.Framework.Vector2(350f, 410f);
             Microsoft.Xna.Framework.Vector2 hatOrigin = new Microsoft.Xna.Framework.Vector2(hatTexture.Width / 2, hatTexture.Height / 2);
             float hatScale = 0.1f + 1.4f * share;
-            spriteBatch.Draw(hatTexture, hatPosition, null, Microsoft.Xna.Framework.Graphics.Color.White, 0f, hatOrigin, hatScale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(hatTexture, hatPosition, null, Microsoft.Xna.Framework.Color.White, 0f, hatOrigin, hatScale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             hatTexture = Player.colourHatTexture[1];
             hatPosition = new Microsoft.Xna.Framework.Vector2(450f, 410f);
             hatOrigin = new Microsoft.Xna.Framework.Vector2(hatTexture.Width / 2, hatTexture.Height / 2);
             hatScale = 0.1f + 1.4f * (1f - share);
-            spriteBatch.Draw(hatTexture, hatPosition, null, Microsoft.Xna.Framework.Graphics.Color.White, 0f, hatOrigin, hatScale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(hatTexture, hatPosition, null, Microsoft.Xna.Framework.Color.White, 0f, hatOrigin, hatScale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             float textScale = GAME_OVER_TIME_JUMP_1;
             float textY = 400f;
             spriteBatch.DrawString(font, modeText, new Microsoft.Xna.Framework.Vector2(130f, textY), txtColour, 0f, Microsoft.Xna.Framework.Vector2.Zero, textScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
@@ -86,15 +86,15 @@ namespace Echoes
             {
                 position.Y += ARROW_BOUNCE_HEIGHT;
             }
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Graphics.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             texture = Achievements.GetTypeTexture(popUpRank, popUpType);
             origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
             scale = Achievements.GetTypeScale(popUpType);
             position.Y += Achievements.GetRankOffset(popUpRank);
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Graphics.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             position.X += 52f;
             position.Y -= 18f;
-            spriteBatch.DrawString(font, Achievements.GetTypeName(popUpType), position, Microsoft.Xna.Framework.Graphics.Color.White);
+            spriteBatch.DrawString(font, Achievements.GetTypeName(popUpType), position, Microsoft.Xna.Framework.Color.White);
             position.X -= 4f;
             position.Y -= 4f;
             position.X += 2f;
@@ -116,14 +116,14 @@ namespace Echoes
                     origin = new Microsoft.Xna.Framework.Vector2(instructionTexture[17].Width / 2, instructionTexture[17].Height / 2);
                     if (Progress.Instance.GetProgress().GetSecretCollected(secretIndex))
                     {
-                        spriteBatch.Draw(instructionTexture[17], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Graphics.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+                        spriteBatch.Draw(instructionTexture[17], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
                     }
                     else
                     {
-                        spriteBatch.Draw(instructionTexture[BOUNTY_SCORE_TO_WIN], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Graphics.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+                        spriteBatch.Draw(instructionTexture[BOUNTY_SCORE_TO_WIN], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
                     }
                     origin = new Microsoft.Xna.Framework.Vector2(instructionTexture[16].Width / 2, instructionTexture[16].Height / 2);
-                    spriteBatch.Draw(instructionTexture[16], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Graphics.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+                    spriteBatch.Draw(instructionTexture[16], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
                 }
             }
         }
@@ -147,15 +147,15 @@ namespace Echoes
             {
                 position.Y += 25f;
             }
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Graphics.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             texture = Achievements.GetTypeTexture(popUpRank, popUpType);
             origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
             scale = Achievements.GetTypeScale(popUpType);
             position.Y += Achievements.GetRankOffset(popUpRank);
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Graphics.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             position.X += 52f;
             position.Y -= 18f;
-            spriteBatch.DrawString(font, Achievements.GetTypeName(popUpType), position, Microsoft.Xna.Framework.Graphics.Color.White);
+            spriteBatch.DrawString(font, Achievements.GetTypeName(popUpType), position, Microsoft.Xna.Framework.Color.White);
             position.X -= 4f;
             position.Y -= 4f;
             position.X += 2f;
@@ -169,9 +169,18 @@ namespace Echoes
             float scale = 1f;
             float pulse = MakePulsey((float)gameTime.TotalGameTime.TotalSeconds, 2f);
             Microsoft.Xna.Framework.Vector2 position = new Microsoft.Xna.Framework.Vector2(400f, 50f);
-            Microsoft.Xna.Framework.Graphics.Color colour = Microsoft.Xna.Framework.Graphics.Color.White;
+            Microsoft.Xna.Framework.Color colour = Microsoft.Xna.Framework.Color.White;
             colour.A = (byte)(64f + 191f * pulse);
             spriteBatch.Draw(replayTexture, position, null, colour, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+        }
+
+        public int GetNumUnlockTex(GameMode mode, int level)
+        {
+            if (Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode && (level >= 4 || (level >= 1 && mode != GameMode.Normal)))
+            {
+                return -1;
+            }
+            return level >= 0 ? 1 : 0;
         }
 
         public Microsoft.Xna.Framework.Graphics.Texture2D GetLevelUnlockTex(GameMode mode, int level)
@@ -275,7 +284,7 @@ namespace Echoes
             }
             Microsoft.Xna.Framework.Vector2 position = popUpUnlockMessageDownPos * (1f - slide) + popUpUnlockMessageUpPos * slide;
             position.X = 400f;
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Graphics.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             string message = GetLevelUnlockString(popUpUnlockMode);
             Microsoft.Xna.Framework.Vector2 messageSize = font.MeasureString(message) * GAME_OVER_TIME_JUMP_1;
             texture = GetLevelUnlockTex(popUpUnlockMode, popUpUnlockLevel);
@@ -294,10 +303,10 @@ namespace Echoes
             position = popUpUnlockMessageDownPos * (1f - slide) + popUpUnlockMessageUpPos * slide;
             position.X = 385f - messageSize.X / 2f + texture.Width * IMAGE_SCALE / 2f;
             position.Y -= BASE_SURVIVAL_TIME;
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Graphics.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             position.X += texture.Width * IMAGE_SCALE / 2f;
             position.Y -= 50f;
-            spriteBatch.DrawString(font, message, position, Microsoft.Xna.Framework.Graphics.Color.White, 0f, Microsoft.Xna.Framework.Vector2.Zero, GAME_OVER_TIME_JUMP_1, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.DrawString(font, message, position, Microsoft.Xna.Framework.Color.White, 0f, Microsoft.Xna.Framework.Vector2.Zero, GAME_OVER_TIME_JUMP_1, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             position.X -= 4f;
             position.Y -= 4f;
             position.X += 2f;
@@ -315,7 +324,7 @@ namespace Echoes
             {
                 return;
             }
-            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteBlendMode.Additive, Microsoft.Xna.Framework.Graphics.SpriteSortMode.Texture, Microsoft.Xna.Framework.Graphics.SaveStateMode.None, SpriteScale);
+            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteSortMode.Texture, Microsoft.Xna.Framework.Graphics.BlendState.Additive, null, null, null, null, SpriteScale);
             switch (mode)
             {
                 case GameMode.CandyStore:
@@ -356,7 +365,7 @@ namespace Echoes
             float colonWidth = font.MeasureString(":").X;
             string timeText = FormatTimeString(timer * 100f);
             float scale = GetTimeScale();
-            Microsoft.Xna.Framework.Graphics.Color colour = GetTimeColour();
+            Microsoft.Xna.Framework.Color colour = GetTimeColour();
             Microsoft.Xna.Framework.Vector2 position = startAt;
             if (timeText.CompareTo("forever") == 0)
             {
@@ -400,7 +409,7 @@ namespace Echoes
             float colonWidth = font.MeasureString(":").X;
             string timeText = FormatTimeString(timer * 100f);
             float scale = GetTimeScale();
-            Microsoft.Xna.Framework.Graphics.Color colour = GetTimeColour();
+            Microsoft.Xna.Framework.Color colour = GetTimeColour();
             Microsoft.Xna.Framework.Vector2 position = startAt;
             if (scale > 1f)
             {
@@ -462,7 +471,7 @@ namespace Echoes
             {
                 return;
             }
-            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteBlendMode.Additive, Microsoft.Xna.Framework.Graphics.SpriteSortMode.Texture, Microsoft.Xna.Framework.Graphics.SaveStateMode.None, SpriteScale);
+            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteSortMode.Texture, Microsoft.Xna.Framework.Graphics.BlendState.Additive, null, null, null, null, SpriteScale);
             switch (mode)
             {
                 case GameMode.Survival:
@@ -478,11 +487,11 @@ namespace Echoes
                     {
                         if (Instance.player[0].JustHurt())
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Graphics.Color.Red;
+                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Red;
                         }
                         else if (Instance.player[0].JustCollected())
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Graphics.Color.Green;
+                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Green;
                         }
                         else if ((int)(gameTime.TotalGameTime.TotalSeconds * 5) % 2 == 0)
                         {
@@ -490,11 +499,11 @@ namespace Echoes
                         }
                         else if (IsTimeVeryLow())
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Graphics.Color.Red;
+                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Red;
                         }
                         else if (IsTimeLow())
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Graphics.Color.Yellow;
+                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Yellow;
                         }
                         else
                         {
@@ -516,11 +525,11 @@ namespace Echoes
                     {
                         if (candyStoreTimer < 5f)
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Graphics.Color.Red;
+                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Red;
                         }
                         else if (candyStoreTimer < 15f)
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Graphics.Color.Yellow;
+                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Yellow;
                         }
                         else
                         {
@@ -539,19 +548,19 @@ namespace Echoes
             {
                 if ((int)(runTime.TotalSeconds * 4.0) % 2 == 0)
                 {
-                    timeBox.txtColour = new Microsoft.Xna.Framework.Graphics.Color(192, 0, 0);
+                    timeBox.txtColour = new Microsoft.Xna.Framework.Color(192, 0, 0);
                 }
             }
             else if (FreezeTimer > 0.5f)
             {
                 if ((int)(runTime.TotalSeconds * 8.0) % 2 == 0)
                 {
-                    timeBox.txtColour = new Microsoft.Xna.Framework.Graphics.Color(224, 0, 0);
+                    timeBox.txtColour = new Microsoft.Xna.Framework.Color(224, 0, 0);
                 }
             }
             else if (FreezeTimer > 0f && (int)(runTime.TotalSeconds * 16.0) % 2 == 0)
             {
-                timeBox.txtColour = new Microsoft.Xna.Framework.Graphics.Color(255, 0, 0);
+                timeBox.txtColour = new Microsoft.Xna.Framework.Color(255, 0, 0);
             }
             timeBox.Draw(spriteBatch);
             spriteBatch.End();

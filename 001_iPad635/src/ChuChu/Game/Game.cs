@@ -1,6 +1,5 @@
 using System;
 using System.Timers;
-using C3.XNA;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -10,7 +9,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Media;
 using Ixrero.IO;
-using Ixrero.Player;
+using Ixrero;
 using Ixrero.GamerServices;
 
 namespace Echoes
@@ -39,7 +38,7 @@ namespace Echoes
 
             ParticleScale = scaleMatrix * Matrix.CreateTranslation(-centeringMovement) * aspectScaleMatrix * Matrix.CreateTranslation(-offsetMovement);
 
-            if (gameState != GameState.Title)
+            if (gameState != GameState.Splash)
             {
                 // Write to storage
                 SharedOptionsRecord rec = SharedOptions.Instance.GetSharedOptions();
@@ -113,7 +112,7 @@ namespace Echoes
             checkToShowTrialMarketingScreen = Guide.IsTrialMode; 
 
             if (checkToShowTrialMarketingScreen &&
-                gameState != GameState.Title && 
+                gameState != GameState.Splash && 
                 gameState != GameState.InitSignIn && 
                 gameState != GameState.MemorySelect && 
                 gameState != GameState.Upsell && 
@@ -122,7 +121,7 @@ namespace Echoes
                 progress = Progress.Instance.GetProgress();
                 overallPercentage = progress.GetOverallProgress();
 
-                if (gameTime.TotalRealTime.TotalSeconds >= 420)
+                if (gameTime.TotalGameTime.TotalSeconds >= 420)
                 {
                     gameState = GameState.Pause;
                     trialOver = true;
@@ -197,7 +196,7 @@ namespace Echoes
                 }
             }
 
-            if (gameState == GameState.Title)
+            if (gameState == GameState.Splash)
             {
                 if(splashTimer > 0)
                 {
@@ -221,6 +220,7 @@ namespace Echoes
                                 gameState = GameState.InitSignIn;
                                 haveUpdatedLoadingText = false;
                                 UpdateScreenText();  // Change text
+                                break;
                             }
                         }
                     }
@@ -344,6 +344,7 @@ namespace Echoes
                 
 
                 // When in trial mode don't allow pausing when the trial over state is set
+#if XBOX
                 if ((Guide.IsTrialMode == false) || (trialOver == false))
                 {
                     if (primaryPlayer != 255)
@@ -367,6 +368,7 @@ namespace Echoes
                         }
                     }
                 }
+#endif
 
                 if (gameState == GameState.Marketing)
                 {
@@ -1118,6 +1120,7 @@ namespace Echoes
                 }
             }
 
+#if XBOX
             if (controller[primaryPlayer].UsingGamepad == false)
             {
                 usingGamepads = false;
@@ -1126,6 +1129,7 @@ namespace Echoes
             {
                 usingGamepads = false;
             }
+#endif
 
             if (usingGamepads == true)
             {

@@ -60,7 +60,7 @@ namespace Echoes
             pos = initPos;
             col = new ColSphere(new Vector3(pos,0), 0);
             col.radius = radius;
-            if (powerUp != PowerupType.None)
+            if (powerUp != PowerupType.NoPowerup)
                 col.radius *= powerUpScale;
             scoreToSpawn = scoreTrigger;
             startGlint = Game.Instance.runTime;
@@ -252,7 +252,7 @@ namespace Echoes
                     
 
                     Vector2 force = Vector2.Normalize(playerPos - pos) * Player.SUCK_STRENGTH;   
-                    if (power != PowerupType.None)
+                    if (power != PowerupType.NoPowerup)
                         force *= HEAVY_SUCK_REDUCTION;                  
                     suckForce += force;
                 }
@@ -316,7 +316,7 @@ namespace Echoes
 
             float scale = 1;
             
-            if (this.power != PowerupType.None)
+            if (this.power != PowerupType.NoPowerup)
                 scale = powerUpScale;
 
             Color drawColor = Color.White;
@@ -328,8 +328,7 @@ namespace Echoes
         
             Vector2 origin = new Vector2(texture1.Width/2, texture1.Height/2);
 
-           Game.Instance.spriteBatch.Begin(SpriteBlendMode.Additive,
-               SpriteSortMode.Texture, SaveStateMode.None, Game.Instance.SpriteScale);
+           Game.Instance.spriteBatch.Begin(SpriteSortMode.Texture, BlendState.Additive, null, null, null, null, Game.Instance.SpriteScale);
 
 
             Game.Instance.spriteBatch.Draw(texture1, pos, null, drawColor,
@@ -338,7 +337,7 @@ namespace Echoes
             switch (this.power)
             {
 
-                  case (PowerupType.None):
+                  case (PowerupType.NoPowerup):
                        break;
                   case (PowerupType.TimeFreeze):
                       {
@@ -451,8 +450,7 @@ namespace Echoes
         {
             SpriteBatch spriteBatch = Game.Instance.spriteBatch;
 
-            spriteBatch.Begin(SpriteBlendMode.Additive,
-                        SpriteSortMode.Deferred, SaveStateMode.None, Game.Instance.SpriteScale);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive, null, null, null, rippleEffect, Game.Instance.SpriteScale);
 
             int diameter = (int)RIPPLE_MAX_RADIUS;
             int radius = diameter >> 1;
@@ -472,7 +470,7 @@ namespace Echoes
 
             rippleEffect.Parameters["refractionStrength"].SetValue(8);
 
-            if (this.power == PowerupType.None) 
+            if (this.power == PowerupType.NoPowerup) 
                 rippleEffect.Parameters["innerRingRadius"].SetValue(0.5f);
             else
                 rippleEffect.Parameters["innerRingRadius"].SetValue(0.6f);
@@ -485,16 +483,12 @@ namespace Echoes
 
             // apply effect
             
-            rippleEffect.Begin();
             foreach (EffectPass pass in rippleEffect.CurrentTechnique.Passes)
             {
-                pass.Begin();
                 spriteBatch.Draw(currFrame, new Rectangle((int)pos.X - radius,
                     (int)pos.Y - radius, diameter, diameter), Color.White);
-                pass.End();
             }
             
-            rippleEffect.End();
             spriteBatch.End();
         }
 
@@ -575,7 +569,7 @@ namespace Echoes
                 Game.Instance.OnCrystalSpawned(this);
             }
 
-            if (this.power == PowerupType.None)
+            if (this.power == PowerupType.NoPowerup)
             {
                 ParticleEmitter emitter = Game.Instance.Particles.AddEmitter("PuffCloud");
                 emitter.SetPos(new Vector3(-pos, 10));

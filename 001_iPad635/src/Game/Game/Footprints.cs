@@ -72,11 +72,9 @@ namespace Echoes
         private void SetRenderState(GraphicsDevice device, bool removeFootprints)
         {
             if (removeFootprints)
-                device.RenderState.BlendFunction = BlendFunction.ReverseSubtract;
+                device.BlendState = new BlendState { ColorBlendFunction = BlendFunction.ReverseSubtract, ColorSourceBlend = Blend.One, ColorDestinationBlend = Blend.One };
             else
-                device.RenderState.BlendFunction = BlendFunction.Add;
-            device.RenderState.SourceBlend = Blend.One;
-            device.RenderState.DestinationBlend = Blend.One;
+                device.BlendState = new BlendState { ColorBlendFunction = BlendFunction.Add, ColorSourceBlend = Blend.One, ColorDestinationBlend = Blend.One };
         }
 
         public void Commit(TrailGroup tg)
@@ -89,20 +87,15 @@ namespace Echoes
 
         public void Draw()
         {
-            Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+            Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, effect);
 
-            Game.Instance.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-            Game.Instance.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-            effect.Begin();
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
                 DrawAllFootprints(Game.Instance.spriteBatch, colour);
 
-                pass.End();
             }
-            effect.End();
 
             Game.Instance.spriteBatch.End();
         }
@@ -120,12 +113,12 @@ namespace Echoes
                 if (_target == null)
                 {
                     GraphicsDevice device = Game.Instance.GraphicsDevice;
-                    _target = new RenderTarget2D(device, device.Viewport.Width, device.Viewport.Height, 1,
-                        SurfaceFormat.Bgr32, RenderTargetUsage.PreserveContents);
+                    _target = new RenderTarget2D(device, device.Viewport.Width, device.Viewport.Height, false,
+                        SurfaceFormat.Bgr32, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
 
-                    device.SetRenderTarget(0, _target);
-                    device.Clear(ClearOptions.Target, Color.TransparentBlack, 0, 0);
-                    device.SetRenderTarget(0, null);
+                    device.SetRenderTarget(_target);
+                    device.Clear(ClearOptions.Target, Color.Transparent, 0, 0);
+                    device.SetRenderTarget(null);
                 }
                 return _target;
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Ixrero;
 using Microsoft.Xna.Framework;
+using Server;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 

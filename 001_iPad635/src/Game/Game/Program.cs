@@ -23,6 +23,7 @@ namespace Echoes
 		#region Main
 		static void Main(string[] args) 
 		{
+			System.IO.Directory.SetCurrentDirectory(System.AppContext.BaseDirectory);
 			Game.Instance.Run();
 		}
 		#endregion

@@ -116,7 +116,7 @@ namespace Echoes
 			{
 				Vector2 textMidSize = Game.Instance.font.MeasureString(createAfter.ToString()) / 2.0f;
 
-				Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+				Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
 				Game.Instance.spriteBatch.Draw(texture, position - new Vector2(texture.Width / 2, texture.Height / 2), Color.White);
 				Game.Instance.spriteBatch.DrawString(Game.Instance.font, createAfter.ToString(), position - textMidSize, Color.Black);
@@ -157,7 +157,7 @@ namespace Echoes
 
 			public void Draw()
 			{				
-				Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+				Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
 				Game.Instance.spriteBatch.Draw(texture, position - new Vector2(texture.Width / 2, texture.Height / 2), Color.White);
 
@@ -261,7 +261,7 @@ namespace Echoes
 					scale = ((float)radius) / ((float)(texture.Width / 2));
 				}
 
-				Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+				Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
 				Game.Instance.spriteBatch.Draw(texture, position - new Vector2(scale * texture.Width / 2.0f, scale * texture.Height / 2.0f), null, Color.White, 0.0f, Vector2.Zero, scale, SpriteEffects.None, 0.0f);
 
@@ -329,7 +329,7 @@ namespace Echoes
 				{
 					try
 					{
-						newTex = Game.Instance.Content.Load<Texture2D>(noExt);
+						newTex = Game.Instance.Content.Load<Texture2D>(System.IO.Path.GetRelativePath(Game.Instance.Content.RootDirectory, noExt));
 					}
 					catch
 					{
@@ -498,7 +498,7 @@ namespace Echoes
 
 			if (backgroundTexture != null)
 			{
-				Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+				Game.Instance.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
 				//foreground
 				float actualScale = (float)Game.Instance.GraphicsDevice.Viewport.Height / backgroundTexture.Height;
@@ -581,19 +581,14 @@ namespace Echoes
 
 				Game.Instance.GraphicsDevice.Textures[1] = zone;
 
-				Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
-				Game.Instance.GraphicsDevice.RenderState.SourceBlend = Blend.DestinationAlpha;
-				Game.Instance.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseDestinationAlpha;
+				Game.Instance.spriteBatch.Begin(SpriteSortMode.Deferred, new BlendState { ColorSourceBlend = Blend.DestinationAlpha, AlphaSourceBlend = Blend.DestinationAlpha,
+					ColorDestinationBlend = Blend.InverseDestinationAlpha, AlphaDestinationBlend = Blend.InverseDestinationAlpha }, null, null, null, alphaEffect);
 				alphaEffect.CurrentTechnique = alphaEffect.Techniques["warpAlpha"];
 				alphaEffect.Parameters["alphaInfo"].SetValue(alphaInfo);
 				alphaEffect.Parameters["time"].SetValue(m_effect_time);
 				alphaEffect.Parameters["timeReverse"].SetValue(m_effect_time2);
-				alphaEffect.Begin();
-				alphaEffect.CurrentTechnique.Passes[0].Begin();
 				Game.Instance.spriteBatch.Draw(backgroundTexture, dstRect, source, Color.White);
 				Game.Instance.spriteBatch.End();
-				alphaEffect.CurrentTechnique.Passes[0].End();
-				alphaEffect.End();
 			}
 		}
 

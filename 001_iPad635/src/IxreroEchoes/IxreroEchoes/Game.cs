@@ -25,8 +25,8 @@ namespace Echoes
 
             // we'll "lerp" the time up or down over a few frames, but also elude to that in the audio
             transitionTime = new TimeSpan((long)(gameTime.ElapsedGameTime.Ticks * freezeAmount));
-            test = new GameTime(gameTime.TotalRealTime, gameTime.ElapsedRealTime, gameTime.TotalGameTime, gameTime.ElapsedGameTime);
-            GameTime transitionGameTime = new GameTime(gameTime.TotalRealTime, gameTime.ElapsedRealTime, gameTime.TotalGameTime, transitionTime);
+            test = new GameTime(gameTime.TotalGameTime, gameTime.ElapsedGameTime);
+            GameTime transitionGameTime = new GameTime(gameTime.TotalGameTime, transitionTime);
             gameTime = transitionGameTime;
 
             foreach (Echo e in echoList)
@@ -200,7 +200,7 @@ namespace Echoes
                     }
                 }
 
-                if (player[0].GetState() != Player.State.Dying)
+                if (player[0].GetState() != PlayerState.Spawning)
                 {
                     totalLevelTime += gameTime.ElapsedGameTime;
                 }
@@ -435,7 +435,7 @@ namespace Echoes
             }
 
 
-            if (player[0].GetState() != Player.State.Dying)
+            if (player[0].GetState() != PlayerState.Spawning)
             {
                 totalLevelTime += gameTime.ElapsedGameTime;
             }
@@ -458,7 +458,7 @@ namespace Echoes
                 }
             }
 
-            if( player[0].GetState() != Player.State.Dying )
+            if( player[0].GetState() != PlayerState.Spawning )
             {
                 if (FreezeTimer <= 0)
                 {
@@ -578,7 +578,7 @@ namespace Echoes
         {
             if (moreBox != null)
             {
-                if (gameState == GameState.Loading)
+                if (gameState == GameState.Splash)
                 {
                     moreBox.bgTexture = HUDspace;
                     moreBox.scale = 1f;
@@ -952,6 +952,7 @@ namespace Echoes
                         }
                         else
                         {
+#if XBOX
                             if( primaryPlayer <= 3 && primaryPlayer >= 0 && controller[ primaryPlayer ].UsingGamepad == false )
                             {
                                 screenBox.text = "Primary Controller has been\nDisconnected.";
@@ -962,7 +963,9 @@ namespace Echoes
                                 screenBox.text = "Secondary Controller has been\nDisconnected.";
                                 moreBox.text = "";
                             }
-                            else if( !quitConfirm )
+                            else
+#endif
+                            if( !quitConfirm )
                             {
                                 screenBox.text = "Game Paused";
                                 if( OnMapScreen() && currentLevelName.CompareTo( "CrashCourse") != 0 )

@@ -630,11 +630,10 @@ namespace Echoes
 
                     float scale = MIN_SCALE + (MAX_SCALE - MIN_SCALE) * punch * IMAGE_SCALE;
                     float swirlRot = MAX_ROT * punch;
-                    Color col = new Color(MAX_ALPHA, MAX_ALPHA, MAX_ALPHA, (byte)((float)MAX_ALPHA * (1.0f - punch)));
+                    Color col = new Color((byte)MAX_ALPHA, (byte)MAX_ALPHA, (byte)MAX_ALPHA, (byte)((float)MAX_ALPHA * (1.0f - punch)));
                     Vector2 swirlCentre = new Vector2(swirlTexture.Width / 2, swirlTexture.Height / 2);
 
-                    Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate,
-                        SaveStateMode.None, Game.Instance.SpriteScale);
+                    Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
                     Game.Instance.spriteBatch.Draw(swirlTexture, this.pos,
                         null, col, swirlRot, swirlCentre, scale,
@@ -652,11 +651,9 @@ namespace Echoes
 
                     Vector2 centre = new Vector2(texture.Width / 2, texture.Height / 2);
 
-                    Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate,
-                        SaveStateMode.None, Game.Instance.SpriteScale);
+                    Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
             
-                    Game.Instance.GraphicsDevice.RenderState.AlphaDestinationBlend = Blend.Zero;
-                    Game.Instance.GraphicsDevice.RenderState.AlphaSourceBlend = Blend.One;
+                    Game.Instance.GraphicsDevice.BlendState = new BlendState { ColorSourceBlend = Blend.SourceAlpha, ColorDestinationBlend = Blend.InverseSourceAlpha, AlphaDestinationBlend = Blend.Zero, AlphaSourceBlend = Blend.One };
 
                     Game.Instance.spriteBatch.Draw(texture, this.pos,
                         null, Color.White, rot, centre, IMAGE_SCALE, 
@@ -700,9 +697,6 @@ namespace Echoes
                     }
 
                     Game.Instance.spriteBatch.End();
-
-                    Game.Instance.GraphicsDevice.RenderState.AlphaDestinationBlend = Blend.One;
-                    Game.Instance.GraphicsDevice.RenderState.AlphaSourceBlend = Blend.Zero;
 
                     if (Game.Instance.GetMode() == GameMode.Cooperative &&
                         Game.Instance.GetNumAlivePlayers() > 0)
@@ -796,8 +790,7 @@ namespace Echoes
             {
                 Vector2 centre = new Vector2(texture.Width / 2, texture.Height / 2);
 
-                Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate,
-                    SaveStateMode.None, Game.Instance.SpriteScale);
+                Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
                 int numFootprints = (int)(snapshotList[snapshotList.Count - 1].travelled / 50.0f);
 

@@ -682,7 +682,7 @@ namespace Echoes {
 
 					Vector2 offset = new Vector2(suckTexture.Width / 2, suckTexture.Height / 2);
 
-					Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+					Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 					Game.Instance.spriteBatch.Draw(suckTexture, pos, null, col, rot, offset, scale, SpriteEffects.None, 0f);
 					Game.Instance.spriteBatch.End();
 				}
@@ -710,7 +710,7 @@ namespace Echoes {
 
 					Vector2 offset = new Vector2(blowTexture.Width / 2, blowTexture.Height / 2);
 
-					Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+					Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 					Game.Instance.spriteBatch.Draw(blowTexture, pos, null, col, rot, offset, scale, SpriteEffects.None, 0f);
 					Game.Instance.spriteBatch.End();
 				}
@@ -750,7 +750,7 @@ namespace Echoes {
 
 					Vector2 offset = new Vector2(swirlTexture[playerNum].Width / 2, swirlTexture[playerNum].Height / 2);
 
-					Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+					Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 					Game.Instance.spriteBatch.Draw(swirlTexture[playerNum], pos, null, col, swirlRot, offset, playerScale, SpriteEffects.None, 0f);
 					Game.Instance.spriteBatch.End();
 					break;
@@ -768,7 +768,7 @@ namespace Echoes {
 					
 					Vector2 center = new Vector2(player.Width / 2, player.Height / 2);
 
-					Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+					Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 					Game.Instance.spriteBatch.Draw(player, pos, null, Color.White, rot, center, scale, SpriteEffects.None, 0f);
 					
 					//Draw Hat
@@ -994,7 +994,7 @@ namespace Echoes {
 			Color col = GetColor();
 			col.A = (byte)(255 * pulseAmt);
 
-			Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+			Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 			Game.Instance.spriteBatch.Draw(painTexture, Game.Instance.textBGArea, col);
 			Game.Instance.spriteBatch.End();
 		}

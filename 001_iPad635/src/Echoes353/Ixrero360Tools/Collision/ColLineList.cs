@@ -51,7 +51,7 @@ public class ColLineList
         	switch (ColType)
 			{
 				case ColSimpleShape2D.ShapeType.Solid: return Color.Blue;
-				case ColSimpleShape2D.ShapeType.None: return Color.Green;
+				case ColSimpleShape2D.ShapeType.Boundary: return Color.Green;
 				default: return Color.Red;
 			}
 		}
@@ -162,7 +162,7 @@ public class ColLineList
 		{
 			if (ColObj != null)
 			{
-				ColObj.Type = ColSimpleShape2D.ShapeType.Editing;
+				ColObj.Type = ColSimpleShape2D.ShapeType.Boundary;
 				editorPoints = new List<Vector2>(ColObj.LineStrip);
 			}
 			else

@@ -162,16 +162,12 @@ namespace Echoes
 
 			Texture2D imgTex = safeZoneTexture[textureIdx];
 
-			Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, Game.Instance.SpriteScale);
+			Game.Instance.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, alphaEffect, Game.Instance.SpriteScale);
 			alphaEffect.CurrentTechnique = alphaEffect.Techniques["warp"];
 			alphaEffect.Parameters["time"].SetValue(Game.Instance.level.m_effect_time);
 			alphaEffect.Parameters["timeReverse"].SetValue(Game.Instance.level.m_effect_time2);
-			alphaEffect.Begin();
-			alphaEffect.CurrentTechnique.Passes[0].Begin();
 			Game.Instance.spriteBatch.Draw(imgTex, pos, null, Color.White, 0.0f, new Vector2((float)imgTex.Width,(float) imgTex.Height) / 2.0f, tex_scale, SpriteEffects.None, 0.0f);
 			Game.Instance.spriteBatch.End();
-			alphaEffect.CurrentTechnique.Passes[0].End();
-			alphaEffect.End();
 		}
 		
 		public override void DrawUI()
@@ -252,11 +248,11 @@ namespace Echoes
 			if (Guide.IsTrialMode)
 			{
 				//locked if it needs a purchase
-				if (unlockAt >= 4 && mode == GameMode.Arcade)
+				if (unlockAt >= 4 && mode == GameMode.Normal)
 				{
 					return 3;
 				}
-				else if (unlockAt >= 1 && mode != GameMode.Arcade)
+				else if (unlockAt >= 1 && mode != GameMode.Normal)
 				{
 					return 3;
 				}
@@ -354,7 +350,7 @@ namespace Echoes
 					{
 						int type = -1;
 
-						if (mode == GameMode.Arcade)
+						if (mode == GameMode.Normal)
 						{
 							type = unlockAt;
 						}
@@ -369,7 +365,7 @@ namespace Echoes
 							int rank = pr.GetHighestScoreAchieved(type);
 							if (rank >= 0)
 							{
-								Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+								Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
 								//draw trophy icon
 								Vector2 trophyOrigin = new Vector2((float)(linkTrophyTexture[rank].Width / 2), linkTrophyTexture[rank].Height / 2 - AMPL_MAX);
@@ -385,7 +381,7 @@ namespace Echoes
 				case 1:
 				case 2:
 					{
-						Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+						Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
 						Game.Instance.spriteBatch.Draw(linkLockTexture, pos, null, Color.White, 0.0f, new Vector2(linkLockTexture.Width / 2, linkLockTexture.Height / 2), IMAGE_SCALE, SpriteEffects.None, 0.0f);
 
@@ -395,7 +391,7 @@ namespace Echoes
 
 				case 3:
 					{
-						Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+						Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
 						Game.Instance.spriteBatch.Draw(trialLockTexture, pos, null, Color.White, 0.0f, new Vector2(trialLockTexture.Width / 2, trialLockTexture.Height / 2), IMAGE_SCALE, SpriteEffects.None, 0.0f);
 
@@ -405,7 +401,7 @@ namespace Echoes
 
 				case 4:
 					{
-						Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+						Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
 						Color jitCol = new Color(255, 255, 255, 128);
 
@@ -584,7 +580,7 @@ namespace Echoes
 		public override void Draw()
 		{
 			SpriteBatch spriteBatch = Game.Instance.spriteBatch;
-			spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+			spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
 			AchievementRank rank = Achievements.Instance.GetOldAchievement(type);
 			Texture2D tex = Achievements.GetRankTexture(rank);
@@ -719,7 +715,7 @@ namespace Echoes
 				return;
 			}
 
-			Game.Instance.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+			Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
 			Game.Instance.spriteBatch.Draw(linkTickTexture, pos, null, Color.White, 0.0f, new Vector2(linkTickTexture.Width / 2, linkTickTexture.Height / 2), IMAGE_SCALE, SpriteEffects.None, 0.0f);
 

@@ -339,7 +339,7 @@ namespace Echoes
 
         public void TriggerMultiplayerUnlockPopUp(MultiplayerType multi)
         {
-            Announcement announce;
+            Announcement announce = new Announcement();
             announce.type = AchievementType.NA;
             announce.mode = GameMode.Overworld;
             announce.level = 0;
@@ -624,7 +624,7 @@ namespace Echoes
             }
             mode = inMode;
 
-            level.LoadFromFile("content\\levels\\" + name + ".xml");
+            level.LoadFromFile("Content/Levels/" + name + ".xml");
 
             currentLevelName = name;
 
@@ -1047,7 +1047,7 @@ namespace Echoes
             Vector2 origin = new Vector2(arrowTexture.Width, arrowTexture.Height / 2);
             origin.X += ARROW_BOUNCE_HEIGHT * modulator;
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, SpriteScale);
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, SpriteScale);
             spriteBatch.Draw(arrowTexture, position, null, Color.White, rot, origin, IMAGE_SCALE, SpriteEffects.None, 0f);
             spriteBatch.End();
         }

@@ -11,12 +11,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Storage;
-using FPLibrary;
-using Echoes.Mechanics;
-using Echoes.System;
-using Echoes.Upgrades;
-using Echoes.Weapons;
-using Echoes.Display;
 
 namespace Echoes
 {

@@ -21,23 +21,23 @@ namespace Echoes
 		public ScreenTransitionEffectManager(GraphicsDevice GraphicsDevice)
 		{
 			device = GraphicsDevice;
-			target = new RenderTarget2D(device, device.Viewport.Width, device.Viewport.Height, 1, device.PresentationParameters.BackBufferFormat);
+			target = new RenderTarget2D(device, device.Viewport.Width, device.Viewport.Height, false, device.PresentationParameters.BackBufferFormat, DepthFormat.None);
 			return;
 		}
 
 		public void BeginScreenCapture()
 		{
 			isInScreenCapture = true;
-			device.SetRenderTarget(0, target);
+			device.SetRenderTarget(target);
 		}
 
 		public void EndScreenCapture()
 		{
 			isInScreenCapture = false;
 
-			device.SetRenderTarget(0, null);
+			device.SetRenderTarget(null);
 
-			currFrame = target.GetTexture();
+			currFrame = target;
 
 			transitionScale = 1f;
 			transitionRot = 0f;

@@ -84,7 +84,7 @@ namespace Echoes
 
                 Vector2 imageOrigin = new Vector2(crackTexture.Width / 2, crackTexture.Height / 2);
 
-                Game.Instance.spriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Immediate, SaveStateMode.None, Game.Instance.SpriteScale);
+                Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive, null, null, null, null, Game.Instance.SpriteScale);
                 Game.Instance.spriteBatch.Draw(crackTexture, pos, null, color, rot, imageOrigin, scale, SpriteEffects.None, 0f);
                 Game.Instance.spriteBatch.End();
 

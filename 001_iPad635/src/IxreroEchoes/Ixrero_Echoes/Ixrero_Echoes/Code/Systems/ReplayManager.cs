@@ -115,7 +115,7 @@ namespace Echoes
         public bool LoadReplay()
         {
             m_filecontainer = new FileContainer( Path.Combine( "HighScores/ReplayData_", Game.Instance.GetMode().ToString() + "_" + Game.Instance.GetLevelName() + ".bin" ));
-            if (m_filecontainer.Load( false, false ).Result == IOResult.OK && m_filecontainer.FileExists(FILENAME))
+            if (m_filecontainer.Load( false, false ).Result == IOResult.Succeeded && m_filecontainer.FileExists(FILENAME))
             {
                 Stream stream = m_filecontainer.OpenFile(FILENAME, FileMode.Open);
                 BinaryReader br = new BinaryReader(stream);

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
+using Echoes;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;

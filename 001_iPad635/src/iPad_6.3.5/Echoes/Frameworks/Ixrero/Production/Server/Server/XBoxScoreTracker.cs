@@ -5,6 +5,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using Ixrero.IO;
 using Microsoft.Xna.Framework;
+using Echoes;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
