@@ -633,8 +633,49 @@ namespace Echoes
 				}
 				Particles.Draw(spriteBatch, ParticleScale);
 				UIParticles.Draw(spriteBatch, ParticleScale);
+				if (!OnMapScreen())
+				{
+					DrawNewUIElements(gameTime);
+					DrawLives(gameTime);
+				}
+				DrawCountDown(gameTime);
 
 				spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, SpriteScale);
+				if (mode == GameMode.Multiplayer)
+				{
+					DrawWins(gameTime);
+				}
+				else
+				{
+					foreach (Flyer flyer in flyerList)
+					{
+						flyer.Draw();
+					}
+				}
+				foreach (Riser riser in riserList)
+				{
+					riser.Draw();
+				}
+				if (isInReplay)
+				{
+					DrawReplay(gameTime);
+				}
+				if (PopUpTimer > 0f)
+				{
+					if (popUpType == AchievementType.NA)
+					{
+						DrawLevelUnlockPopUp(gameTime);
+					}
+					else
+					{
+						DrawAchievementPopUp(gameTime);
+					}
+				}
+				if (gameState == GameState.GameOver || gameState == GameState.Victory || gameState == GameState.LevelComplete)
+				{
+					Texture2D texture = gameState == GameState.GameOver ? gameOverTexture : levelCompleteTexture;
+					spriteBatch.Draw(texture, new Vector2(400f, 120f), null, Color.White, 0f, new Vector2(texture.Width / 2, texture.Height / 2), IMAGE_SCALE, SpriteEffects.None, 0f);
+				}
 				foreach (TextBox box in new TextBox[] { levelNameBox, profileNameBox, screenBox, moreBox, bigMoreBox })
 				{
 					if (!string.IsNullOrEmpty(box.text))
@@ -642,7 +683,28 @@ namespace Echoes
 						box.Draw(spriteBatch);
 					}
 				}
+				if (gameState == GameState.Instructions)
+				{
+					DrawInstructionImages();
+				}
+				else if (gameState == GameState.AchievementInfo)
+				{
+					DrawAchievementInfo(gameTime);
+				}
+				else if (gameState == GameState.Credits)
+				{
+					m_credits.Draw(gameTime);
+				}
 				spriteBatch.End();
+
+				if (mode == GameMode.Multiplayer ? gameState == GameState.GameOver : gameState == GameState.LevelInfo && pendingMode == GameMode.Multiplayer)
+				{
+					DrawMultiplayerGameOver(gameTime);
+				}
+				else if (gameState == GameState.NumPlayers)
+				{
+					DrawNumPlayers();
+				}
 			}
 			base.Draw(gameTime);
 		}
