@@ -42,7 +42,10 @@ def level(xml):
         x, y = float(z.findtext("Position/X")), float(z.findtext("Position/Y"))
         r = float(z.findtext("Radius", "32"))
         kind, name, num = z.findtext("Type"), z.findtext("Name", ""), z.findtext("Number", "1")
-        label = {"PlayerNumZone": ["", "More games", "Tell a friend"][int(num)], "SafeZone": ""}.get(kind, name or "Quit")
+        label = {"PlayerNumZone": ["", "More games", "Tell a friend"][int(num) % 3], "SafeZone": "", "AchievementZone": z.findtext("Achievement"),
+                 "MultiplayerModeZone": z.findtext("MultiplayerMode")}.get(kind, name or "Quit")
+        if z.findtext("Mode") in ("Deathwish", "ShadowStalker", "Cooperative"):
+            label = z.findtext("Mode") + ": " + label
         d.ellipse((x - r, y - r, x + r, y + r), fill=(230, 230, 210), outline=(255, 255, 255), width=3)
         label = {"AreaMap": "Arcade", "NumPlayersMap": "Multiplayer", "AchievementMap": "Trophies"}.get(label, label)
         d.text((x, y + r + 10), label.replace("Map", ""), fill=(255, 255, 255), font=font, anchor="mm")
