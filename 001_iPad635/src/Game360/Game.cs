@@ -695,6 +695,12 @@ namespace Echoes
 				{
 					m_credits.Draw(gameTime);
 				}
+				else if (gameState == GameState.LockedInfo)
+				{
+					int unlockTex = GetNumUnlockTex(pendingMode, levelUnlock);
+					Texture2D texture = unlockTex == 1 ? GetLevelUnlockTex(GameMode.Normal, levelUnlock) : unlockTex == -1 ? trialLockTexture : lockTexture;
+					spriteBatch.Draw(texture, new Vector2(400f, 420f), null, Color.White, 0f, new Vector2(texture.Width / 2, texture.Height / 2), 1f, SpriteEffects.None, 0f);
+				}
 				spriteBatch.End();
 
 				if (mode == GameMode.Multiplayer ? gameState == GameState.GameOver : gameState == GameState.LevelInfo && pendingMode == GameMode.Multiplayer)

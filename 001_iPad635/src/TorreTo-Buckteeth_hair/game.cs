@@ -180,7 +180,7 @@ namespace Echoes
             {
                 return -1;
             }
-            return level >= 0 ? 1 : 0;
+            return level > 0 ? 1 : 0;
         }
 
         public Microsoft.Xna.Framework.Graphics.Texture2D GetLevelUnlockTex(GameMode mode, int level)

@@ -1,0 +1,119 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Echoes.Tests
+{
+    /// <summary>The menus are maps the player walks on: zones of the level XML lead to maps, level info and locked info.</summary>
+    [Collection("Game")]
+    public class GameMapTests
+    {
+        readonly GameFixture fixture;
+        readonly Game game;
+
+        public GameMapTests(GameFixture fixture)
+        {
+            this.fixture = fixture;
+            game = fixture.Game;
+        }
+
+        void SetTutorialStage(int stage, int arcadeProgress)
+        {
+            ProgressRecord progress = Progress.Instance.GetProgress();
+            progress.TutorialStage = stage;
+            progress.SetModeProgress(GameMode.Normal, arcadeProgress);
+            Progress.Instance.SubmitProgress(progress);
+        }
+
+        /// <summary>Puts the player on the zone of the current level that is named so, as walking there would.</summary>
+        void StepOn(string zoneName)
+        {
+            game.player[0].pos = game.level.zoneMarkers.Find(z => z.Name == zoneName).Position;
+            fixture.Frames(2);
+        }
+
+        [Fact]
+        public void FromModeMapAnOpenLevelLinkShowsLevelInfoAndOkLoadsTheLevel()
+        {
+            SetTutorialStage(4, 0);
+            game.LoadLevel("ModeMap", GameMode.Overworld);
+            StepOn("AreaMap");
+            Assert.Equal("AreaMap", game.GetLevelName());
+            StepOn("Area1Map");
+            Assert.Equal("Area1Map", game.GetLevelName());
+            StepOn("Dots");
+            Assert.Equal(GameState.LevelInfo, game.GetState());
+
+            fixture.Press(Keys.Space);
+            Assert.Equal("Dots", game.GetLevelName());
+            Assert.Equal(GameMode.Normal, game.GetMode());
+        }
+
+        [Fact]
+        public void ALockedLinkShowsLockedInfoWithTheLevelToComplete()
+        {
+            SetTutorialStage(4, 0);
+            game.LoadLevel("Area1Map", GameMode.Overworld);
+            StepOn("Chains");
+            Assert.Equal(GameState.LockedInfo, game.GetState());
+            Assert.Equal(1, game.GetNumUnlockTex(GameMode.Normal, 1));
+
+            fixture.Press(Keys.Escape);
+            Assert.Equal(GameState.Playing, game.GetState());
+            Assert.Equal("Area1Map", game.GetLevelName());
+        }
+
+        [Fact]
+        public void CancelOnAreaMapReturnsToModeMap()
+        {
+            SetTutorialStage(4, 0);
+            game.LoadLevel("AreaMap", GameMode.Overworld);
+            Assert.Equal("AreaMap", game.GetLevelName());
+
+            fixture.Press(Keys.Escape);
+            Assert.Equal("ModeMap", game.GetLevelName());
+        }
+
+        [Fact]
+        public void TheTutorialStepsThroughItsStagesAndItsLastCrystalUnlocksArcade()
+        {
+            SetTutorialStage(0, -1);
+            game.LoadLevel("ModeMap", GameMode.Overworld);
+            StepOn("AreaMap");
+            Assert.Equal("CrashCourse", game.GetLevelName());
+            for (int stage = 1; stage <= 3; stage++)
+            {
+                Assert.Equal(GameState.Instructions, game.GetState());
+                Assert.Equal(stage, Progress.Instance.GetProgress().TutorialStage);
+                fixture.Press(Keys.Space);
+            }
+            Assert.Equal(GameState.Playing, game.GetState());
+
+            foreach (Crystal crystal in game.crystalList.ToArray())
+            {
+                for (int i = 0; i < 300 && !crystal.IsCollected(); i++)
+                {
+                    game.player[0].pos = crystal.GetPos();
+                    fixture.Frames(1);
+                }
+            }
+            Assert.Equal(4, Progress.Instance.GetProgress().TutorialStage);
+            Assert.Equal(0, Progress.Instance.GetProgress().GetOverallProgress());
+
+            game.LoadLevel("AreaMap", GameMode.Overworld);
+            Assert.Equal("AreaMap", game.GetLevelName());
+        }
+
+        [Fact]
+        public void TheTriggersMoveClockworkMapsCrystalAlongItsArc()
+        {
+            SetTutorialStage(4, 0);
+            game.LoadLevel("ClockworkMap", GameMode.Overworld);
+            fixture.Frames(1);
+            Vector2 start = game.crystalList[0].GetPos();
+
+            fixture.Press(Keys.E);
+            Assert.NotEqual(start, game.crystalList[0].GetPos());
+        }
+    }
+}
