@@ -53,7 +53,7 @@ namespace Echoes
 
         public void DrawQueuedEffects()
         {
-            if ( drawQueue != null )
+            if ( drawQueue != null && currFrame != null )
                 drawQueue( currFrame );
             drawQueue = null;
         }

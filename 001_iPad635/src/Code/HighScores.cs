@@ -88,6 +88,14 @@ namespace Echoes
 				result = m_hippyScoreTracker.SubmitScore(hIntSR);
 				break;			
 
+			case GameMode.Deathwish:
+				FloatScoreRecord dFSR = new FloatScoreRecord(name, time, level, m_uid);
+				FloatScoreRecord dDisplaceRecord = m_deathwishScoreTracker.FindRecordToDisplace(dFSR);
+				if (dDisplaceRecord != null)
+					dFSR.Trophy = trophy = dDisplaceRecord.Trophy;
+				result = m_deathwishScoreTracker.SubmitScore(dFSR);
+				break;
+
 			case GameMode.CandyStore:
 				IntScoreRecord cIntSR = new IntScoreRecord(name, score, level, m_uid);
 				IntScoreRecord cDisplaceRecord = m_candyStoreScoreTracker.FindRecordToDisplace(cIntSR);

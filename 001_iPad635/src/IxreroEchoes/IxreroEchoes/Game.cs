@@ -535,7 +535,7 @@ namespace Echoes
                 }
                 levelTime -= gameTime.ElapsedGameTime;
             }
-            else if (crystalsCollected >= crystalList.Count)
+            else if (crystalsCollected >= totalCrystalCount)
             {
                 if (replayMan.IsReplayingFastest)
                 {

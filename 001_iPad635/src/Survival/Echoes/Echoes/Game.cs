@@ -225,7 +225,7 @@ namespace Echoes
 
                 // Now save the high score if we got one
                 ProgressRecord progress2 = Progress.Instance.GetProgress();
-                highScorePos = HighScores.Instance.SaveHighScore("", false);
+                highScorePos = mode != GameMode.ShadowStalker ? HighScores.Instance.SaveHighScore("", false) : -1;
                 if (highScorePos >= 0)
                 {
                     controller[primaryPlayer].SetPlayerName(progress2.PlayerName);
@@ -335,6 +335,11 @@ namespace Echoes
 
         public void TriggerLevelUnlockPopUp(GameMode mode, int level)
         {
+            Announcement announce = new Announcement();
+            announce.type = AchievementType.NA;
+            announce.mode = mode;
+            announce.level = level;
+            pendingAnouncement.Add(announce);
         }
 
         public void TriggerMultiplayerUnlockPopUp(MultiplayerType multi)
