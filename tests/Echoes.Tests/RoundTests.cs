@@ -33,6 +33,14 @@ namespace Echoes.Tests
         /// instructions, the countdown.</summary>
         void Play(string level, GameMode mode, int unlockAt)
         {
+            Enter(level, mode, unlockAt);
+            fixture.Press(Keys.Space);
+            Assert.Equal(GameState.CountDown, game.GetState());
+            Assert.True(Until(() => game.GetState() == GameState.Playing, 300));
+        }
+
+        void Enter(string level, GameMode mode, int unlockAt)
+        {
             ProgressRecord progress = Progress.Instance.GetProgress();
             progress.TutorialStage = 4;
             Progress.Instance.SubmitProgress(progress);
@@ -46,9 +54,6 @@ namespace Echoes.Tests
             }
             Assert.Equal(GameState.Instructions, game.GetState());
             Assert.Equal(level, game.GetLevelName());
-            fixture.Press(Keys.Space);
-            Assert.Equal(GameState.CountDown, game.GetState());
-            Assert.True(Until(() => game.GetState() == GameState.Playing, 300));
         }
 
         /// <summary>Walks onto the next crystal that has appeared (until it is collected, or until done).</summary>
@@ -101,6 +106,74 @@ namespace Echoes.Tests
                 Collect();
             }
             Assert.True(Until(() => game.GetState() == GameState.LevelComplete, 200));
+        }
+
+        [Fact]
+        public void ShadowStalkerTakesACrystalOnTheFrameAfterTheLast()
+        {
+            Play("Chains", GameMode.ShadowStalker, -2);
+            Collect();
+            for (int i = 2; i <= 3; i++)
+            {
+                game.player[0].pos = game.crystalList.Find(c => !c.IsCollected() && c.GetScoreToSpawn() <= game.GetCrystalsCollected()).GetPos();
+                fixture.Frames(1);
+                Assert.Equal(i, game.GetTotalCrystalsCollected());
+            }
+        }
+
+        /// <summary>Plays Arcade's level to its end after waiting the given frames, as far as the level complete screen.</summary>
+        float Finish(string level, int unlockAt, int wait)
+        {
+            Play(level, GameMode.Normal, unlockAt);
+            fixture.Frames(wait);
+            for (int i = 0; i < 5; i++)
+            {
+                Collect();
+            }
+            Assert.True(Until(() => game.GetState() == GameState.LevelComplete, 200));
+            return game.GetLevelTime();
+        }
+
+        [Fact]
+        public void AFinishedLevelsScoreIsSavedUnderThePlayersNameBestFirst()
+        {
+            float fast = Finish("Dots", 0, 0);
+            float slow = Finish("Dots", 0, 60);
+
+            var saved = (HighScores)Activator.CreateInstance(typeof(HighScores), true);
+            var scores = saved.GetScoreList(GameMode.Normal, "Dots");
+            int fastPos = scores.IndexOf(Game.FormatTimeString(fast * 100));
+            int slowPos = scores.IndexOf(Game.FormatTimeString(slow * 100));
+            Assert.InRange(fastPos, 0, slowPos - 1);
+            Assert.Equal("Player 1", saved.GetNameList(GameMode.Normal, "Dots")[fastPos]);
+            Assert.Equal("Player 1", saved.GetNameList(GameMode.Normal, "Dots")[slowPos]);
+            // Faster than the shipped jewel par: the record takes the jewel trophy, which the level's link shows.
+            Assert.Equal(0, saved.GetTrophyList(GameMode.Normal, "Dots")[fastPos]);
+            Assert.Equal(0, Progress.Instance.GetProgress().GetHighestScoreAchieved(0));
+        }
+
+        [Fact]
+        public void AFirstPlaceRunSavesItsReplayAndReplayPlaysItToTheLevelsEnd()
+        {
+            Finish("Chains", 1, 0);
+            Assert.Equal(0, game.highScorePos);
+            fixture.Press(Keys.Tab);
+            Assert.Equal(GameState.Replay, game.GetState());
+            Assert.True(Until(() => game.GetState() == GameState.LevelComplete, 600));
+            Assert.Equal(5, game.GetCrystalsCollected());
+
+            fixture.Press(Keys.Space);
+            Enter("Chains", GameMode.Normal, 1);
+            fixture.Press(Keys.Tab);
+            Assert.True(game.replayMan.IsReplayingFastest);
+            // The best run ends where the level starts again, in the frame that takes the last crystal.
+            int most = 0;
+            Assert.True(Until(() =>
+            {
+                most = Math.Max(most, game.GetCrystalsCollected());
+                return game.GetState() == GameState.Instructions;
+            }, 600));
+            Assert.Equal(4, most);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -573,6 +574,35 @@ namespace Echoes
 			return c1 + Vector2.Normalize(c2 - c1) * (r1 - num);
 		}
 
+		protected void DrawHighScores(GameMode tableMode, string tableLevel)
+		{
+			List<string> names = HighScores.Instance.GetNameList(tableMode, tableLevel);
+			List<string> scores = HighScores.Instance.GetScoreList(tableMode, tableLevel);
+			List<int> trophies = HighScores.Instance.GetTrophyList(tableMode, tableLevel);
+			float lineHeight = font.LineSpacing * screenBox.scale;
+			float rowY = screenBox.position.Y - font.MeasureString(screenBox.text).Y * screenBox.scale / 2f;
+			for (int row = 0; row < 7 && row < names.Count; row++)
+			{
+				// The last row shows the new score when it is further down the table.
+				int i = (row == 6 && highScorePos > 6) ? highScorePos : row;
+				rowY += lineHeight;
+				Vector2 position = new Vector2(screenBox.position.X - 170f, rowY);
+				spriteBatch.DrawString(font, (i + 1) + ". " + CropPlayerName(names[i], SURVIVAL_CLEAR_SCORE_BONUS), position, txtColour, 0f, Vector2.Zero, screenBox.scale, SpriteEffects.None, 0f);
+				position.X = screenBox.position.X + 200f - font.MeasureString(scores[i]).X * screenBox.scale;
+				spriteBatch.DrawString(font, scores[i], position, txtColour, 0f, Vector2.Zero, screenBox.scale, SpriteEffects.None, 0f);
+				if (trophies[i] >= 0)
+				{
+					// Table trophies run from 0 (jewel) to 4 (echo), the ranks the other way.
+					Texture2D texture = Achievements.GetRankTexture((AchievementRank)(4 - trophies[i]));
+					spriteBatch.Draw(texture, new Vector2(screenBox.position.X - 195f, rowY + lineHeight / 2f), null, Color.White, 0f, new Vector2(texture.Width / 2, texture.Height / 2), lineHeight / texture.Height, SpriteEffects.None, 0f);
+				}
+				if (i == highScorePos)
+				{
+					spriteBatch.Draw(separatorTexture, new Rectangle((int)screenBox.position.X - 210, (int)(rowY + lineHeight) - 2, 420, separatorTexture.Height), Color.White);
+				}
+			}
+		}
+
 		protected override void Draw(GameTime gameTime)
 		{
 			GraphicsDevice.Clear(Color.Black);
@@ -682,6 +712,10 @@ namespace Echoes
 					{
 						box.Draw(spriteBatch);
 					}
+				}
+				if (gameState == GameState.LevelInfo ? pendingMode != GameMode.Multiplayer : gameState == GameState.LevelComplete || gameState == GameState.HighScores)
+				{
+					DrawHighScores(gameState == GameState.LevelInfo ? pendingMode : mode, gameState == GameState.LevelInfo ? pendingLevel : currentLevelName);
 				}
 				if (gameState == GameState.Instructions)
 				{

@@ -847,7 +847,9 @@ namespace Echoes {
 				if(!currentEcho.IsActive()) {
 					currentEcho.Activate(Game.Instance.levelTime);
 				}
-				currentEcho.MakeReversable();
+				if(currentEcho.GetState() != EchoState.Dead) {
+					currentEcho.MakeReversable();
+				}
 			}
 
 			Game.Instance.soundBank.PlayCue("Echo Spawn");
