@@ -18,7 +18,7 @@ namespace Echoes.Tests
     /// </summary>
     public class GameFixture
     {
-        public readonly Game Game;
+        public Game Game { get; private set; }
         public readonly GameState StartState;
         public readonly string StartLevel;
         public readonly float StartTVScreenScale;
@@ -32,6 +32,16 @@ namespace Echoes.Tests
             SeedSharedOptions(Path.Combine(storage, "Echoes", "containers", "HighScores", "SharedOptions.xml"), 0.9f);
 
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            Start();
+            StartState = Game.GetState();
+            StartLevel = Game.GetLevelName();
+            StartTVScreenScale = Game.TVScreenScale;
+            StartPlayerSignedIn = Game.IsControllerSignedIn(Game.primaryPlayer);
+        }
+
+        /// <summary>Starts the game as Program.Main does, and presses Ok on the splash until the first map plays.</summary>
+        void Start()
+        {
             Game = Game.Instance;
             Frames(90);
             Press(Keys.Space);
@@ -39,10 +49,17 @@ namespace Echoes.Tests
             {
                 Game.RunOneFrame();
             }
-            StartState = Game.GetState();
-            StartLevel = Game.GetLevelName();
-            StartTVScreenScale = Game.TVScreenScale;
-            StartPlayerSignedIn = Game.IsControllerSignedIn(Game.primaryPlayer);
+        }
+
+        /// <summary>Starts a new Game on the same storage folder, as the program's next run would: the game and its stores,
+        /// which the process keeps in static fields, are made anew and read what the last run saved.</summary>
+        public void Restart()
+        {
+            foreach (Type type in new[] { typeof(Game), typeof(Progress), typeof(Achievements), typeof(HighScores), typeof(SharedOptions), typeof(MultiplayerStats) })
+            {
+                type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
+            Start();
         }
 
         /// <summary>A container of the storage device as FileContainer writes it, holding one shared options record.</summary>
@@ -81,8 +98,14 @@ namespace Echoes.Tests
         /// <summary>Holds the keys down for a frame, then lets them go for a frame.</summary>
         public void Press(params Keys[] keys)
         {
+            Hold(1, keys);
+        }
+
+        /// <summary>Holds the keys down for the given frames, then lets them go for a frame.</summary>
+        public void Hold(int frames, params Keys[] keys)
+        {
             SetKeys(keys);
-            Game.RunOneFrame();
+            Frames(frames);
             SetKeys();
             Game.RunOneFrame();
         }

@@ -1,4 +1,5 @@
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -114,6 +115,47 @@ namespace Echoes.Tests
 
             fixture.Press(Keys.E);
             Assert.NotEqual(start, game.crystalList[0].GetPos());
+        }
+
+        [Fact]
+        public void TheShouldersOnOptionsMapScaleThePictureAndTheNextStartKeepsTheScale()
+        {
+            game.LoadLevel("ModeMap", GameMode.Overworld);
+            StepOn("OptionsMap");
+            Assert.Equal(GameMode.Options, game.GetMode());
+            fixture.Press(Keys.R);
+            Assert.Equal(1f, game.TVScreenScale);
+            fixture.Hold(20, Keys.Q);
+            Assert.Equal(0.95f, game.TVScreenScale, 3);
+            fixture.Hold(200, Keys.Q);
+            Assert.Equal(0.7f, game.TVScreenScale, 3);
+            fixture.Hold(40, Keys.E);
+            Assert.Equal(0.8f, game.TVScreenScale, 3);
+
+            fixture.Press(Keys.Escape);
+            Assert.Equal("ModeMap", game.GetLevelName());
+            fixture.Restart();
+            Assert.Equal(0.8f, fixture.Game.TVScreenScale, 3);
+        }
+
+        [Fact]
+        public void ProgressSurvivesARestartOnlyOutsideTheTrial()
+        {
+            Guide.IsTrialMode = false;
+            try
+            {
+                SetTutorialStage(4, 2);
+                game.LoadLevel("ModeMap", GameMode.Overworld);
+                fixture.Restart();
+                Assert.Equal(4, Progress.Instance.GetProgress().TutorialStage);
+                Assert.Equal(2, Progress.Instance.GetProgress().GetOverallProgress());
+            }
+            finally
+            {
+                Guide.IsTrialMode = true;
+            }
+            fixture.Restart();
+            Assert.Equal(0, Progress.Instance.GetProgress().TutorialStage);
         }
     }
 }

@@ -177,6 +177,27 @@ namespace Echoes.Tests
         }
 
         [Fact]
+        public void ATrophyEarnedInARoundPopsUpAndTheNextStartShowsItInTheCabinet()
+        {
+            Achievements.Instance.ForceAddAchievement(AchievementType.CoolCat, AchievementRank.None);
+            Finish("Dots", 0, 0);
+            Assert.True(Until(() => game.PopUpTimer > 0 && game.popUpType == AchievementType.CoolCat, 400));
+            Assert.Equal(AchievementRank.Bronze, game.popUpRank);
+
+            fixture.Restart();
+            Game next = fixture.Game;
+            next.LoadLevel("AchievementMap", GameMode.Overworld);
+            next.player[0].pos = next.level.zoneMarkers.Find(z => z.Achievement == AchievementType.CoolCat).Position;
+            fixture.Frames(2);
+            Assert.Equal(GameState.AchievementInfo, next.GetState());
+            Assert.Equal(AchievementRank.Bronze, next.popUpRank);
+            fixture.Press(Keys.Escape);
+            Assert.Equal(GameState.Playing, next.GetState());
+            fixture.Press(Keys.Escape);
+            Assert.Equal("ModeMap", next.GetLevelName());
+        }
+
+        [Fact]
         public void LosingEveryLifeIsGameOverAndResetRetries()
         {
             Play("Dots", GameMode.Normal, 0);
