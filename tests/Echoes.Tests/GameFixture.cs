@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Server;
 using Xunit;
@@ -18,6 +19,7 @@ namespace Echoes.Tests
     /// </summary>
     public class GameFixture
     {
+        static readonly FieldInfo EchoPos = typeof(Echo).GetField("pos", BindingFlags.NonPublic | BindingFlags.Instance);
         public Game Game { get; private set; }
         public readonly GameState StartState;
         public readonly string StartLevel;
@@ -59,6 +61,10 @@ namespace Echoes.Tests
             {
                 type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             }
+            foreach (string signInEvent in new[] { "SignedIn", "SignedOut" })
+            {
+                typeof(SignedInGamer).GetField(signInEvent, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
             Start();
         }
 
@@ -88,6 +94,40 @@ namespace Echoes.Tests
             {
                 Game.RunOneFrame();
             }
+        }
+
+        /// <summary>Runs frames until done, or until the given frames have run; tells whether it is done.</summary>
+        public bool Until(Func<bool> done, int frames)
+        {
+            for (int i = 0; i < frames && !done(); i++)
+            {
+                Game.RunOneFrame();
+            }
+            return done();
+        }
+
+        /// <summary>Walks onto the next crystal that has appeared (until it is collected, or until done).</summary>
+        public void Collect(Func<bool> done = null)
+        {
+            int collected = Game.GetTotalCrystalsCollected();
+            Crystal crystal = Game.crystalList.Find(c => !c.IsCollected() && c.GetScoreToSpawn() <= Game.GetCrystalsCollected());
+            Assert.True(Until(() =>
+            {
+                Vector2 way = crystal.GetPos() - Game.player[0].pos;
+                Game.player[0].pos += way.Length() > 10 ? Vector2.Normalize(way) * 10 : way;
+                return done != null ? done() : Game.GetTotalCrystalsCollected() > collected;
+            }, 120));
+        }
+
+        /// <summary>Stands where an echo is, until it runs into the player.</summary>
+        public void MeetEcho(int echoNum = -1, int playerNum = 0)
+        {
+            Echo echo = Game.echoList[echoNum < 0 ? Game.echoList.Count - 1 : echoNum];
+            Assert.True(Until(() =>
+            {
+                Game.player[playerNum].pos = (Vector2)EchoPos.GetValue(echo);
+                return echo.GetState() == EchoState.Dead;
+            }, 600));
         }
 
         static void SetKeys(params Keys[] keys)

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -10,7 +9,6 @@ namespace Echoes.Tests
     [Collection("Game")]
     public class RoundTests
     {
-        static readonly FieldInfo EchoPos = typeof(Echo).GetField("pos", BindingFlags.NonPublic | BindingFlags.Instance);
         readonly GameFixture fixture;
         readonly Game game;
 
@@ -20,15 +18,6 @@ namespace Echoes.Tests
             game = fixture.Game;
         }
 
-        bool Until(Func<bool> done, int frames)
-        {
-            for (int i = 0; i < frames && !done(); i++)
-            {
-                fixture.Frames(1);
-            }
-            return done();
-        }
-
         /// <summary>After the tutorial: Ok on the level info a link zone shows, past the trial's marketing page, Ok on the
         /// instructions, the countdown.</summary>
         void Play(string level, GameMode mode, int unlockAt)
@@ -36,7 +25,7 @@ namespace Echoes.Tests
             Enter(level, mode, unlockAt);
             fixture.Press(Keys.Space);
             Assert.Equal(GameState.CountDown, game.GetState());
-            Assert.True(Until(() => game.GetState() == GameState.Playing, 300));
+            Assert.True(fixture.Until(() => game.GetState() == GameState.Playing, 300));
         }
 
         void Enter(string level, GameMode mode, int unlockAt)
@@ -56,30 +45,6 @@ namespace Echoes.Tests
             Assert.Equal(level, game.GetLevelName());
         }
 
-        /// <summary>Walks onto the next crystal that has appeared (until it is collected, or until done).</summary>
-        void Collect(Func<bool> done = null)
-        {
-            int collected = game.GetTotalCrystalsCollected();
-            Crystal crystal = game.crystalList.Find(c => !c.IsCollected() && c.GetScoreToSpawn() <= game.GetCrystalsCollected());
-            Assert.True(Until(() =>
-            {
-                Vector2 way = crystal.GetPos() - game.player[0].pos;
-                game.player[0].pos += way.Length() > 10 ? Vector2.Normalize(way) * 10 : way;
-                return done != null ? done() : game.GetTotalCrystalsCollected() > collected;
-            }, 120));
-        }
-
-        /// <summary>Stands where an echo is, until it runs into the player.</summary>
-        void MeetEcho(int echoNum = -1, int playerNum = 0)
-        {
-            Echo echo = game.echoList[echoNum < 0 ? game.echoList.Count - 1 : echoNum];
-            Assert.True(Until(() =>
-            {
-                game.player[playerNum].pos = (Vector2)EchoPos.GetValue(echo);
-                return echo.GetState() == EchoState.Dead;
-            }, 600));
-        }
-
         [Fact]
         public void ArcadeLevelIsWonByCollectingEveryCrystalAndUnlocksTheNextLevel()
         {
@@ -87,10 +52,10 @@ namespace Echoes.Tests
             Play("Dots", GameMode.Normal, 0);
             for (int i = 0; i < 5; i++)
             {
-                Collect();
+                fixture.Collect();
             }
             Assert.Equal(GameState.Victory, game.GetState());
-            Assert.True(Until(() => game.GetState() == GameState.LevelComplete, 200));
+            Assert.True(fixture.Until(() => game.GetState() == GameState.LevelComplete, 200));
             Assert.Equal(1, Progress.Instance.GetProgress().GetOverallProgress());
             Assert.Contains(game.pendingAnouncement, a => a.type == AchievementType.NA && a.mode == GameMode.CandyStore && a.level == 1);
         }
@@ -103,16 +68,16 @@ namespace Echoes.Tests
             Play(level, mode, -2);
             for (int i = 0; i < 5; i++)
             {
-                Collect();
+                fixture.Collect();
             }
-            Assert.True(Until(() => game.GetState() == GameState.LevelComplete, 200));
+            Assert.True(fixture.Until(() => game.GetState() == GameState.LevelComplete, 200));
         }
 
         [Fact]
         public void ShadowStalkerTakesACrystalOnTheFrameAfterTheLast()
         {
             Play("Chains", GameMode.ShadowStalker, -2);
-            Collect();
+            fixture.Collect();
             for (int i = 2; i <= 3; i++)
             {
                 game.player[0].pos = game.crystalList.Find(c => !c.IsCollected() && c.GetScoreToSpawn() <= game.GetCrystalsCollected()).GetPos();
@@ -128,9 +93,9 @@ namespace Echoes.Tests
             fixture.Frames(wait);
             for (int i = 0; i < 5; i++)
             {
-                Collect();
+                fixture.Collect();
             }
-            Assert.True(Until(() => game.GetState() == GameState.LevelComplete, 200));
+            Assert.True(fixture.Until(() => game.GetState() == GameState.LevelComplete, 200));
             return game.GetLevelTime();
         }
 
@@ -159,7 +124,7 @@ namespace Echoes.Tests
             Assert.Equal(0, game.highScorePos);
             fixture.Press(Keys.Tab);
             Assert.Equal(GameState.Replay, game.GetState());
-            Assert.True(Until(() => game.GetState() == GameState.LevelComplete, 600));
+            Assert.True(fixture.Until(() => game.GetState() == GameState.LevelComplete, 600));
             Assert.Equal(5, game.GetCrystalsCollected());
 
             fixture.Press(Keys.Space);
@@ -168,7 +133,7 @@ namespace Echoes.Tests
             Assert.True(game.replayMan.IsReplayingFastest);
             // The best run ends where the level starts again, in the frame that takes the last crystal.
             int most = 0;
-            Assert.True(Until(() =>
+            Assert.True(fixture.Until(() =>
             {
                 most = Math.Max(most, game.GetCrystalsCollected());
                 return game.GetState() == GameState.Instructions;
@@ -181,7 +146,7 @@ namespace Echoes.Tests
         {
             Achievements.Instance.ForceAddAchievement(AchievementType.CoolCat, AchievementRank.None);
             Finish("Dots", 0, 0);
-            Assert.True(Until(() => game.PopUpTimer > 0 && game.popUpType == AchievementType.CoolCat, 400));
+            Assert.True(fixture.Until(() => game.PopUpTimer > 0 && game.popUpType == AchievementType.CoolCat, 400));
             Assert.Equal(AchievementRank.Bronze, game.popUpRank);
 
             fixture.Restart();
@@ -204,10 +169,10 @@ namespace Echoes.Tests
             for (int lives = 3; lives >= 0; lives--)
             {
                 Assert.Equal(lives, game.player[0].GetLives());
-                Collect();
-                MeetEcho();
+                fixture.Collect();
+                fixture.MeetEcho();
             }
-            Assert.True(Until(() => game.GetState() == GameState.GameOver, 2));
+            Assert.True(fixture.Until(() => game.GetState() == GameState.GameOver, 2));
             fixture.Press(Keys.R);
             Assert.Equal(GameState.CountDown, game.GetState());
             Assert.Equal(3, game.player[0].GetLives());
@@ -220,21 +185,21 @@ namespace Echoes.Tests
             Assert.Equal(60f, game.candyStoreTimer, 1f);
             for (int i = 0; i < 5; i++)
             {
-                Collect();
+                fixture.Collect();
             }
             Assert.Equal(5, game.GetTotalCrystalsCollected());
             game.candyStoreTimer = 0.1f;
-            Assert.True(Until(() => game.GetState() == GameState.LevelComplete, 300));
+            Assert.True(fixture.Until(() => game.GetState() == GameState.LevelComplete, 300));
         }
 
         [Fact]
         public void SurvivalEndsWhenItsTimeRunsOut()
         {
             Play("SBach", GameMode.Survival, 2);
-            Collect();
+            fixture.Collect();
             Assert.True(game.survivalTimer > 11f);
             game.survivalTimer = 0.1f;
-            Assert.True(Until(() => game.GetState() == GameState.LevelComplete, 30));
+            Assert.True(fixture.Until(() => game.GetState() == GameState.LevelComplete, 30));
             Assert.NotEmpty(HighScores.Instance.GetScoreList(GameMode.Survival, "SBach"));
         }
 
@@ -242,27 +207,27 @@ namespace Echoes.Tests
         public void ClockworkEndsAtTheFirstHit()
         {
             Play("CCrow", GameMode.Hippy, 3);
-            Collect();
-            Collect();
-            MeetEcho();
-            Assert.True(Until(() => game.GetState() == GameState.LevelComplete, 30));
+            fixture.Collect();
+            fixture.Collect();
+            fixture.MeetEcho();
+            Assert.True(fixture.Until(() => game.GetState() == GameState.LevelComplete, 30));
         }
 
         [Fact]
         public void CooperativeStartsANewRoundThenEndsWhenBothPlayersAreHit()
         {
             Play("Together", GameMode.Cooperative, -1);
-            Collect();
-            Collect();
-            Collect(() => game.GetState() == GameState.Instructions);
+            fixture.Collect();
+            fixture.Collect();
+            fixture.Collect(() => game.GetState() == GameState.Instructions);
             fixture.Press(Keys.Space);
-            Assert.True(Until(() => game.GetState() == GameState.Playing, 300));
-            Collect();
-            Collect();
-            Collect();
-            MeetEcho(1, 0);
-            MeetEcho(2, 1);
-            Assert.True(Until(() => game.GetState() == GameState.GameOver, 2));
+            Assert.True(fixture.Until(() => game.GetState() == GameState.Playing, 300));
+            fixture.Collect();
+            fixture.Collect();
+            fixture.Collect();
+            fixture.MeetEcho(1, 0);
+            fixture.MeetEcho(2, 1);
+            Assert.True(fixture.Until(() => game.GetState() == GameState.GameOver, 2));
         }
 
         [Fact]
@@ -273,7 +238,7 @@ namespace Echoes.Tests
             Assert.Equal(GameState.Pause, game.GetState());
             fixture.Press(Keys.Space);
             Assert.Equal(GameState.Playing, game.GetState());
-            Collect();
+            fixture.Collect();
             fixture.Press(Keys.Enter);
             fixture.Press(Keys.R);
             Assert.Equal(GameState.CountDown, game.GetState());
