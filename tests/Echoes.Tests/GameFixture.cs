@@ -106,6 +106,15 @@ namespace Echoes.Tests
             return done();
         }
 
+        /// <summary>Steps off into the middle of the map, then onto the zone, as walking there would.</summary>
+        public void StepOn(Predicate<Level.ZoneMarker> zone)
+        {
+            Game.player[0].pos = new Vector2(400, 300);
+            Frames(1);
+            Game.player[0].pos = Game.level.zoneMarkers.Find(zone).Position;
+            Frames(2);
+        }
+
         /// <summary>Walks onto the next crystal that has appeared (until it is collected, or until done).</summary>
         public void Collect(Func<bool> done = null)
         {

@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -26,11 +28,9 @@ namespace Echoes.Tests
             Progress.Instance.SubmitProgress(progress);
         }
 
-        /// <summary>Puts the player on the zone of the current level that is named so, as walking there would.</summary>
         void StepOn(string zoneName)
         {
-            game.player[0].pos = game.level.zoneMarkers.Find(z => z.Name == zoneName).Position;
-            fixture.Frames(2);
+            fixture.StepOn(z => z.Name == zoneName);
         }
 
         [Fact]
@@ -156,6 +156,80 @@ namespace Echoes.Tests
             }
             fixture.Restart();
             Assert.Equal(0, Progress.Instance.GetProgress().TutorialStage);
+        }
+
+        [Fact]
+        public void CreditsMapRollsTheCreditsOfCreditsXmlAndStartsThemAgainAtTheirEnd()
+        {
+            game.LoadLevel("ModeMap", GameMode.Overworld);
+            StepOn("CreditsMap");
+            Assert.Equal(GameState.Credits, game.GetState());
+            object screen = typeof(Game).GetField("m_credits", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+            Credits credits = (Credits)screen.GetType().GetField("m_credits", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+            Title first = credits.m_titles[0];
+            Assert.Equal("Code", first.Name);
+            Assert.Equal("Sam Rivers", first.m_people[0].Name);
+
+            float start = first.m_Position.Y;
+            fixture.Frames(10);
+            Assert.True(first.m_Position.Y < start);
+            float lowest = start;
+            Assert.True(fixture.Until(() =>
+            {
+                lowest = Math.Min(lowest, first.m_Position.Y);
+                return first.m_Position.Y > lowest;
+            }, 1500));
+            Assert.Equal(GameState.Credits, game.GetState());
+
+            fixture.Press(Keys.Escape);
+            Assert.Equal("ModeMap", game.GetLevelName());
+        }
+
+        [Fact]
+        public void MoreGamesStepsThroughTheMarketingPagesAndTellAFriendReturnsToTheMap()
+        {
+            game.LoadLevel("ModeMap", GameMode.Overworld);
+            fixture.StepOn(z => z.Type == Level.ZoneType.PlayerNumZone && z.Number == 1);
+            Assert.Equal(GameState.ViewMarketing, game.GetState());
+            FieldInfo page = typeof(Game).GetField("viewMarketingIndex", BindingFlags.NonPublic | BindingFlags.Instance);
+            int shown = (int)page.GetValue(game);
+            for (int i = 1; i <= 5; i++)
+            {
+                fixture.Press(Keys.Space);
+                Assert.Equal((shown + i) % 5, (int)page.GetValue(game));
+            }
+            fixture.Press(Keys.Escape);
+            Assert.Equal(GameState.Playing, game.GetState());
+            Assert.Equal("ModeMap", game.GetLevelName());
+
+            fixture.StepOn(z => z.Type == Level.ZoneType.PlayerNumZone && z.Number == 2);
+            Assert.Equal(GameState.Playing, game.GetState());
+            Assert.Equal("ModeMap", game.GetLevelName());
+        }
+
+        [Fact]
+        public void PastTheTrialTimeTheGamePausesForTheUpsellAndTheUnpaidMarketplaceKeepsTheTrial()
+        {
+            game.LoadLevel("ModeMap", GameMode.Overworld);
+            // The game reads the trial time from the time it is fed: one update at seven minutes.
+            typeof(Microsoft.Xna.Framework.Game).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(game, new object[] { new GameTime(TimeSpan.FromMinutes(7), TimeSpan.FromSeconds(1 / 60.0)) });
+            fixture.Frames(1);
+            Assert.Equal(GameState.Pause, game.GetState());
+            Assert.Contains("TRIAL OVER", game.screenBox.text);
+
+            fixture.Press(Keys.Space);
+            Assert.Equal(GameState.Upsell, game.GetState());
+            for (int page = 0; page < 3; page++)
+            {
+                // Each page waits two seconds before Ok moves on.
+                fixture.Frames(125);
+                fixture.Press(Keys.Space);
+            }
+            Assert.Contains("Buy Echoes", game.moreBox.text);
+            Assert.Equal(GameState.Upsell, game.GetState());
+            Assert.True(Guide.IsTrialMode);
+            fixture.Restart();
         }
     }
 }

@@ -20,15 +20,6 @@ namespace Echoes.Tests
             game = fixture.Game;
         }
 
-        /// <summary>Steps off into the middle of the map, then onto the zone, as walking there would.</summary>
-        void StepOn(Predicate<Level.ZoneMarker> zone)
-        {
-            game.player[0].pos = new Vector2(400, 300);
-            fixture.Frames(1);
-            game.player[0].pos = game.level.zoneMarkers.Find(zone).Position;
-            fixture.Frames(2);
-        }
-
         /// <summary>The duel levels are past the trial's lock: this run turns the trial off by its own call, and has
         /// played Arcade far enough for the first duel level. Walks the way in, up to the round.</summary>
         void Duel(MultiplayerType type)
@@ -39,15 +30,15 @@ namespace Echoes.Tests
             progress.SetModeProgress(GameMode.Normal, 4);
             Progress.Instance.SubmitProgress(progress);
             game.LoadLevel("ModeMap", GameMode.Overworld);
-            StepOn(z => z.Name == "NumPlayersMap");
+            fixture.StepOn(z => z.Name == "NumPlayersMap");
             Assert.Equal("Player 2", game.GetPlayerName(1));
-            StepOn(z => z.Name == "MultiplayerSelectMap");
-            StepOn(z => z.MultiplayerMode == type && z.Type == Level.ZoneType.MultiplayerModeZone);
+            fixture.StepOn(z => z.Name == "MultiplayerSelectMap");
+            fixture.StepOn(z => z.MultiplayerMode == type && z.Type == Level.ZoneType.MultiplayerModeZone);
             Assert.Equal(type, Progress.Instance.GetProgress().MultiplayerMode);
             fixture.Press(Keys.Escape);
-            StepOn(z => z.Name == "NumPlayersMap");
-            StepOn(z => z.Name == "MultiplayerMap");
-            StepOn(z => z.Name == "MMandelbrot");
+            fixture.StepOn(z => z.Name == "NumPlayersMap");
+            fixture.StepOn(z => z.Name == "MultiplayerMap");
+            fixture.StepOn(z => z.Name == "MMandelbrot");
             Assert.Equal(GameState.LevelInfo, game.GetState());
             fixture.Press(Keys.Space);
             Assert.Equal(GameState.Instructions, game.GetState());
