@@ -72,13 +72,14 @@ namespace Echoes
         }
 
         /// <summary>
-        /// Draws every particle. Emitters are placed at the negated screen position (SetPos(-pos)), as ParticleScale expects.
+        /// Draws every particle. Emitters are placed at the negated screen position (SetPos(-pos)), as ParticleScale expects;
+        /// the negation after ParticleScale brings them onto the position SpriteScale draws.
         /// </summary>
         public void Draw(SpriteBatch spriteBatch, Matrix particleScale)
         {
             foreach (ParticleSystem system in systems)
             {
-                system.Draw(spriteBatch, Matrix.CreateScale(-1, -1, 1) * particleScale);
+                system.Draw(spriteBatch, particleScale * Matrix.CreateScale(-1, -1, 1));
             }
         }
     }
