@@ -139,7 +139,7 @@ namespace Echoes.Tests
             }, 600));
         }
 
-        static void SetKeys(params Keys[] keys)
+        public static void SetKeys(params Keys[] keys)
         {
             typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new List<Keys>(keys) });
         }

@@ -58,10 +58,10 @@ namespace Ixrero
 		
 		        for (int j=0;j<xs*ys;j++)
 		        {
-			        frames[i].frame_buffer[j].X = br.ReadByte() / 256.0f;
-			        frames[i].frame_buffer[j].Y = br.ReadByte() / 256.0f;
-			        frames[i].frame_buffer[j].Z = br.ReadByte() / 256.0f;
-			        frames[i].frame_buffer[j].W = br.ReadByte() / 256.0f;
+			        frames[i].frame_buffer[j].X = br.ReadByte() / 255.0f;
+			        frames[i].frame_buffer[j].Y = br.ReadByte() / 255.0f;
+			        frames[i].frame_buffer[j].Z = br.ReadByte() / 255.0f;
+			        frames[i].frame_buffer[j].W = br.ReadByte() / 255.0f;
 		        }
 	        }
 

@@ -298,8 +298,8 @@ namespace Ixrero
 			keysDown |= ((m_currentPadState.DPad.Right == ButtonState.Pressed) ? 1u : 0u) << (int)ButtonValues.BUTTON_RIGHT;
 
 			//Triggers
-			keysDown |= ((m_currentPadState.Triggers.Left > m_triggerThreshold)? 1u : 0u ) << (int)ButtonValues.BUTTON_RIGHT_TRIGGER;
-			keysDown |= ((m_currentPadState.Triggers.Right > m_triggerThreshold)? 1u : 0u ) << (int)ButtonValues.BUTTON_LEFT_TRIGGER;
+			keysDown |= ((m_currentPadState.Triggers.Left > m_triggerThreshold)? 1u : 0u ) << (int)ButtonValues.BUTTON_LEFT_TRIGGER;
+			keysDown |= ((m_currentPadState.Triggers.Right > m_triggerThreshold)? 1u : 0u ) << (int)ButtonValues.BUTTON_RIGHT_TRIGGER;
 
 			//Update the sticks
 			m_leftStick = m_currentPadState.ThumbSticks.Left;

@@ -24,7 +24,10 @@ namespace Ixrero.GUI
             }
             set
             {
-                Manager.ActiveControl = this;
+                if (value)
+                    Manager.ActiveControl = this;
+                else if (focused)
+                    Manager.ActiveControl = null;
             }
         }
         internal override bool CanFocus()
