@@ -65,12 +65,7 @@ namespace Echoes.Tests
         [InlineData("Chains", GameMode.ShadowStalker)]
         public void DeathwishAndShadowStalkerLevelsAreWonLikeArcade(string level, GameMode mode)
         {
-            Play(level, mode, -2);
-            for (int i = 0; i < 5; i++)
-            {
-                fixture.Collect();
-            }
-            Assert.True(fixture.Until(() => game.GetState() == GameState.LevelComplete, 200));
+            Finish(level, mode, -2, 0);
         }
 
         [Fact]
@@ -86,10 +81,10 @@ namespace Echoes.Tests
             }
         }
 
-        /// <summary>Plays Arcade's level to its end after waiting the given frames, as far as the level complete screen.</summary>
-        float Finish(string level, int unlockAt, int wait)
+        /// <summary>Plays the level to its end after waiting the given frames, as far as the level complete screen.</summary>
+        float Finish(string level, GameMode mode, int unlockAt, int wait)
         {
-            Play(level, GameMode.Normal, unlockAt);
+            Play(level, mode, unlockAt);
             fixture.Frames(wait);
             for (int i = 0; i < 5; i++)
             {
@@ -102,8 +97,8 @@ namespace Echoes.Tests
         [Fact]
         public void AFinishedLevelsScoreIsSavedUnderThePlayersNameBestFirst()
         {
-            float fast = Finish("Dots", 0, 0);
-            float slow = Finish("Dots", 0, 60);
+            float fast = Finish("Dots", GameMode.Normal, 0, 0);
+            float slow = Finish("Dots", GameMode.Normal, 0, 60);
 
             var saved = (HighScores)Activator.CreateInstance(typeof(HighScores), true);
             var scores = saved.GetScoreList(GameMode.Normal, "Dots");
@@ -120,7 +115,7 @@ namespace Echoes.Tests
         [Fact]
         public void AFirstPlaceRunSavesItsReplayAndReplayPlaysItToTheLevelsEnd()
         {
-            Finish("Chains", 1, 0);
+            Finish("Chains", GameMode.Normal, 1, 0);
             Assert.Equal(0, game.highScorePos);
             fixture.Press(Keys.Tab);
             Assert.Equal(GameState.Replay, game.GetState());
@@ -145,15 +140,14 @@ namespace Echoes.Tests
         public void ATrophyEarnedInARoundPopsUpAndTheNextStartShowsItInTheCabinet()
         {
             Achievements.Instance.ForceAddAchievement(AchievementType.CoolCat, AchievementRank.None);
-            Finish("Dots", 0, 0);
+            Finish("Dots", GameMode.Normal, 0, 0);
             Assert.True(fixture.Until(() => game.PopUpTimer > 0 && game.popUpType == AchievementType.CoolCat, 400));
             Assert.Equal(AchievementRank.Bronze, game.popUpRank);
 
             fixture.Restart();
             Game next = fixture.Game;
             next.LoadLevel("AchievementMap", GameMode.Overworld);
-            next.player[0].pos = next.level.zoneMarkers.Find(z => z.Achievement == AchievementType.CoolCat).Position;
-            fixture.Frames(2);
+            fixture.StepOn(z => z.Achievement == AchievementType.CoolCat);
             Assert.Equal(GameState.AchievementInfo, next.GetState());
             Assert.Equal(AchievementRank.Bronze, next.popUpRank);
             fixture.Press(Keys.Escape);
