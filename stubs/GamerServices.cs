@@ -1,5 +1,6 @@
 // Stands in for Xbox LIVE (Microsoft.Xna.Framework.GamerServices, which MonoGame lacks): local profiles sign in
-// without a network, the Guide shows nothing, the game stays in trial mode and the marketplace sells nothing.
+// without a network, the Guide writes its message boxes, messages and marketplace visits to the console, the game
+// stays in trial mode and the marketplace sells nothing.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -82,9 +83,9 @@ namespace Microsoft.Xna.Framework.GamerServices
                 if (Gamer.SignedInGamers[i] == null) SignedInGamer.SignIn(i);
         }
 
-        public static void ShowMarketplace(PlayerIndex player) { }
+        public static void ShowMarketplace(PlayerIndex player) { Console.WriteLine("Marketplace shown for player " + player + ": nothing bought"); }
 
-        public static void ShowComposeMessage(PlayerIndex player, string text, IEnumerable<Gamer> recipients) { }
+        public static void ShowComposeMessage(PlayerIndex player, string text, IEnumerable<Gamer> recipients) { Console.WriteLine("Message from player " + player + ": " + text); }
 
         public static IAsyncResult BeginShowMessageBox(PlayerIndex player, string title, string text, IEnumerable<string> buttons, int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state)
         {
