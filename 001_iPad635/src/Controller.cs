@@ -145,6 +145,10 @@ namespace Echoes
                     TimeSinceLastMovement = 0;
                 }
             }
+            else if ( GetKeyValue( ControllerItem.MoveHoriz, false ) != 0 || GetKeyValue( ControllerItem.MoveVert, false ) != 0 )
+            {
+                TimeSinceLastMovement = 0;
+            }
 
 
             if ( UsingGamepad )

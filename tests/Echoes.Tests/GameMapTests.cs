@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -62,6 +64,25 @@ namespace Echoes.Tests
             fixture.Press(Keys.Escape);
             Assert.Equal(GameState.Playing, game.GetState());
             Assert.Equal("Area1Map", game.GetLevelName());
+        }
+
+        [Fact]
+        public void ALevelsCollisionPointsLoadTheSameWhereCommasMarkDecimals()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "echoes-level-" + Guid.NewGuid() + ".xml");
+            File.WriteAllText(file, "<EchoesLevel><Collision><LineGroup><Point x=\"10.5\" y=\"20.25\" /><Point x=\"30\" y=\"40\" /></LineGroup></Collision></EchoesLevel>");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                game.level.LoadFromFile(file);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(new Vector2(10.5f, 20.25f), game.level.lineGroups[0].GetPoint(0));
+            game.LoadLevel("ModeMap", GameMode.Overworld);
         }
 
         [Fact]
@@ -145,10 +166,12 @@ namespace Echoes.Tests
             try
             {
                 SetTutorialStage(4, 2);
+                Progress.Instance.GetProgress().SetModeProgress(GameMode.Survival, 1);
                 game.LoadLevel("ModeMap", GameMode.Overworld);
                 fixture.Restart();
                 Assert.Equal(4, Progress.Instance.GetProgress().TutorialStage);
                 Assert.Equal(2, Progress.Instance.GetProgress().GetOverallProgress());
+                Assert.Equal(1, Progress.Instance.GetProgress().GetModeProgress(GameMode.Survival));
             }
             finally
             {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -154,6 +156,28 @@ namespace Echoes.Tests
             Assert.Equal(GameState.Playing, next.GetState());
             fixture.Press(Keys.Escape);
             Assert.Equal("ModeMap", next.GetLevelName());
+        }
+
+        [Fact]
+        public void AForcedTrophyIsSavedAtOnce()
+        {
+            Achievements.Instance.SaveData();
+            Achievements.Instance.ForceAddAchievement(AchievementType.Champion, AchievementRank.Gold);
+            Assert.True(fixture.Until(() => ((Achievements)Activator.CreateInstance(typeof(Achievements), true)).GetAchievement(AchievementType.Champion) == AchievementRank.Gold, 60));
+            Achievements.Instance.ForceAddAchievement(AchievementType.Champion, AchievementRank.None);
+        }
+
+        [Fact]
+        public void AnEchoRecordsOneSnapshotForEachTime()
+        {
+            Play("Dots", GameMode.Normal, 0);
+            var echo = new Echo();
+            foreach (int second in new[] { 1, 2, 2, 3 })
+            {
+                echo.AddSnapshot(TimeSpan.FromSeconds(second), new Vector2(100 * second, 300), 0f, 100 * second);
+            }
+            var snapshots = (IList)typeof(Echo).GetField("snapshotList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(echo);
+            Assert.Equal(3, snapshots.Count);
         }
 
         [Fact]

@@ -503,7 +503,7 @@ namespace Echoes
 			{
 				randomNumber -= pair.chance;
 
-				if (randomNumber <= 0)
+				if (randomNumber < 0)
 				{ // That tip has been chosen
 					string textToReturn = Tips[(int)pair.index];
 					

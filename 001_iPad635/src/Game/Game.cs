@@ -404,7 +404,7 @@ namespace Echoes {
             DisplayModeCollection SupportedModes;
             SupportedModes = GraphicsAdapter.DefaultAdapter.SupportedDisplayModes;
             foreach (DisplayMode mode in SupportedModes) {
-                if (mode.Height >= height || mode.Width >= width) {
+                if (mode.Height >= height && mode.Width >= width) {
                     height = mode.Height;
                     width = mode.Width;
                 }

@@ -76,7 +76,7 @@ namespace Echoes
 				{
 					pos = new Vector2(textArea.Right + 20, textArea.Top - 5);
 					HackDrawTimeBackwards(bountyTimer, pos);
-					Vector2 lengthAsZerosNew5 = GetLengthAsZeros(FormatTimeString(bountyTimer));
+					Vector2 lengthAsZerosNew5 = GetLengthAsZeros(FormatTimeString(bountyTimer * 100f));
 					pos = new Vector2(textArea.Right - lengthAsZerosNew5.X * GetTimeScale() + 25f, textArea.Top + 15);
 					Vector2 vector5 = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
 					Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, vector5, 2f / 3f, SpriteEffects.None, 0f);

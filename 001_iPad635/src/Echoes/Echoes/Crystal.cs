@@ -215,6 +215,7 @@ namespace Echoes
                         {
                             this.collected = true;
                             p = p_num;
+                            maxContactDistance = deltaDistance;
                         }
                     }
                 }

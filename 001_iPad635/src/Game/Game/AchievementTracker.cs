@@ -52,6 +52,8 @@ namespace Echoes
                 return 1;
             else if (this.m_rank == otherScore.m_rank && this.m_oldRank > otherScore.m_oldRank)
                 return 1;
+            else if (this.m_rank == otherScore.m_rank && this.m_oldRank == otherScore.m_oldRank)
+                return 0;
 
             return -1;
         }

@@ -38,7 +38,7 @@ namespace Echoes
 				if (appRoot == null)
 				{
 					System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-					appRoot = assembly.GetName().CodeBase;
+					appRoot = assembly.Location;
 					appRoot = System.IO.Path.GetDirectoryName(appRoot);
 				}
 

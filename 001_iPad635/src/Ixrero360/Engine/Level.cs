@@ -600,7 +600,7 @@ namespace Echoes
 		{
 			try
 			{
-				result = float.Parse(Value);
+				result = float.Parse(Value, System.Globalization.CultureInfo.InvariantCulture);
 				return true;
 			}
 			catch
@@ -696,7 +696,7 @@ namespace Echoes
 
 					lineGroups.Clear();
 
-					XmlNode collision = level["Collision"];
+					XmlNode collision = level["Collision"] ?? lev_xml.CreateElement("Collision");
 					foreach (XmlNode lgnode in collision.ChildNodes)
 					{
 						if (lgnode.Name.ToLower() == "LineGroup".ToLower())

@@ -162,13 +162,13 @@ namespace Echoes
 
         public string GetPlayerName(int playerNum)
         {
-            if (playerNum == 0 && Gamer.SignedInGamers.Count > primaryPlayer)
+            if (playerNum == 0 && Gamer.SignedInGamers[(PlayerIndex)primaryPlayer] != null)
             {
-                return Gamer.SignedInGamers[primaryPlayer].Gamertag;
+                return Gamer.SignedInGamers[(PlayerIndex)primaryPlayer].Gamertag;
             }
-            else if (playerNum == 1 && Gamer.SignedInGamers.Count > secondaryPlayer)
+            else if (playerNum == 1 && Gamer.SignedInGamers[(PlayerIndex)secondaryPlayer] != null)
             {
-                return Gamer.SignedInGamers[secondaryPlayer].Gamertag;
+                return Gamer.SignedInGamers[(PlayerIndex)secondaryPlayer].Gamertag;
             }
             else
             {

@@ -452,6 +452,7 @@ namespace Echoes
                             ParticleEmitter e = Game.Instance.Particles.AddEmitter("EchoJuice");
                             e.SetPos(new Vector3(-pos, cheapAssRadius));
                             state = EchoState.Dead;
+                            return;
                         }
                     }
                 }
@@ -834,7 +835,7 @@ namespace Echoes
                 startRecordTime = time;
                 lastRecordTime = time;
             }
-            else if (time <= snapshotList[snapshotList.Count - 1].time)
+            else if (time - startRecordTime <= snapshotList[snapshotList.Count - 1].time)
             {
                 return;
             }

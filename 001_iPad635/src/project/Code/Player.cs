@@ -904,10 +904,10 @@ namespace Echoes {
 				case PowerupType.PlayerGhost:
 					PlayerGhostModeTimer = ghostLength;
 					PlayerGhostRotAdd = 0;
-					if(sawSound == null) {
+					if(sawSound == null || !sawSound.IsPlaying) {
 						sawSound = Game.Instance.soundBank.GetCue("Saw");
 					}
-					sawSound.Play();
+					if(sawSound.IsPrepared) sawSound.Play();
 					break;
 				case PowerupType.PulseRing:
 					Game.Instance.AddPulseRing(new PulseRing(crystal.GetPos(), false, false, playerNum, 1f));
@@ -992,7 +992,7 @@ namespace Echoes {
 				return;
 			}
 			float pulseAmt = justHurt / hurtFlashLength;
-			Game.MakePulsey(pulseAmt, 1f);
+			pulseAmt = Game.MakePulsey(pulseAmt, 1f);
 			Color col = GetColor();
 			col.A = (byte)(255 * pulseAmt);
 
@@ -1140,9 +1140,9 @@ namespace Echoes {
 			if(ShrinkModeTimer <= 0f) {
 				return MIN_SCALE;
 			} else if(ShrinkModeTimer < shrinkUp) {
-				increment = shrinkUp - ShrinkModeTimer;
+				increment = (shrinkUp - ShrinkModeTimer) / shrinkUp;
 			} else if(shrinkLength - ShrinkModeTimer < shrinkDown) {
-				increment = shrinkDown - (shrinkLength - ShrinkModeTimer);
+				increment = (shrinkDown - (shrinkLength - ShrinkModeTimer)) / shrinkDown;
 			}
 			increment = (float) Math.Sin((increment * Math.PI) / 2);
 			return shrinkSize + (MIN_SCALE - shrinkSize) * increment; //0.6 * increment + 0.4;

@@ -306,7 +306,7 @@ namespace Echoes
                     }
                     else
                     {
-                        rando.Insert(Crystal.random.Next(rando.Count - 1), crystalList[c]);
+                        rando.Insert(Crystal.random.Next(rando.Count + 1), crystalList[c]);
                     }
                 }
             }

@@ -38,7 +38,7 @@ namespace Echoes
 		{
 
 			//we open the file and assign it to a FileStream object for safe keeping
-			FileStream zfileStream = File.OpenRead(filepath);
+			using (FileStream zfileStream = File.OpenRead(filepath))
 			if(zfileStream != null)
 			{
 				//we instantiate an xml serializer for 

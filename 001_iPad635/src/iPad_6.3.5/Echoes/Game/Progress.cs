@@ -202,7 +202,8 @@ namespace Echoes
 
 		private void InitProgress()
 		{
-			m_modeProgress.Add(-1);
+			for (int i = 0; i <= 5; ++i)
+				m_modeProgress.Add(-1);
 		}
 
 		private void InitUnlockSeen()

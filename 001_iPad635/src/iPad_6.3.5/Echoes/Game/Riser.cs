@@ -44,7 +44,7 @@ namespace Echoes
 			if(m_done)//no need to draw gone rises
 				return;
 				
-			Vector2 size = Game.Instance.font.MeasureString(m_text) * m_scale / 2;
+			Vector2 size = Game.Instance.font.MeasureString(m_text) / 2;
 			size.X += 1f;
 			size.Y += 1f;
 

@@ -165,6 +165,7 @@ namespace Server
 			if (group.m_records.Count > m_maxRecordsPerGroup)
 				group.m_records.RemoveRange(m_maxRecordsPerGroup, group.m_records.Count - m_maxRecordsPerGroup);
 
+			m_needsDataSave = true;
 			SaveData();
 
 			//return the index of the newly submitted score as the return code to the caller function
