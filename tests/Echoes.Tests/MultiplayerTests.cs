@@ -67,11 +67,12 @@ namespace Echoes.Tests
                 Assert.True(fixture.Until(() => game.flyerList.Count == 0 && game.player[0].GetState() == PlayerState.Playing, 300));
                 int score = game.player[0].GetScore();
 
-                // A death in Bounty drops a crystal, which the other player takes.
+                // A death in Bounty drops a crystal, which the other player takes while the first steps off it.
                 fixture.MeetEcho(game.echoList.FindIndex(e => e.IsActive()), 0);
                 Assert.Equal(score - 1, game.player[0].GetScore());
                 Assert.True(fixture.Until(() =>
                 {
+                    game.player[0].pos = game.droppedCrystalList[0].GetPos() + new Vector2(0, 100);
                     game.player[1].pos = game.droppedCrystalList[0].GetPos();
                     return game.player[1].GetScore() == 1;
                 }, 120));
