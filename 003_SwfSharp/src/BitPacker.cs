@@ -57,7 +57,7 @@ namespace SwfSharp
         public void Read(out Int64 value)
         {
             ByteAlign();
-            m_reader.Read(m_buffer,0,8);
+            m_reader.BaseStream.ReadExactly(m_buffer,0,8);
             if (!BitConverter.IsLittleEndian)
                 Array.Reverse(m_buffer);
             value = BitConverter.ToInt64(m_buffer, 0);
@@ -69,7 +69,7 @@ namespace SwfSharp
         public void Read(out Int32 value)
         {
             ByteAlign();
-            m_reader.Read(m_buffer, 0, 4);
+            m_reader.BaseStream.ReadExactly(m_buffer, 0, 4);
             if (!BitConverter.IsLittleEndian)
             {
                 Array.Reverse(m_buffer);
@@ -85,7 +85,7 @@ namespace SwfSharp
         public void Read(out Int16 value)
         {
             ByteAlign();
-            m_reader.Read(m_buffer, 0, 2);
+            m_reader.BaseStream.ReadExactly(m_buffer, 0, 2);
             
             if (!BitConverter.IsLittleEndian)
             {
@@ -111,7 +111,7 @@ namespace SwfSharp
         public void Read(out UInt64 value)
         {
             ByteAlign();
-            m_reader.Read(m_buffer, 0, 8);
+            m_reader.BaseStream.ReadExactly(m_buffer, 0, 8);
             if (!BitConverter.IsLittleEndian)
                 Array.Reverse(m_buffer);
             value = BitConverter.ToUInt64(m_buffer, 0);
@@ -123,7 +123,7 @@ namespace SwfSharp
         public void Read(out UInt32 value)
         {
             ByteAlign();
-            m_reader.Read(m_buffer, 0, 4);
+            m_reader.BaseStream.ReadExactly(m_buffer, 0, 4);
             if (!BitConverter.IsLittleEndian)
             {
                 Array.Reverse(m_buffer);
@@ -139,7 +139,7 @@ namespace SwfSharp
         public void Read(out UInt16 value)
         {
             ByteAlign();
-            m_reader.Read(m_buffer, 0, 2);
+            m_reader.BaseStream.ReadExactly(m_buffer, 0, 2);
             if (!BitConverter.IsLittleEndian)
             {
                 Array.Reverse(m_buffer);
@@ -170,7 +170,7 @@ namespace SwfSharp
         public void ReadFloat(out float value)
         {
             ByteAlign();
-            m_reader.Read(m_buffer, 0, 4);
+            m_reader.BaseStream.ReadExactly(m_buffer, 0, 4);
             if (!BitConverter.IsLittleEndian)
             {
                 Array.Reverse(m_buffer);
@@ -186,7 +186,7 @@ namespace SwfSharp
         public void ReadDouble(out double value)
         {
             ByteAlign();
-            m_reader.Read(m_buffer, 0, 8);
+            m_reader.BaseStream.ReadExactly(m_buffer, 0, 8);
             if (!BitConverter.IsLittleEndian)
             {
                 Array.Reverse(m_buffer);
@@ -409,6 +409,7 @@ namespace SwfSharp
         #region String Reader
         public void Read(out String str, byte version)
         {
+            ByteAlign();
             List<Byte> buffer = new List<byte>( 32 );
             Byte input;
             while ((input = m_reader.ReadByte()) != 0)

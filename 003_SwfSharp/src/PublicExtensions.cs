@@ -119,10 +119,10 @@ namespace SwfSharp
                     {
                         for (int x = 0; x < image.Width; x++)
                         {
+                            ret[x, y].A = data[index++];
                             ret[x, y].R = data[index++];
                             ret[x, y].G = data[index++];
                             ret[x, y].B = data[index++];
-                            ret[x, y].A = data[index++];
                         }
                     }
                     break;

@@ -11,6 +11,7 @@ namespace Echoes.Tests
         public RGBA Background;
         public readonly List<RGBA> Fills = new List<RGBA>();
         public readonly List<Matrix> Matrices = new List<Matrix>();
+        public readonly List<ColorTransform> ColourXForms = new List<ColorTransform>();
         public readonly List<PathData[]> Shapes = new List<PathData[]>();
 
         class Renderable : IRenderable
@@ -29,7 +30,7 @@ namespace Echoes.Tests
         public IMorphRenderable CreateMorphShape(PathData[] start, PathData[] end) { return null; }
         public void Set(BlendModes mode) { }
         public void Set(Matrix m) { Matrices.Add(m); }
-        public void Set(ColorTransform c) { }
+        public void Set(ColorTransform c) { ColourXForms.Add(c); }
         public void Set(IEnumerable<IFilter> filters) { }
         public void SetFill(IImage image, Matrix transform, bool clamped, bool point) { Calls.Add("SetFill image"); }
         public void SetFill(RGBA colour) { Fills.Add(colour); Calls.Add("SetFill"); }

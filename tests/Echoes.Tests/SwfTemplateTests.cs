@@ -43,6 +43,45 @@ namespace Echoes.Tests
         }
 
         [Fact]
+        public void TheImageGridHoldsThePixelsOfTheFlatList()
+        {
+            var tags = new SwfWriter().Image(3, 2, 1, new byte[] { 255, 10, 20, 30, 128, 40, 50, 60 }).Tag(0, new SwfWriter());
+            var image = (IImageDef)SwfTemplate.LoadSwf(SwfWriter.File(tags, 1), 0)[3];
+
+            Assert.Equal(image.GetBitmapFlat()[1], image.GetBitmap()[1, 0]);
+        }
+
+        [Fact]
+        public void AMaskClipsTheCharacterAtItsClipDepthAndIsPoppedAfterIt()
+        {
+            var mask = new SwfWriter().U8(0x42).U16(1).U16(1).U16(2);
+            var sprite = new SwfWriter().U16(2).U16(1).Tag(26, mask).Tag(26, new SwfWriter().U8(0x02).U16(2).U16(1)).Tag(1, new SwfWriter()).Tag(0, new SwfWriter());
+            var tags = new SwfWriter().SolidShape(1, 255, 0, 0, 2000).Tag(39, sprite)
+                .Tag(26, mask).Tag(26, new SwfWriter().U8(0x02).U16(2).U16(2)).Tag(1, new SwfWriter()).Tag(0, new SwfWriter());
+            var renderer = new RecordingRenderer();
+            SwfTemplate.LoadSwf(SwfWriter.File(tags, 1), 0).Create(renderer).Draw();
+
+            Assert.Equal(new[] { "BeginDraw", "MaskPushBegin", "CreateShape", "Draw", "MaskPushEnd", "MaskPushBegin", "Draw", "MaskPushEnd",
+                "SetFill", "Draw", "MaskPop", "MaskPop", "EndDraw" }, renderer.Calls);
+        }
+
+        [Fact]
+        public void ANestedCharactersColourTransformComesBeforeItsParents()
+        {
+            var half = new SwfWriter().UB(0, 1).UB(1, 1).UB(10, 4).SB(128, 10).SB(128, 10).SB(128, 10).SB(256, 10);
+            var inner = new SwfWriter().U16(2).U16(1).Tag(26, new SwfWriter().U8(0x0A).U16(1).U16(1).Bytes(half.ToArray())).Tag(1, new SwfWriter()).Tag(0, new SwfWriter());
+            var outer = new SwfWriter().U16(3).U16(1).Tag(26, new SwfWriter().U8(0x0A).U16(1).U16(2).Bytes(half.ToArray())).Tag(1, new SwfWriter()).Tag(0, new SwfWriter());
+            var plus100 = new SwfWriter().UB(1, 1).UB(0, 1).UB(10, 4).SB(100, 10).SB(0, 10).SB(0, 10).SB(0, 10);
+            var tags = new SwfWriter().SolidShape(1, 255, 0, 0, 2000).Tag(39, inner).Tag(39, outer)
+                .Tag(26, new SwfWriter().U8(0x0A).U16(1).U16(3).Bytes(plus100.ToArray())).Tag(1, new SwfWriter()).Tag(0, new SwfWriter());
+            var renderer = new RecordingRenderer();
+            SwfTemplate.LoadSwf(SwfWriter.File(tags, 1), 0).Create(renderer).Draw();
+
+            ColorTransform shape = renderer.ColourXForms[^1];
+            Assert.Equal((0.25f, (short)100), (shape.mulR, shape.addR));
+        }
+
+        [Fact]
         public void ASpritePlacedWithoutAMatrixDrawsItsFramesAtItsPlace()
         {
             var sprite = new SwfWriter().U16(2).U16(2)

@@ -48,7 +48,7 @@ namespace SwfSharp
 
 		public static int Float2Twip(this float pos)
 		{
-			return (int)(pos * 20.0f + 0.5f);
+			return (int)Math.Floor(pos * 20.0f + 0.5f);
 		}
 
 		public static float Fixed2Float(this int value)

@@ -58,7 +58,7 @@ namespace SwfSharp.StandardDefinitions
                     renderer.SetFill(GradientMode.Radial, Mtx, GradientRecords, 0.0f);
                     break;
                 case Method.GradFocalRadial:
-                    renderer.SetFill(GradientMode.Radial, Mtx, GradientRecords, FocalPoint);
+                    renderer.SetFill(GradientMode.FocalRadial, Mtx, GradientRecords, FocalPoint);
                     break;
             }
         }

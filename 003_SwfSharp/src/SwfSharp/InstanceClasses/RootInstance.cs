@@ -107,16 +107,11 @@ namespace SwfSharp.InstanceClasses
 					var maxIdx = Math.Max(Characters.Keys.Max(), Characters.Values.Max(c => (int)c.ClipDepth));
 					var maskDepths = new int[maxIdx+1];
 
-					colXform *= ColourXForm;
+					colXform = ColourXForm * colXform;
 					Root.Renderer.Set(colXform);
 
 					for (int i = 1; i <= maxIdx; ++i)
 					{
-						while (maskDepths[i] > 0)
-						{
-							--maskDepths[i];
-							Root.Renderer.MaskPop();
-						}
 						ICharacter inst;
 						if (Characters.TryGetValue(i, out inst))
 						{
@@ -129,6 +124,11 @@ namespace SwfSharp.InstanceClasses
 								Root.Renderer.MaskPushEnd();
 								++maskDepths[inst.ClipDepth];
 							}
+						}
+						while (maskDepths[i] > 0)
+						{
+							--maskDepths[i];
+							Root.Renderer.MaskPop();
 						}
 					}
 				}

@@ -29,7 +29,7 @@ namespace SwfSharp.InstanceClasses
 			renderer.Set(currWorld * Xform);
 			if (ClipDepth == 0)
 			{
-				renderer.Set(colXform * ColourXForm);
+				renderer.Set(ColourXForm * colXform);
 				renderer.Set(Blending);
 				renderer.Set(SurfaceFilters);
 			}
