@@ -35,9 +35,9 @@ namespace SwfSharp.XNA
 		{
 			float a = colour.A / 255f;
 			return new RGBA { A = colour.A, 
-							  R = (byte)(colour.R * a),
-							  G = (byte)(colour.G * a),
-							  B = (byte)(colour.B * a) };
+							  R = (byte)(colour.R / a),
+							  G = (byte)(colour.G / a),
+							  B = (byte)(colour.B / a) };
 		}
 
 		public static Vector3 ToVec3(this PathData.Point pt)

@@ -27,6 +27,7 @@ namespace SwfSharp.XNA
             this.m_nPrimitives = vert.Length / 3;
 
             m_renderer = renderer;
+            if (m_nPrimitives == 0) return;
             m_vdecl = new VertexDeclaration(DefaultVertex.elements);
             m_vbuff = new VertexBuffer(Device, m_vdecl, vert.Length, BufferUsage.WriteOnly);
             m_vbuff.SetData<DefaultVertex>(vert);

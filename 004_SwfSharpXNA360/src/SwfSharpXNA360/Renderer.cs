@@ -2,12 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework.Graphics;
+using Vector3 = Microsoft.Xna.Framework.Vector3;
 
 namespace SwfSharp.XNA
 {
 	public class Renderer : IRenderer
 	{
 		static readonly BlendState MaskBlend = new BlendState { ColorWriteChannels = ColorWriteChannels.None };
+		/// <summary>The whole target in clip space, as a triangle strip.</summary>
+		static readonly DefaultVertex[] FullTarget = { new DefaultVertex(new Vector3(-1, -1, 0), default), new DefaultVertex(new Vector3(1, -1, 0), default),
+			new DefaultVertex(new Vector3(-1, 1, 0), default), new DefaultVertex(new Vector3(1, 1, 0), default) };
+		static readonly VertexDeclaration FullTargetDecl = new VertexDeclaration(DefaultVertex.elements);
 		readonly Dictionary<IImageDef, IImage> m_images = new Dictionary<IImageDef, IImage>();
 		int m_maskDepth;
 
@@ -112,7 +117,18 @@ namespace SwfSharp.XNA
 		public void MaskPop()
 		{
 			if (--m_maskDepth > 0)
+			{
+				// Bring what the popped mask marked back to the outer depth, over the whole target.
+				var world = Effect.World;
+				Effect.World = Microsoft.Xna.Framework.Matrix.Invert(Effect.ViewProj);
+				Effect.CurrentTechnique.Passes[0].Apply();
+				Device.DepthStencilState = Stencil(m_maskDepth, StencilOperation.Replace, CompareFunction.Less);
+				Device.BlendState = MaskBlend;
+				Device.DrawUserPrimitives(PrimitiveType.TriangleStrip, FullTarget, 0, 2, FullTargetDecl);
+				Device.BlendState = BlendState.AlphaBlend;
+				Effect.World = world;
 				Device.DepthStencilState = Stencil(m_maskDepth, StencilOperation.Keep);
+			}
 			else
 			{
 				Device.Clear(ClearOptions.Stencil, Microsoft.Xna.Framework.Color.Transparent, 1, 0);
@@ -120,10 +136,10 @@ namespace SwfSharp.XNA
 			}
 		}
 
-		/// <summary>Draws where the stencil holds the mask depth, doing op there.</summary>
-		static DepthStencilState Stencil(int depth, StencilOperation op)
+		/// <summary>Draws where the mask depth compares to the stencil by func (by default: equals it), doing op there.</summary>
+		static DepthStencilState Stencil(int depth, StencilOperation op, CompareFunction func = CompareFunction.Equal)
 		{
-			return new DepthStencilState { DepthBufferEnable = false, StencilEnable = true, StencilFunction = CompareFunction.Equal, ReferenceStencil = depth, StencilPass = op };
+			return new DepthStencilState { DepthBufferEnable = false, StencilEnable = true, StencilFunction = func, ReferenceStencil = depth, StencilPass = op };
 		}
 	}
 }

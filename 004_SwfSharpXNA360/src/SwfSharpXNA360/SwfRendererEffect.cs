@@ -170,5 +170,12 @@ namespace SwfSharp.XNA
 			FillAddressMode = TextureAddressMode.Wrap;
 			FillFilter = TextureFilter.Linear;
 		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				FillColourTexture.Dispose();
+			base.Dispose(disposing);
+		}
 	}
 }
