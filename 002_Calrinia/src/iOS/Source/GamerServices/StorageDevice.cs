@@ -65,7 +65,8 @@ namespace Ixrero.IO
 
 			if( state.DeviceIsValid == false )
 			{
-				state.ShowDeviceSelectionAsync
+				// null: the selector could not start (the player is not signed in, or is a guest), so answer at once
+				if( state.ShowDeviceSelectionAsync
 				(
 					delegate( IAsyncResult<StorageDevice> result )
 					{
@@ -77,7 +78,14 @@ namespace Ixrero.IO
 							callback( retVal.Result );
 					},
 					force
-				);
+				) == null )
+				{
+					retVal.CompletedSynchronously = true;
+					retVal.Result.Result = state.deviceSelectResult;
+					retVal.IsCompleted = true;
+					if( callback != null )
+						callback( retVal.Result );
+				}
 			}
 			else
 			{
@@ -271,14 +279,14 @@ namespace Ixrero.IO
 						        if( GamePad.GetState(((PlayerIndex)i)).IsConnected )
 						        {
 									isAnyonePresent = true;
-				                    GuideHelper.BeginShowMessageBox( playerIdx, StorageDeviceRequired_Title, string.Format(StorageDeviceRequired_Message,i+1), new []{ StorageDeviceRequired_OkButton }, 0, MessageBoxIcon.None, null, null );
+				                    GuideHelper.BeginShowMessageBox( (PlayerIndex)i, StorageDeviceRequired_Title, string.Format(StorageDeviceRequired_Message,i+1), new []{ StorageDeviceRequired_OkButton }, 0, MessageBoxIcon.None, null, null );
 									break;
 						        }
 							}
 
 							if( isAnyonePresent == false )
 							{
-				                GuideHelper.BeginShowMessageBox( playerIdx, StorageDeviceRequired_Title, StorageDeviceRequired_Message, new []{ StorageDeviceRequired_OkButton }, 0, MessageBoxIcon.None, null, null );
+				                GuideHelper.BeginShowMessageBox( playerIdx, StorageDeviceRequired_Title, string.Format(StorageDeviceRequired_Message, (int)playerIdx + 1), new []{ StorageDeviceRequired_OkButton }, 0, MessageBoxIcon.None, null, null );
 							}
 		                }
 
@@ -312,7 +320,10 @@ namespace Ixrero.IO
 		                if( deviceSelectResult == IOResult.Succeeded )
 		                    asyncData.handle = Ixrero.GamerServices.GuideHelper.BeginShowStorageDeviceSelector(playerIdx, EndDeviceSelectionAsync, null);
 						else
+						{
+							asyncData.callbacks.Remove( callback );
 		                    return asyncData.handle = null;
+						}
 					}
 					return asyncData;
 				}
