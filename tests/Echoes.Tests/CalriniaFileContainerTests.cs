@@ -47,9 +47,29 @@ namespace Echoes.Tests
         }
 
         [Fact]
+        public void WritingToALoadedFileMarksTheContainerDirty()
+        {
+            FileContainer saved = new FileContainer("Options.bin");
+            saved.OpenFile("file", FileMode.Create).WriteByte(1);
+            Assert.Equal(IOResult.Succeeded, Finish(saved.Save(false, true, false)));
+
+            FileContainer loaded = new FileContainer("Options.bin");
+            Assert.Equal(IOResult.Succeeded, Finish(loaded.Load(true, false)));
+            Assert.False(loaded.IsDirty);
+            loaded.OpenFile("file", FileMode.Open).WriteByte(2);
+            Assert.True(loaded.IsDirty);
+        }
+
+        [Fact]
         public void LoadingAContainerNeverSavedReportsFileNotFound()
         {
             Assert.Equal(IOResult.Failed_FileNotFound, Finish(new FileContainer("Missing.bin").Load(true, false)));
+        }
+
+        [Fact]
+        public void LoadingForAPlayerNotSignedInReportsItAndCompletes()
+        {
+            Assert.Equal(IOResult.Failed_NotSignedIn, Finish(new FileContainer("Player4.bin").Load(PlayerIndex.Four, true, false)));
         }
 
         sealed class FailingJob : AsyncJob<int>

@@ -45,7 +45,7 @@ namespace Ixrero.IO
                 : base((int)clone.Length)
             {
                 byte[] buffer = new byte[clone.Length];
-                clone.Read(buffer, 0, buffer.Length);
+                clone.ReadExactly(buffer, 0, buffer.Length);
                 Write(buffer, 0, buffer.Length);
             }
 
@@ -227,7 +227,9 @@ namespace Ixrero.IO
                         string FullPath = GetFullContainerPath(container);
 
                         Stream stream = System.IO.File.Open(FullPath, FileMode.Open, FileAccess.Read);
-                        bool compressed = new BinaryReader(stream).ReadBoolean();
+                        bool compressed;
+                        try { compressed = new BinaryReader(stream).ReadBoolean(); }
+                        catch { stream.Close(); throw; }
                         if (compressed)
                         {
                             stream = new GZipStream(stream, CompressionMode.Decompress, false);
@@ -252,7 +254,9 @@ namespace Ixrero.IO
                                 }
                                 br.BaseStream.ReadExactly(filedata, 0, filelen);
 
-                                files.Add(name, new MyStream(new MemoryStream(filedata, 0, filelen, false)));
+                                MyStream loaded = new MyStream(new MemoryStream(filedata, 0, filelen, false));
+                                loaded.OnWrite += new MyStream.DataWrittenHandler(m_container.fileStream_OnWrite);
+                                files.Add(name, loaded);
                             }
 
                             m_container.m_files = files;
@@ -449,7 +453,10 @@ namespace Ixrero.IO
             dest = CleanFilename(dest);
             if (FileExists(source))
             {
-                m_files[dest] = new MyStream((MemoryStream)m_files[source]);
+                MyStream copy = new MyStream((MemoryStream)m_files[source]);
+                copy.OnWrite += new MyStream.DataWrittenHandler(fileStream_OnWrite);
+                m_files[dest] = copy;
+                IsDirty = true;
                 return true;
             }
             else
@@ -466,6 +473,7 @@ namespace Ixrero.IO
                 MyStream moved = m_files[source];
                 m_files.Remove(source);
                 m_files[dest] = moved;
+                IsDirty = true;
                 return true;
             }
             else
@@ -480,6 +488,7 @@ namespace Ixrero.IO
             if (FileExists(filename))
             {
                 m_files.Remove(filename);
+                IsDirty = true;
                 return true;
             }
             else
@@ -500,18 +509,19 @@ namespace Ixrero.IO
         {
             if (folder.Exists)
             {
+                bool imported = true;
                 foreach (FileInfo fi in folder.GetFiles())
                 {
-                    this.ImportFile(fi.FullName, Path.Combine(destRelPath, fi.Name));
+                    imported &= this.ImportFile(fi.FullName, Path.Combine(destRelPath, fi.Name));
                 }
                 if (recursive)
                 {
                     foreach (DirectoryInfo subfolder in folder.GetDirectories())
                     {
-                        this.ImportFolder(subfolder, Path.Combine(destRelPath, subfolder.Name), true);
+                        imported &= this.ImportFolder(subfolder, Path.Combine(destRelPath, subfolder.Name), true);
                     }
                 }
-                return true;
+                return imported;
             }
             else
             {
