@@ -9,7 +9,8 @@ namespace Fenvetia
 		{
 			string line;
 			line = "[the value '" + str + "' is not valid]\n";
-			parent.TraceParent(ref line);
+			if (parent != null)
+				parent.TraceParent(ref line);
 			Console.WriteLine(line);
 		}
 		public byte ToTexSize()
@@ -104,23 +105,23 @@ namespace Fenvetia
 				int i = 0;
 				int j = str.IndexOfAny("-1234567890.".ToCharArray(), 0);
 				i = str.IndexOfAny(" \t\n\r,".ToCharArray(), j);
-				vec.X = float.Parse(str.Substring(j,i-j));
+				vec.X = float.Parse(str.Substring(j,i-j), System.Globalization.CultureInfo.InvariantCulture);
 
 
 				j = str.IndexOfAny("-1234567890.".ToCharArray(), i);
 				i = str.IndexOfAny(" \t\n\r,".ToCharArray(), j);
-				vec.Y = float.Parse(str.Substring(j,i-j));
+				vec.Y = float.Parse(str.Substring(j,i-j), System.Globalization.CultureInfo.InvariantCulture);
 
 
                 j = str.IndexOfAny("-1234567890.".ToCharArray(), i);
 				i = str.IndexOfAny(" \t\n\r,\0".ToCharArray(), j);
                 if(i == -1)
                 {
-                    vec.Z = float.Parse(str.Substring(j));
+                    vec.Z = float.Parse(str.Substring(j), System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    vec.Z = float.Parse(str.Substring(j, i - j));
+                    vec.Z = float.Parse(str.Substring(j, i - j), System.Globalization.CultureInfo.InvariantCulture);
                 }
 			}
 			catch (Exception e)
@@ -212,7 +213,7 @@ namespace Fenvetia
 		{
 			try
 			{
-				return (float.Parse(str));
+				return (float.Parse(str, System.Globalization.CultureInfo.InvariantCulture));
 			}
 			catch (Exception e)
 			{
@@ -238,7 +239,7 @@ namespace Fenvetia
 		{
 			try
 			{
-				float f = float.Parse(str);
+				float f = float.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
 				f *= 32767.0f; //0x7fff
 				f /= 60.0f*(float)Math.PI*2.0f;
                 int i = (int)f;//we only want to cut off the times that are for display only
@@ -538,7 +539,7 @@ namespace Fenvetia
 		{
 			counter = 0;
 			XmlNode[] tmp = new XmlNode[255];
-			XmlAttr[] tmpattr = new XmlAttr[255];
+			XmlAttr[] tmpattr = new XmlAttr[reader.AttributeCount];
 			int nOChildren = 0;
 			int nOAttr = 0;
 			bool isEmpty = reader.IsEmptyElement;
@@ -567,6 +568,8 @@ namespace Fenvetia
 					switch (reader.NodeType)
 					{
 					case System.Xml.XmlNodeType.Element:
+						if (nOChildren == tmp.Length)
+							Array.Resize(ref tmp, nOChildren * 2);
 						tmp[nOChildren] = new XmlNode();
 						tmp[nOChildren].parent = this;
 						tmp[nOChildren].Set(reader, false);
@@ -631,11 +634,12 @@ namespace Fenvetia
 
 		public bool SetStart(string filename)
 		{
+			System.Xml.XmlTextReader reader = null;
 			try
 			{
 				name = "root";
 				parent = null;
-				System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(filename);
+				reader = new System.Xml.XmlTextReader(filename);
 
 				if (reader == null)
 				{
@@ -647,6 +651,8 @@ namespace Fenvetia
 			}
 			catch (Exception e)
 			{
+				if (reader != null)
+					reader.Close();
 				Console.WriteLine("fatal xml error: " + e.Message);
 				return false;
 			}
