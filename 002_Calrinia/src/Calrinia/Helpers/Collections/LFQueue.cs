@@ -114,6 +114,8 @@ namespace Ixrero.Threading
                 return false;
             }
             item = item_node.m_next.m_data;
+            if (!Node.CAS(ref m_head, item_node, item_node)) // the head moved on: a Dequeue may have cleared that item
+                return Peek(out item);
             return true;
         }
 
