@@ -64,6 +64,33 @@ namespace Echoes.Tests
         }
 
         [Fact]
+        public void UpAndDownMoveTheFocusIntoAndOutOfANestedPanel()
+        {
+            Panel panel = new Panel(), nested = new Panel();
+            Button first = new Button(), inner = new Button(), last = new Button();
+            panel.AddControl(first);
+            panel.AddControl(nested);
+            nested.AddControl(inner);
+            panel.AddControl(last);
+            Manager.AddControl(panel);
+            try
+            {
+                first.Focused = true;
+                Press(Keys.Down);
+                Assert.Same(inner, Manager.ActiveControl);
+                Press(Keys.Down);
+                Assert.Same(last, Manager.ActiveControl);
+                Press(Keys.Up);
+                Assert.Same(inner, Manager.ActiveControl);
+            }
+            finally
+            {
+                Manager.Controls.Remove(panel);
+                Manager.ActiveControl = null;
+            }
+        }
+
+        [Fact]
         public void ASpriteFileIsReadWithItsFramesBoxesAndAnimationsAndItsSpritePlaysThem()
         {
             string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "two.sprite");

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 namespace Ixrero.Shapes
 {
 
-    public class PrimitiveOutlineShape
+    public class PrimitiveOutlineShape : IDisposable
     {
         #region private variables
         private Texture2D pixel;
@@ -89,6 +89,14 @@ namespace Ixrero.Shapes
         {
         }
 
+        /// <summary>
+        /// Frees the 1 pixel texture
+        /// </summary>
+        public void Dispose()
+        {
+            pixel.Dispose();
+        }
+
         #endregion
 
         #region public methods
@@ -147,13 +155,13 @@ namespace Ixrero.Shapes
         {
             bool NullSpriteBatchPassed = (spriteBatch == null) ? true : false;
 
+            if (vectors.Count < 2)
+                return;
+
             if (spriteBatch == null)
             {
                 spriteBatch = new SpriteBatch(device);
             }
-
-            if (vectors.Count < 2)
-                return;
 
             for (int i = 1; i < vectors.Count; i++)
             {
@@ -307,6 +315,8 @@ namespace Ixrero.Shapes
                 Vector3 point = curve.GetPosition(t);
                 AddVector(new Vector2(point.X, point.Y));
             }
+            Vector3 end = curve.GetPosition(1.0f);
+            AddVector(new Vector2(end.X, end.Y));
         }
     }
 

@@ -11,6 +11,9 @@ namespace Ixrero.GUI
         public string Text = "";
         public Color BackgroundColor = Color.White;
         public Color TextColor = Color.Black;
+        // kept from one Draw to the next
+        private PrimitiveBatch buffer;
+        private SpriteBatch spriteBatcher;
         public override void Update()
         {
             if (!Enabled || !Visible)
@@ -90,7 +93,8 @@ namespace Ixrero.GUI
             {
                 return;
             }
-            PrimitiveBatch buffer = new PrimitiveBatch(device);
+            if (buffer == null)
+                buffer = new PrimitiveBatch(device);
             buffer.Begin(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList);
             buffer.AddVertex(new Vector2(Left, Top), BackgroundColor);
             buffer.AddVertex(new Vector2((Left + Width), Top), BackgroundColor);
@@ -99,11 +103,13 @@ namespace Ixrero.GUI
             buffer.AddVertex(new Vector2((Left + Width), Top), BackgroundColor);
             buffer.AddVertex(new Vector2((Left + Width), (Top + Height)), BackgroundColor);
             buffer.End();
-            new OutlineRectangle(device, new Vector2(Left, Top), new Vector2((Left + Width), Top), new Vector2((Left + Width), (Top + Height)), new Vector2(Left, (Top + Height)))
+            using (OutlineRectangle outline = new OutlineRectangle(device, new Vector2(Left, Top), new Vector2((Left + Width), Top), new Vector2((Left + Width), (Top + Height)), new Vector2(Left, (Top + Height)))
             {
                 Colour = Color.Black
-            }.Render(null, BlendState.Opaque);
-            SpriteBatch spriteBatcher = new SpriteBatch(device);
+            })
+                outline.Render(null, BlendState.Opaque);
+            if (spriteBatcher == null)
+                spriteBatcher = new SpriteBatch(device);
             spriteBatcher.Begin();
             Vector2 textsize = Manager.Font.MeasureString(Text);
             spriteBatcher.DrawString(Manager.Font, this.Text, new Vector2(Left + (Width - textsize.X) / 2, Top + (Height - textsize.Y) / 2), TextColor);

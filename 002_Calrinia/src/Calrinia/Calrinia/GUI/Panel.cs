@@ -10,6 +10,8 @@ namespace Ixrero.GUI
     {
         public Color BackgroundColor = Color.White;
         public List<Control> Controls = new List<Control>();
+        // kept from one Draw to the next
+        private PrimitiveBatch buffer;
         public override void Update()
         {
             if (!Enabled || !Visible)
@@ -36,7 +38,8 @@ namespace Ixrero.GUI
             {
                 return;
             }
-            PrimitiveBatch buffer = new PrimitiveBatch(device);
+            if (buffer == null)
+                buffer = new PrimitiveBatch(device);
             buffer.Begin(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList);
             buffer.AddVertex(new Vector2(Left, Top), BackgroundColor);
             buffer.AddVertex(new Vector2((Left + Width), Top), BackgroundColor);
@@ -45,10 +48,11 @@ namespace Ixrero.GUI
             buffer.AddVertex(new Vector2((Left + Width), Top), BackgroundColor);
             buffer.AddVertex(new Vector2((Left + Width), (Top + Height)), BackgroundColor);
             buffer.End();
-            new OutlineRectangle(device, new Vector2(Left, Top), new Vector2((Left + Width), Top), new Vector2((Left + Width), (Top + Height)), new Vector2(Left, (Top + Height)))
+            using (OutlineRectangle outline = new OutlineRectangle(device, new Vector2(Left, Top), new Vector2((Left + Width), Top), new Vector2((Left + Width), (Top + Height)), new Vector2(Left, (Top + Height)))
             {
                 Colour = Color.Black
-            }.Render(null, BlendState.Opaque);
+            })
+                outline.Render(null, BlendState.Opaque);
             foreach (Control con in Controls)
             {
                 con.Left += Left;
@@ -63,16 +67,26 @@ namespace Ixrero.GUI
             for (int i = Controls.IndexOf(caller) + 1; i < Controls.Count; i++)
             {
                 if (Controls[i].CanFocus() && Controls[i].Visible && Controls[i].Enabled)
-                    return (FocusableControl)Controls[i];
+                {
+                    // a nested panel hands the focus to its first focusable control
+                    FocusableControl next = Controls[i] as FocusableControl ?? Controls[i].NextControl(null);
+                    if (next != null)
+                        return next;
+                }
             }
             return null;
         }
         internal override FocusableControl PreviousControl(Control caller)
         {
-            for (int i = Controls.IndexOf(caller) - 1; i >= 0; i--)
+            for (int i = (caller == null ? Controls.Count : Controls.IndexOf(caller)) - 1; i >= 0; i--)
             {
                 if (Controls[i].CanFocus() && Controls[i].Visible && Controls[i].Enabled)
-                    return (FocusableControl)Controls[i];
+                {
+                    // a nested panel hands the focus to its last focusable control
+                    FocusableControl previous = Controls[i] as FocusableControl ?? Controls[i].PreviousControl(null);
+                    if (previous != null)
+                        return previous;
+                }
             }
             return null;
         }

@@ -9,6 +9,9 @@ namespace Ixrero.GUI
         public string Text = "";
         public Color BackgroundColor = Color.Transparent;
         public Color TextColor = Color.Black;
+        // kept from one Draw to the next
+        private PrimitiveBatch buffer;
+        private SpriteBatch spriteBatcher;
         public override void Update()
         {
             return;
@@ -21,7 +24,8 @@ namespace Ixrero.GUI
             }
             if (BackgroundColor.A != 0)
             {
-                PrimitiveBatch buffer = new PrimitiveBatch(device);
+                if (buffer == null)
+                    buffer = new PrimitiveBatch(device);
                 buffer.Begin(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList);
                 buffer.AddVertex(new Vector2(Left, Top), BackgroundColor);
                 buffer.AddVertex(new Vector2((Left + Width), Top), BackgroundColor);
@@ -31,7 +35,8 @@ namespace Ixrero.GUI
                 buffer.AddVertex(new Vector2((Left + Width), (Top + Height)), BackgroundColor);
                 buffer.End();
             }
-            SpriteBatch spriteBatcher = new SpriteBatch(device);
+            if (spriteBatcher == null)
+                spriteBatcher = new SpriteBatch(device);
             spriteBatcher.Begin();
             Vector2 textsize = Manager.Font.MeasureString(Text);
             spriteBatcher.DrawString(Manager.Font, this.Text, new Vector2(Left + (Width - textsize.X) / 2, Top + (Height - textsize.Y) / 2), TextColor);
