@@ -37,5 +37,16 @@ namespace Echoes.Tests
             Assert.False(solid.Collision(new ColSphere(new Vector3(8, 8, 0), 1), out proj));
             Assert.True(solid.Collision(new ColSphere(new Vector3(2, 8, 0), 1), out proj));
         }
+
+        [Fact]
+        public void ConcaveSolidShapeStartingInANotchKeepsItsOutlineAndNotches()
+        {
+            Vector2[] notched = { new Vector2(3, 10), new Vector2(0, 0), new Vector2(10, 3), new Vector2(20, 0), new Vector2(20, 20), new Vector2(0, 20) };
+            ColSimpleShape2D solid = new ColSimpleShape2D(ColSimpleShape2D.ShapeType.Solid, notched);
+            Assert.Equal(new[] { notched[1], notched[2], notched[3], notched[4], notched[5], notched[0], notched[1] }, solid.LineStrip);
+            Vector3 proj;
+            Assert.False(solid.Collision(new ColSphere(new Vector3(10, 0.5f, 0), 1), out proj));
+            Assert.True(solid.Collision(new ColSphere(new Vector3(4, 15, 0), 0.5f), out proj));
+        }
     }
 }

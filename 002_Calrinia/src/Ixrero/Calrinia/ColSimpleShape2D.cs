@@ -256,6 +256,14 @@ namespace Ixrero
 
         private void SubDivide()
         {
+            // points before the first outside one only join a sub collision that wraps round from the strip's end, so a
+            // strip that starts inside may not end on an outside point: its first point goes to the end
+            if (!IsOnOutside(0) && IsOnOutside(lineStrip.Count - 1))
+            {
+                lineStrip.Add(lineStrip[0]);
+                lineStrip.RemoveAt(0);
+            }
+
             int idx = 0;
             int prevIdx = lineStrip.Count - 1;
 
@@ -414,7 +422,8 @@ namespace Ixrero
                 bool ret = Collision(col.Centre, out proj);
                 float projLen = proj.Length();
                 float newLen = ret ? projLen + sphere.radius : projLen - sphere.radius;
-                proj = proj * (newLen / projLen);
+                if (projLen > 0)
+                    proj = proj * (newLen / projLen);
 
                 if (newLen < 0)
                     return true;
