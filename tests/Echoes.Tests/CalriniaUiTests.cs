@@ -154,6 +154,17 @@ namespace Echoes.Tests
         }
 
         [Fact]
+        public void DisabledInputReportsNoKeyDown()
+        {
+            Input input = new Input(PlayerIndex.One, true);
+            input.SetEnabled(false);
+            GameFixture.SetKeys(Keys.S);
+            input.Update(new GameTime());
+            GameFixture.SetKeys();
+            Assert.False(input.IsPressed(Input.ButtonValues.BUTTON_A) || input.IsDown(Input.ButtonValues.BUTTON_A));
+        }
+
+        [Fact]
         public void ProfilesReportHoldsTheTimedSlot()
         {
             string report = Path.Combine(Directory.CreateTempSubdirectory().FullName, "profile.txt");

@@ -67,19 +67,29 @@ namespace Ixrero
 
 		public void Update( GameTime time )
 		{	
+			if( m_enabled == false )
+				return;
+
 			GamePadState padState = GamePad.GetState(m_playerindex);
 
-			//Only update the current and prev states if the controller is plugged in
+			//Step the current and prev states while the controller is plugged in; unplugged, both take its released state
 			if( padState.IsConnected == true )
 			{ 
 				m_previousPadState = m_currentPadState;
 				m_currentPadState = padState;
 			}
+			else
+				m_previousPadState = m_currentPadState = padState;
 
 			uint keysDown = GetDownKeysPad();
 
 			if( m_takesKeyboardInput == true )
 				keysDown |= GetDownKeysKB();
+
+            m_prev = m_down;
+            m_pressed = keysDown & (keysDown ^ m_down);
+            m_released = (m_prev & (m_prev ^ keysDown));
+            m_down = keysDown;
 
 			if( m_mapDPadToLeftAnalog == true )
 			{
@@ -88,11 +98,6 @@ namespace Ixrero
 				if( m_leftStick.LengthSquared() > 0.0f )
 					m_leftStick.Normalize();
 			}
-
-            m_prev = m_down;
-            m_pressed = keysDown & (keysDown ^ m_down);
-            m_released = (m_prev & (m_prev ^ keysDown));
-            m_down = keysDown;
 		}
 
         public void SetEnabled(bool enable)
