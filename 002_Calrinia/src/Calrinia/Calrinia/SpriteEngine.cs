@@ -287,7 +287,7 @@ namespace Ixrero
                 SpriteBatch spriteBatch = new SpriteBatch(dev.GraphicsDevice);
                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
-                spriteBatch.Draw(tex, pos, null, Color.White, rotation, new Vector2(0,0), scale, fv ? SpriteEffects.FlipVertically : (fh ? SpriteEffects.FlipHorizontally : SpriteEffects.None),depth);
+                spriteBatch.Draw(tex, pos, null, Color.White, rotation, new Vector2(0,0), scale, (fv ? SpriteEffects.FlipVertically : SpriteEffects.None) | (fh ? SpriteEffects.FlipHorizontally : SpriteEffects.None),depth);
                 spriteBatch.End();
                 spriteBatch.Dispose();
             }
