@@ -25,39 +25,39 @@ namespace Echoes.Tests
             Assert.Equal(3e6, area, 0);
         }
 
-        /// <summary>Needs a display: run the tests under xvfb-run.</summary>
-        [Fact]
-        public void DrawsASolidRedShapeInAWindow()
+        /// <summary>Draws the SWF's tags through the Renderer in a window, and reads back the pixels at the two points.</summary>
+        static (Color, Color) DrawInAWindow(SwfWriter tags, Point first, Point second)
         {
             using var game = new Microsoft.Xna.Framework.Game();
             new GraphicsDeviceManager(game) { PreferredBackBufferWidth = 550, PreferredBackBufferHeight = 400, PreferredDepthStencilFormat = DepthFormat.Depth24Stencil8 };
             game.RunOneFrame();
-            var tags = new SwfWriter().Tag(9, new SwfWriter().RGB(0x20, 0x40, 0x60)).SolidShape(1, 255, 0, 0, 2000)
-                .Tag(26, new SwfWriter().U8(0x06).U16(1).U16(1).Translate(100, 200)).Tag(1, new SwfWriter()).Tag(0, new SwfWriter());
             SwfTemplate.LoadSwf(SwfWriter.File(tags, 1), 0).Create(new Renderer(game.GraphicsDevice)).Draw();
 
-            Color[] inside = new Color[1], outside = new Color[1];
-            game.GraphicsDevice.GetBackBufferData(new Rectangle(50, 50, 1, 1), inside, 0, 1);
-            game.GraphicsDevice.GetBackBufferData(new Rectangle(300, 300, 1, 1), outside, 0, 1);
-            Assert.Equal((Color.Red, new Color(0x20, 0x40, 0x60)), (inside[0], outside[0]));
+            Color[] a = new Color[1], b = new Color[1];
+            game.GraphicsDevice.GetBackBufferData(new Rectangle(first.X, first.Y, 1, 1), a, 0, 1);
+            game.GraphicsDevice.GetBackBufferData(new Rectangle(second.X, second.Y, 1, 1), b, 0, 1);
+            return (a[0], b[0]);
+        }
+
+        /// <summary>Needs a display: run the tests under xvfb-run.</summary>
+        [Fact]
+        public void DrawsASolidRedShapeInAWindow()
+        {
+            var tags = new SwfWriter().Tag(9, new SwfWriter().RGB(0x20, 0x40, 0x60)).SolidShape(1, 255, 0, 0, 2000)
+                .Tag(26, new SwfWriter().U8(0x06).U16(1).U16(1).Translate(100, 200)).Tag(1, new SwfWriter()).Tag(0, new SwfWriter());
+            // inside the shape, and outside it
+            Assert.Equal((Color.Red, new Color(0x20, 0x40, 0x60)), DrawInAWindow(tags, new Point(50, 50), new Point(300, 300)));
         }
 
         /// <summary>Needs a display: run the tests under xvfb-run.</summary>
         [Fact]
         public void DrawsInsideTheOuterMaskWhereAPoppedInnerMaskWas()
         {
-            using var game = new Microsoft.Xna.Framework.Game();
-            new GraphicsDeviceManager(game) { PreferredBackBufferWidth = 550, PreferredBackBufferHeight = 400, PreferredDepthStencilFormat = DepthFormat.Depth24Stencil8 };
-            game.RunOneFrame();
             var tags = new SwfWriter().Tag(9, new SwfWriter().RGB(0x20, 0x40, 0x60)).SolidShape(1, 0, 0, 255, 4000).SolidShape(2, 0, 255, 0, 2000).SolidShape(3, 255, 0, 0, 6000)
                 .Tag(26, new SwfWriter().U8(0x42).U16(1).U16(1).U16(4)).Tag(26, new SwfWriter().U8(0x42).U16(2).U16(2).U16(3))
                 .Tag(26, new SwfWriter().U8(0x02).U16(4).U16(3)).Tag(1, new SwfWriter()).Tag(0, new SwfWriter());
-            SwfTemplate.LoadSwf(SwfWriter.File(tags, 1), 0).Create(new Renderer(game.GraphicsDevice)).Draw();
-
-            Color[] inner = new Color[1], outer = new Color[1];
-            game.GraphicsDevice.GetBackBufferData(new Rectangle(50, 50, 1, 1), inner, 0, 1);
-            game.GraphicsDevice.GetBackBufferData(new Rectangle(250, 250, 1, 1), outer, 0, 1);
-            Assert.Equal((Color.Red, new Color(0x20, 0x40, 0x60)), (inner[0], outer[0]));
+            // where the inner mask was, and outside the outer mask
+            Assert.Equal((Color.Red, new Color(0x20, 0x40, 0x60)), DrawInAWindow(tags, new Point(50, 50), new Point(250, 250)));
         }
 
         /// <summary>Needs a display: run the tests under xvfb-run.</summary>
