@@ -1,6 +1,6 @@
 #region File Description
 //-----------------------------------------------------------------------------
-// Game1.cs
+// Game.Content.cs
 //
 // This is the master file that contains most of the game's functionality.  This
 // class contains all the game's entities, draws them and updates the game state 
