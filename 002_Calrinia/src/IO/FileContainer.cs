@@ -15,18 +15,16 @@ namespace Ixrero.IO
 		private static WorkerThread WorkThread = new WorkerThread(1);
         private static void SyncJobUpdate(WaitHandle AsyncWaitHandle)
         {
-            int cnt = 0;
-            bool B = false;
+            bool guideShown = false;
             while (!AsyncWaitHandle.WaitOne(15, false))
             {
                 IxreroGame.Instance.GamerServices.Update(new GameTime());
-                B = B || Guide.IsVisible;
-                if (B)
+                guideShown = guideShown || Guide.IsVisible;
+                if (guideShown)
                 {
-                    IxreroGame.Instance.GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
+                    IxreroGame.Instance.GraphicsDevice.Clear(Color.Black);
                     IxreroGame.Instance.GraphicsDevice.Present();
                 }
-                cnt++;
             }
         }
 
