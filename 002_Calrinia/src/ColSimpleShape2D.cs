@@ -325,9 +325,9 @@ namespace Ixrero
 
         public bool Collision(Vector3 point, out Vector3 proj)
         {
-            Vector2 proj3;
-            bool ret = Collision(new Vector2(point.X, point.Y), out proj3, false);
-            proj = new Vector3(proj3.X, proj3.Y, 0);
+            Vector2 proj2D;
+            bool ret = Collision(new Vector2(point.X, point.Y), out proj2D, false);
+            proj = new Vector3(proj2D.X, proj2D.Y, 0);
 
             return ret;
         }
