@@ -86,7 +86,7 @@ namespace Ixrero
 		        for (int j=0;j<animations[i].noaf;j++)
 		        {
 			        animations[i].anim_frames[j].frame_index = br.ReadInt32();
-			        animations[i].anim_frames[j].frame_time  = (float)br.ReadSingle();
+			        animations[i].anim_frames[j].frame_time  = br.ReadSingle();
 			        animations[i].anim_frames[j].bboxes = new int[6];
 			        for(int k=0;k<6;k++)
                     {
