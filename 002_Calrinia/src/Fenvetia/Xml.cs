@@ -1,4 +1,6 @@
 using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 namespace Fenvetia
 {
 	public struct XmlValue
@@ -97,9 +99,9 @@ namespace Fenvetia
 				throw e;
 			}
 		}
-        public Microsoft.Xna.Framework.Vector3 ToVector3()
+        public Vector3 ToVector3()
 		{
-			Microsoft.Xna.Framework.Vector3 vec = new Microsoft.Xna.Framework.Vector3();
+			Vector3 vec = new Vector3();
 			try
 			{
 				int i = 0;
@@ -132,16 +134,16 @@ namespace Fenvetia
 
 			return vec;
 		}
-        public Microsoft.Xna.Framework.Graphics.Blend ToBlend()
+        public Blend ToBlend()
         {
             if (string.Compare(str, "SourceAlpha") == 0)
-                return Microsoft.Xna.Framework.Graphics.Blend.SourceAlpha;
+                return Blend.SourceAlpha;
             if (string.Compare(str, "One") == 0)
-                return Microsoft.Xna.Framework.Graphics.Blend.One;
+                return Blend.One;
             if (string.Compare(str, "Zero") == 0)
-                return Microsoft.Xna.Framework.Graphics.Blend.Zero;
+                return Blend.Zero;
             if (string.Compare(str, "InverseSourceAlpha") == 0)
-                return Microsoft.Xna.Framework.Graphics.Blend.InverseSourceAlpha;
+                return Blend.InverseSourceAlpha;
 
             Err();
             throw new Exception();
@@ -169,7 +171,7 @@ namespace Fenvetia
 			return ret;
 		}
 
-        public Microsoft.Xna.Framework.Color ToColor()
+        public Color ToColor()
 		{
 			try
 			{
@@ -198,7 +200,7 @@ namespace Fenvetia
 				else
 					alpha = int.Parse(str.Substring(i,ie-i)) * 8;
 
-                Microsoft.Xna.Framework.Color newCol = new Microsoft.Xna.Framework.Color((byte)red, (byte)green, (byte)blue, (byte)alpha);
+                Color newCol = new Color((byte)red, (byte)green, (byte)blue, (byte)alpha);
 
 				return newCol;
 			}
