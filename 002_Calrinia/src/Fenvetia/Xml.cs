@@ -90,8 +90,7 @@ namespace Fenvetia
 			try
 			{
 				int index = str.LastIndexOf('S');
-				TimeSpan t = new TimeSpan(0, 0, int.Parse(str.Substring(2,index-2)));
-				return t;
+				return new TimeSpan(0, 0, int.Parse(str.Substring(2,index-2)));
 			}
 			catch (Exception e)
 			{
@@ -200,9 +199,7 @@ namespace Fenvetia
 				else
 					alpha = int.Parse(str.Substring(i,ie-i)) * 8;
 
-                Color newCol = new Color((byte)red, (byte)green, (byte)blue, (byte)alpha);
-
-				return newCol;
+                return new Color((byte)red, (byte)green, (byte)blue, (byte)alpha);
 			}
 			catch (Exception e)
 			{
