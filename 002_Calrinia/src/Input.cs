@@ -113,24 +113,24 @@ namespace Ixrero
         /// <summary>
         /// Maps the left analog stick to DPad keys.
         /// </summary>
-        public void EnableMapLeftAnalogToDirections(bool en)
+        public void EnableMapLeftAnalogToDirections(bool enable)
         {
-            if(en)
+            if(enable)
             {
                 System.Diagnostics.Trace.Assert(m_mapDPadToLeftAnalog == false, "Cannot enable both mapping the left analog stick to the DPad as well as the DPad to the left analog stick.  This command has been ignored.");
                 if (m_mapDPadToLeftAnalog == true)
                     return;
             }
 
-            m_mapLeftAnalogToDirections = en;
+            m_mapLeftAnalogToDirections = enable;
         }
 
 		/// <summary>
 		/// Maps the right analog stick to DPad keys.
 		/// </summary>
-		public void EnableMapRightAnalogToDirections(bool en)
+		public void EnableMapRightAnalogToDirections(bool enable)
 		{
-			m_mapRightAnalogToDirections = en;
+			m_mapRightAnalogToDirections = enable;
 		}
 		
 		/// <summary>
