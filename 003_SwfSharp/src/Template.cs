@@ -96,8 +96,8 @@ namespace SwfSharp
                 throw new Exception("Checksum failed: Invalid header for zlib 'uncompress' routine!");
 
             //Wrap the remaining in a DeflateStream
-            int cinfo = b1 & 0x0F;   //Flag fields in RFC1950
-            if (cinfo == 8)
+            int compressionMethod = b1 & 0x0F;   //Flag fields in RFC1950
+            if (compressionMethod == 8)
             {
                 using (DeflateStream inflater = new DeflateStream(source, CompressionMode.Decompress, true ))
                 {
@@ -156,13 +156,13 @@ namespace SwfSharp
             #region Template Caching
             //Access the template cache - if we already loaded the asset from a file
             //return the cached template.
-            WeakReference __registry;
-            if (GUID != 0 && cachedTemplates.TryGetValue(GUID, out __registry))
+            WeakReference cachedRef;
+            if (GUID != 0 && cachedTemplates.TryGetValue(GUID, out cachedRef))
             {
-                SwfTemplate __image = __registry.Target as SwfTemplate;
+                SwfTemplate cachedTemplate = cachedRef.Target as SwfTemplate;
 
-                if (__image != null)
-                    return __image;
+                if (cachedTemplate != null)
+                    return cachedTemplate;
             }
             #endregion Template Caching
 
