@@ -54,7 +54,7 @@ namespace SwfSharp.InstanceClasses
 				if (ClipDepth == 0)
 				{
 					IImageDef img;
-					def.Characters.TryGetValue(style.Bitmap, out img);
+					def.Characters.TryGetValue(style.BitmapId, out img);
 					if (img != null)
 						style.Apply(renderer, renderer.CreateImage(img));
 					else

@@ -29,7 +29,7 @@ namespace SwfSharp.StandardDefinitions
         public SpreadMode Spread;
         public InterpolationMode Interpolation;
         public GradientRecord[] GradientRecords;
-        public ushort Bitmap;
+        public ushort BitmapId;
         public Matrix Mtx;
 
         public void Apply(IRenderer renderer, IImage image)
@@ -139,7 +139,7 @@ namespace SwfSharp.StandardDefinitions
                       Type == Method.BmpRepeating ||
                       Type == Method.BmpClippedPointSampled)
             {
-                data.Read(out Bitmap);
+                data.Read(out BitmapId);
                 Mtx.Read(data);
             }
             else
