@@ -323,8 +323,8 @@ namespace SwfSharp
 		internal void Read(BitPacker data)
 		{
 			data.ByteAlign();
-			bool yes_or_no;
-			data.ReadPacked(out yes_or_no, 1);
+			bool has_add;
+			data.ReadPacked(out has_add, 1);
 			bool has_mult;
 			data.ReadPacked(out has_mult, 1);
 			byte num_bit;
@@ -347,7 +347,7 @@ namespace SwfSharp
 				mulB = 1.0f;
 			}
 
-			if (yes_or_no)
+			if (has_add)
 			{
 				data.ReadPacked(out addR, num_bit);
 				data.ReadPacked(out addG, num_bit);
@@ -366,8 +366,8 @@ namespace SwfSharp
 		internal void ReadWithAlpha(BitPacker data)
 		{
 			data.ByteAlign();
-			bool yes_or_no;
-			data.ReadPacked(out yes_or_no, 1);
+			bool has_add;
+			data.ReadPacked(out has_add, 1);
 			bool has_mult;
 			data.ReadPacked(out has_mult, 1);
 			byte num_bit;
@@ -393,7 +393,7 @@ namespace SwfSharp
 				mulA = 1.0f;
 			}
 
-			if (yes_or_no)
+			if (has_add)
 			{
 				data.ReadPacked(out addR, num_bit);
 				data.ReadPacked(out addG, num_bit);
