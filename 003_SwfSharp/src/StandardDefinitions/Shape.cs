@@ -74,8 +74,8 @@ namespace SwfSharp.StandardDefinitions
                     merged = false;
                     for (LinkedListNode<IEnumerable<PathData.Point>> a = shape.Value.First; a != null && !merged; a = a.Next)
                     {
-                        PathData.Point aStart = a.Value.Last();
-                        if (aStart != a.Value.First())
+                        PathData.Point aEnd = a.Value.Last();
+                        if (aEnd != a.Value.First())
                         {
                             for (LinkedListNode<IEnumerable<PathData.Point>> b = shape.Value.First; b != null; b = b.Next)
                             {
@@ -83,14 +83,14 @@ namespace SwfSharp.StandardDefinitions
                                 PathData.Point bEnd = b.Value.Last();
                                 if (a != b && bstart != bEnd)
                                 {
-                                    if (bstart == aStart)
+                                    if (bstart == aEnd)
                                     {
                                         a.Value = a.Value.Concat(b.Value.Skip(1));
                                         shape.Value.Remove(b);
                                         merged = true;
                                         break;
                                     }
-                                    else if (bEnd == aStart)
+                                    else if (bEnd == aEnd)
                                     {
                                         a.Value = a.Value.Concat(b.Value.Reverse().Skip(1));
                                         shape.Value.Remove(b);
