@@ -150,7 +150,7 @@ namespace SwfSharp.StandardDefinitions
             int fill0Id = -1;
             int fill1Id = -1;
             int lineId = -1;
-            int fill0a = 0, fill1a = 0, lineA = 0;
+            int fill0Start = 0, fill1Start = 0, lineStart = 0;
             List<PathData.Point> current = new List<PathData.Point> { new PathData.Point(0, 0) };
             PathData.Point position = new PathData.Point(0, 0);
 
@@ -233,32 +233,32 @@ namespace SwfSharp.StandardDefinitions
                         position.Y = deltay;
                         if (current != null)
                         {
-                            if (fill0Id != -1 && current.Count > fill0a + 1)
+                            if (fill0Id != -1 && current.Count > fill0Start + 1)
                             {
-                                fillShapes.GetAutoNew(fill0Id).AddLast(current.Take(current.Count).Skip(fill0a));
+                                fillShapes.GetAutoNew(fill0Id).AddLast(current.Take(current.Count).Skip(fill0Start));
                             }
-                            if (fill1Id != -1 && current.Count > fill1a + 1)
+                            if (fill1Id != -1 && current.Count > fill1Start + 1)
                             {
-                                fillShapes.GetAutoNew(fill1Id).AddLast(current.Take(current.Count).Skip(fill1a));
+                                fillShapes.GetAutoNew(fill1Id).AddLast(current.Take(current.Count).Skip(fill1Start));
                             }
-                            if (lineId != -1 && current.Count > lineA + 1)
+                            if (lineId != -1 && current.Count > lineStart + 1)
                             {
-                                lineShapes.GetAutoNew(lineId).AddLast(current.Take(current.Count).Skip(lineA));
+                                lineShapes.GetAutoNew(lineId).AddLast(current.Take(current.Count).Skip(lineStart));
                             }
                         }
                         current = new List<PathData.Point>();
-                        fill0a = 0;
-                        fill1a = 0;
-                        lineA = 0;
+                        fill0Start = 0;
+                        fill1Start = 0;
+                        lineStart = 0;
                         current.Add(position);
                     }
                     if ((flags & StyleRecordType.FillStyle0) != 0)
                     {
-                        if (current != null && fill0Id != -1 && current.Count > fill0a + 1)
+                        if (current != null && fill0Id != -1 && current.Count > fill0Start + 1)
                         {
-                            fillShapes.GetAutoNew(fill0Id).AddLast(current.Take(current.Count).Skip(fill0a));
+                            fillShapes.GetAutoNew(fill0Id).AddLast(current.Take(current.Count).Skip(fill0Start));
                         }
-                        fill0a = current.Count - 1;
+                        fill0Start = current.Count - 1;
                         ushort fill0;
                         data.ReadPacked(out fill0, fillBits);
                         if (fill0 != 0)
@@ -272,11 +272,11 @@ namespace SwfSharp.StandardDefinitions
                     }
                     if ((flags & StyleRecordType.FillStyle1) != 0)
                     {
-                        if (current != null && fill1Id != -1 && current.Count > fill1a + 1)
+                        if (current != null && fill1Id != -1 && current.Count > fill1Start + 1)
                         {
-                            fillShapes.GetAutoNew(fill1Id).AddLast(current.Take(current.Count).Skip(fill1a));
+                            fillShapes.GetAutoNew(fill1Id).AddLast(current.Take(current.Count).Skip(fill1Start));
                         }
-                        fill1a = current.Count - 1;
+                        fill1Start = current.Count - 1;
                         ushort fill1;
                         data.ReadPacked(out fill1, fillBits);
                         if (fill1 != 0)
@@ -290,11 +290,11 @@ namespace SwfSharp.StandardDefinitions
                     }
                     if ((flags & StyleRecordType.LineStyle) != 0)
                     {
-                        if (current != null && lineId != -1 && current.Count > lineA + 1)
+                        if (current != null && lineId != -1 && current.Count > lineStart + 1)
                         {
-                            lineShapes.GetAutoNew(lineId).AddLast(current.Take(current.Count).Skip(lineA));
+                            lineShapes.GetAutoNew(lineId).AddLast(current.Take(current.Count).Skip(lineStart));
                         }
-                        lineA = current.Count - 1;
+                        lineStart = current.Count - 1;
                         ushort line;
                         data.ReadPacked(out line, lineBits);
                         if (line != 0)
@@ -324,17 +324,17 @@ namespace SwfSharp.StandardDefinitions
 
             if (current != null)
             {
-                if (fill0Id != -1 && current.Count > fill0a + 1)
+                if (fill0Id != -1 && current.Count > fill0Start + 1)
                 {
-                    fillShapes.GetAutoNew(fill0Id).AddLast(current.Take(current.Count).Skip(fill0a));
+                    fillShapes.GetAutoNew(fill0Id).AddLast(current.Take(current.Count).Skip(fill0Start));
                 }
-                if (fill1Id != -1 && current.Count > fill1a + 1)
+                if (fill1Id != -1 && current.Count > fill1Start + 1)
                 {
-                    fillShapes.GetAutoNew(fill1Id).AddLast(current.Take(current.Count).Skip(fill1a));
+                    fillShapes.GetAutoNew(fill1Id).AddLast(current.Take(current.Count).Skip(fill1Start));
                 }
-                if (lineId != -1 && current.Count > lineA + 1)
+                if (lineId != -1 && current.Count > lineStart + 1)
                 {
-                    lineShapes.GetAutoNew(lineId).AddLast(current.Take(current.Count).Skip(lineA));
+                    lineShapes.GetAutoNew(lineId).AddLast(current.Take(current.Count).Skip(lineStart));
                 }
             }
 
