@@ -212,16 +212,16 @@ namespace SwfSharp
                     {
                         for (var node = list.First; node != null; node = node.Next)
                         {
-                            var node2 = node.NextLooped().Value;
+                            var nextPoint = node.NextLooped().Value;
                             //Test for crossing with chosen maximum x intersection
-                            if (node.Value.X < testMaxXintersection || node2.X < testMaxXintersection)
+                            if (node.Value.X < testMaxXintersection || nextPoint.X < testMaxXintersection)
                             {
                                 //Test for crossing right in front
-                                if (node.Value.X > start.X || node2.X > start.X)
+                                if (node.Value.X > start.X || nextPoint.X > start.X)
                                 {
-                                    if ((node.Value.Y < start.Y) != (node2.Y < start.Y))
+                                    if ((node.Value.Y < start.Y) != (nextPoint.Y < start.Y))
                                     {
-                                        PathData.Point delta = node2 - node.Value;
+                                        PathData.Point delta = nextPoint - node.Value;
                                         float A = (node.Value.Y - start.Y) / -delta.Y;
                                         if (A >= 0 && A <= 1)
                                         {
