@@ -199,9 +199,9 @@ namespace SwfSharp
             temp.Sort((left, right) => -left.Value[left.Key].X.CompareTo(right.Value[right.Key].X));
             for (int i = 0; i < temp.Count; i++)
             {
-                var end = temp[i].Value;
+                var polygon = temp[i].Value;
                 int startIndex = temp[i].Key;
-                var start = end[startIndex];
+                var start = polygon[startIndex];
                 LinkedList<PathData.Point> test = null;
                 LinkedListNode<PathData.Point> insertAfter = null;
                 float testMaxXintersection = float.MaxValue;
@@ -242,19 +242,19 @@ namespace SwfSharp
                 if (test != null)
                 {
                     test.AddAfter(insertAfter, new PathData.Point(testMaxXintersection, start.Y));
-                    for (var n = startIndex; n < end.Count - 1; n++)
+                    for (var n = startIndex; n < polygon.Count - 1; n++)
                     {
-                        test.AddAfter(insertAfter, end[n]);
+                        test.AddAfter(insertAfter, polygon[n]);
                     }
                     for (var n = 0; n <= startIndex; n++)
                     {
-                        test.AddAfter(insertAfter, end[n]);
+                        test.AddAfter(insertAfter, polygon[n]);
                     }
                     test.AddAfter(insertAfter, new PathData.Point(testMaxXintersection, start.Y));
                 }
                 else
                 {
-                    concatPolygons.Add(new LinkedList<PathData.Point>(end));
+                    concatPolygons.Add(new LinkedList<PathData.Point>(polygon));
                 }
             }
         }
