@@ -368,10 +368,9 @@ namespace SwfSharp
         public void ReadPackedEnum<T>(out T value, int bits)
         {
 
-            Type enumType = typeof(T);
-            ulong fixedValue;
-            ReadPacked(out fixedValue, bits);
-            value = (T)Enum.ToObject(enumType, fixedValue);
+            ulong rawValue;
+            ReadPacked(out rawValue, bits);
+            value = (T)Enum.ToObject(typeof(T), rawValue);
         }
 
         /// <summary>
@@ -381,9 +380,9 @@ namespace SwfSharp
         /// <param name="bits"></param>
         public void ReadPacked(out Boolean value, int bits)
         {
-            UInt64 fixedValue;
-            ReadPacked(out fixedValue, bits);
-            value = fixedValue != 0;
+            UInt64 rawValue;
+            ReadPacked(out rawValue, bits);
+            value = rawValue != 0;
         }
 
 
