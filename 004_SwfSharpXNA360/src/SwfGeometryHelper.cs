@@ -10,10 +10,10 @@ namespace SwfSharp.XNA
         static PathData.Point CalcCurve(
             PathData.Point a, PathData.Point b, PathData.Point c, float lerp)
         {
-            float _1ml = 1 - lerp;
+            float oneMinusLerp = 1 - lerp;
             float
-                pa = _1ml * _1ml,
-                pb = 2 * lerp * _1ml,
+                pa = oneMinusLerp * oneMinusLerp,
+                pb = 2 * lerp * oneMinusLerp,
                 pc = lerp * lerp;
 
             return new PathData.Point
@@ -134,15 +134,15 @@ namespace SwfSharp.XNA
 
             for(int i=0; i<paths.Length; i++)
             {
-                var point = GetPoints(paths[i], toleranceTwips);
-                if (!IsWoundClockwise(point))
+                var polygon = GetPoints(paths[i], toleranceTwips);
+                if (!IsWoundClockwise(polygon))
                 {
-                    points.Add(point);
+                    points.Add(polygon);
                 }
                 else
                 {
                     // We want to force the result to be anticlockwise.
-                    points.Add(point.Reverse().ToArray());
+                    points.Add(polygon.Reverse().ToArray());
                 }
             }
 
@@ -151,10 +151,10 @@ namespace SwfSharp.XNA
 
         public static void GenerateShapeMesh(IEnumerable<IList<PathData.Point>> points, AddTriangleFunc AddTriangle)
         {
-            List<LinkedList<PathData.Point>> polybons;
-            points.ConcatPolygons(out polybons);
+            List<LinkedList<PathData.Point>> polygons;
+            points.ConcatPolygons(out polygons);
 
-            foreach(var poly in polybons)
+            foreach(var poly in polygons)
                 GenerateShapeMesh(poly, AddTriangle);
         }
 
