@@ -129,7 +129,7 @@ namespace SwfSharp.XNA
 
 			GradientCount.SetValue(Math.Min(ratios.Count(), colours.Count()));
 			GradientType.SetValue(isRadial ? 1 : 0);
-			GradientColours.SetValue(colours.Select(var => var.ToVec4()).ToArray());
+			GradientColours.SetValue(colours.Select(colour => colour.ToVec4()).ToArray());
 			GradientRatios.SetValue(ratios.ToArray());
 		}
 
