@@ -29,7 +29,7 @@ namespace SwfSharp.XNA
                 m_vbuff = null;
             }
             if (m_vdecl != null) {
-                (m_vdecl).Dispose();
+                m_vdecl.Dispose();
                 m_vdecl = null;
             }
             m_nPrimitives = 0;
