@@ -1,11 +1,12 @@
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace SwfSharp.XNA
 {
 	internal struct DefaultVertex
 	{
-		public Microsoft.Xna.Framework.Vector3 pos;
-        public Microsoft.Xna.Framework.Vector3 offset;
+		public Vector3 pos;
+        public Vector3 offset;
 
         public const int Size = 24;
         public static VertexElement[] elements = new[] {
@@ -13,7 +14,7 @@ namespace SwfSharp.XNA
             new VertexElement(3*4, VertexElementFormat.Vector3, VertexElementUsage.TextureCoordinate, 0)
         };
 
-        public DefaultVertex(Microsoft.Xna.Framework.Vector3 Position, Microsoft.Xna.Framework.Vector3 Offset)
+        public DefaultVertex(Vector3 Position, Vector3 Offset)
         {
             pos = Position;
             offset = Offset;
