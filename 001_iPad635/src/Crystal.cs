@@ -160,7 +160,7 @@ namespace Echoes
                 return;
 
             if (Game.Instance.GetMode() == GameMode.Credits)
-                pos.Y -= (float)Crystal.powerUpScale;
+                pos.Y -= 1.2f;
     
             bool comingSoon = false;
             if (Game.Instance.GetMode() == GameMode.Cooperative)

@@ -371,7 +371,7 @@ namespace Echoes {
 				stick.X = Game.Instance.controller[controllerNum].GetKeyValue(ControllerItem.MoveHoriz);
 				stick.Y = -Game.Instance.controller[controllerNum].GetKeyValue(ControllerItem.MoveVert);
 			}
-			Vector2 startvel = (startPos - pos) * minRotDampen;
+			Vector2 startvel = (startPos - pos) * 0.05f;
 			float spd = startvel.Length();
 			if(spd > 0) {
 				spd = 1f * Game.MakePunchy(spd / 1f);
@@ -464,7 +464,7 @@ namespace Echoes {
 					stick.X *= speed; //max speed
 					stick.Y *= speed; //max speed
 
-					vel = (moveDampen * vel) + (maxRotDampen * stick);
+					vel = (moveDampen * vel) + (0.3f * stick);
 					pos += vel;
 
 					//Player Animation
@@ -800,7 +800,7 @@ namespace Echoes {
 			justCollected = collectedFlashLength;
 			if(Game.Instance.GetMode() == GameMode.Survival) {
 				if(Game.Instance.IsTimeVeryLow()) {
-					Game.Instance.OnScoreCollected((add.ToString() + "x4"), pos, shrinkUp, GetColor());
+					Game.Instance.OnScoreCollected((add.ToString() + "x4"), pos, 1.5f, GetColor());
 					score += add * 4;
 				} else if(Game.Instance.IsTimeLow()) {
 					Game.Instance.OnScoreCollected((add.ToString() + "x2"), pos, 1.25f, GetColor());

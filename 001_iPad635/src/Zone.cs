@@ -368,7 +368,7 @@ namespace Echoes
 								Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
 								//draw trophy icon
-								Vector2 trophyOrigin = new Vector2((float)(linkTrophyTexture[rank].Width / 2), linkTrophyTexture[rank].Height / 2 - AMPL_MAX);
+								Vector2 trophyOrigin = new Vector2((float)(linkTrophyTexture[rank].Width / 2), linkTrophyTexture[rank].Height / 2 - 20.0f);
 								Game.Instance.spriteBatch.Draw(linkTrophyTexture[rank], pos, null, Color.White, 0.0f, trophyOrigin, IMAGE_SCALE * 0.4f, SpriteEffects.None, 0.0f);
 
 								//end batch
