@@ -561,7 +561,7 @@ namespace Echoes
 
             if (Game.Instance.mode == GameMode.Multiplayer && Game.Instance.GetMultiplayerMode() == MultiplayerType.BOUNTY)
             {
-                if(Game.Instance.GetTotalCrystalsSpawned()>=25)
+                if(Game.Instance.GetTotalCrystalsSpawned()>=Game.BOUNTY_TOTAL_CRYSTALS)
                     return;
             }
             this.hasSpawned = true;

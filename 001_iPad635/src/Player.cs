@@ -960,7 +960,7 @@ namespace Echoes {
 					add = GetCandyBonus();
 					break;
 				case GameMode.Survival:
-					add = 5;
+					add = Game.SURVIVAL_CRYSTAL_SCORE_BONUS;
 					break;
 			}
 

@@ -187,7 +187,7 @@ namespace Echoes
 
                 for (int i = 0; i < killCount; ++i)
                 {
-                    scoreToAdd += (i+1) * 10;
+                    scoreToAdd += (i+1) * Game.SURVIVAL_KILL_SCORE_BONUS;
                 }
 
                 Game.Instance.player[0].AddScore(scoreToAdd);
@@ -195,7 +195,7 @@ namespace Echoes
                 int numActive = Game.Instance.GetNumActiveEchoes();
                 if (numActive == 0)
                 {
-                    Game.Instance.player[0].AddScore(250);
+                    Game.Instance.player[0].AddScore(Game.SURVIVAL_CLEAR_SCORE_BONUS);
                 }
 
                 if (killCount >= 12)
