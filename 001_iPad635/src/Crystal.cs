@@ -202,7 +202,7 @@ namespace Echoes
 
                 if (!player.IsOutOfGame())
                 {
-                    float playerRadius = (21.0f * player.GetPlayerScale()) * player.GetHatScale();
+                    float playerRadius = (Player.radius * player.GetPlayerScale()) * player.GetHatScale();
                     float deltaDistance = Game.GetCollisionOverlap(pos, radius, player.pos, playerRadius);
                     if (deltaDistance > 0)
                     {

@@ -236,7 +236,7 @@ namespace Echoes
                 _state = value;
             }
         }
-        private SnapshotTraverser[] predictionTraversers = new SnapshotTraverser[5];
+        private SnapshotTraverser[] predictionTraversers = new SnapshotTraverser[numPredictionSteps];
 
         private static List<Texture2D> textureList;
         public static Texture2D defaultHatTexture;
@@ -289,7 +289,7 @@ namespace Echoes
             lastPos = new Vector2(0, 0);
             vel = new Vector2(0, 0);
             col = new ColSphere(new Vector3(pos, 0.0f), 0.0f);
-            col.radius = 20.0f;
+            col.radius = radius;
 
             animTime    = TimeSpan.Zero;
 
@@ -378,7 +378,7 @@ namespace Echoes
                 }
 
                 //spawn the prediction traversers to mimic the main traverser
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < numPredictionSteps; i++)
                 {
                     predictionTraversers[i].UpdateForce(TimeSpan.Zero);
                     Vector2 pred_pos = CalcPos(ref predictionTraversers[i]);
@@ -420,7 +420,7 @@ namespace Echoes
                     if (HarmlessTimer <= 0.0f)
                     {
                         //ensure the player is in valid state
-                        float playerRadius = 21 * Game.Instance.player[i].GetPlayerScale() * Game.Instance.player[i].GetHatScale();
+                        float playerRadius = Player.radius * Game.Instance.player[i].GetPlayerScale() * Game.Instance.player[i].GetHatScale();
 
                         float speedScale = Game.Instance.player[i].vel.LengthSquared() / 50.0f;
 
@@ -442,7 +442,7 @@ namespace Echoes
                             if (edge.X < 0.0f)
                                 crackRot = -crackRot;
 
-                            Vector2 crackVel = edge * (float)Math.Max(1.0f, Game.Instance.player[i].vel.Length() * CRACK_VEL_SCALE);
+                            Vector2 crackVel = edge * Math.Max(CRACK_VEL_MIN, Game.Instance.player[i].vel.Length() * CRACK_VEL_SCALE);
 
                             Game.Instance.AddCrack(new Crack(colPos + (edge * 32), crackVel, crackRot));
 
@@ -463,7 +463,7 @@ namespace Echoes
             {
                 if (Game.Instance.player[0].IsSafe() == false && state != EchoState.Dead)
                 {
-                    playerScale = 21 * Game.Instance.player[0].GetPlayerScale() * Game.Instance.player[0].GetHatScale();
+                    playerScale = Player.radius * Game.Instance.player[0].GetPlayerScale() * Game.Instance.player[0].GetHatScale();
 
                     if (Game.GetCollisionOverlap(pos, col.radius, Game.Instance.player[0].pos, playerScale) >= -500.0f)
                     {
@@ -510,10 +510,10 @@ namespace Echoes
                     rot += (float)Math.PI;
             }
 
-            float animSpeed = vel.Length() / 7.5f;
+            float animSpeed = vel.Length() / Player.moveSpeed;
             animTime += new TimeSpan((long)(gameTime.ElapsedGameTime.Ticks * animSpeed));
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < numPredictionSteps; i++)
             {
                 predictionTraversers[i].Update(gameTime.ElapsedGameTime);
                 Vector2 pred_pos = CalcPos(ref predictionTraversers[i]);
@@ -578,7 +578,7 @@ namespace Echoes
                     //nothin' in sight - stop play
                     mainTraverser.pause = true;
 
-                    for (int i = 0; i < 5; i++)
+                    for (int i = 0; i < numPredictionSteps; i++)
                     {
                         predictionTraversers[i].pause = true;
                     }
@@ -588,7 +588,7 @@ namespace Echoes
                     //something's in sight! resume / continue play
                     mainTraverser.pause = false;
 
-                    for (int i = 0; i < 5; i++)
+                    for (int i = 0; i < numPredictionSteps; i++)
                     {
                         predictionTraversers[i].pause = false;
                     }
@@ -599,7 +599,7 @@ namespace Echoes
 
                         mainTraverser.playForward = !mainTraverser.playForward;
 
-                        for (int i = 0; i < 5; i++)
+                        for (int i = 0; i < numPredictionSteps; i++)
                         {
                             predictionTraversers[i].playForward = !predictionTraversers[i].playForward;
                         }
@@ -664,7 +664,7 @@ namespace Echoes
                         null, Color.White, rot, centre, IMAGE_SCALE,
                         SpriteEffects.None, 0);
 
-                    for (int i = 0; i < 5; i++)
+                    for (int i = 0; i < numPredictionSteps; i++)
                     {
                         Color trackCol = Color.White;
                         //Full Hippy Minigame - we need our black spinner behind the ghost, hence this first colour
@@ -944,7 +944,7 @@ namespace Echoes
             mainTraverser = new SnapshotTraverser(TimeSpan.Zero, timeScale, true, false, this);
             TimeSpan predictions = TimeSpan.Zero;
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < numPredictionSteps; i++)
             {
                 predictions += predictionOffset;
                 predictionTraversers[i] = new SnapshotTraverser(predictions, timeScale, true, false, this);
@@ -970,7 +970,7 @@ namespace Echoes
         public void MakeReversable()
         {
             mainTraverser.reversable = true;
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < numPredictionSteps; i++)
             {
                 predictionTraversers[i].reversable = true;
             }
