@@ -88,7 +88,7 @@ namespace Echoes
                 {
                     instance = new List<Controller>();
 
-                    for ( int i = 0; i < 4; ++i )
+                    for ( int i = 0; i < Game.MAX_CONTROLLERS; ++i )
                     {
                         instance.Add ( new Controller ( i ) );
                     }

@@ -367,7 +367,7 @@ namespace Echoes {
 
 		public void UpdateWaitingForStart(GameTime gameTime) {
 			Vector2 stick = Vector2.Zero;
-			if(controllerNum < 4) {
+			if(controllerNum < Game.MAX_CONTROLLERS) {
 				stick.X = Game.Instance.controller[controllerNum].GetKeyValue(ControllerItem.MoveHoriz);
 				stick.Y = -Game.Instance.controller[controllerNum].GetKeyValue(ControllerItem.MoveVert);
 			}
@@ -453,11 +453,11 @@ namespace Echoes {
 					float updateRate = (float)(gameTime.ElapsedGameTime.TotalSeconds / (1.0 / 60.0));
 					float speed = moveSpeed * updateRate;
 					//Get Stick
-					if(controllerNum < 4) {
+					if(controllerNum < Game.MAX_CONTROLLERS) {
 						stick.X = Game.Instance.controller[controllerNum].GetKeyValue(ControllerItem.MoveHoriz);
 						stick.Y = -Game.Instance.controller[controllerNum].GetKeyValue(ControllerItem.MoveVert);
 					}
-					if(controllerNum < 4 && Game.Instance.controller[controllerNum].IsKeyDown(ControllerItem.MoveSlow)) {
+					if(controllerNum < Game.MAX_CONTROLLERS && Game.Instance.controller[controllerNum].IsKeyDown(ControllerItem.MoveSlow)) {
 						stick.X *= SLOW_SPEED;
 						stick.Y *= SLOW_SPEED;
 					}
@@ -923,7 +923,7 @@ namespace Echoes {
 					break;
 				case PowerupType.Secret:
 					AchievementRank rank = Achievements.Instance.GetAchievement(AchievementType.TreasureSeeker);
-					if((int)rank < 4) {
+					if(rank < AchievementRank.JewelEncrusted) {
 						Achievements.Instance.AddAchievement(AchievementType.TreasureSeeker, (AchievementRank)((int)rank + 1));
 					}
 					crystal.MarkForDelete();
@@ -1027,7 +1027,7 @@ namespace Echoes {
 			{
 			PlayScream();
 			//vibrate controller to give some feedback (not during replays)
-			if(Game.Instance.GetState() != GameState.Replay && controllerNum < 4) {
+			if(Game.Instance.GetState() != GameState.Replay && controllerNum < Game.MAX_CONTROLLERS) {
 				Game.Instance.controller[controllerNum].Vibrate(1, 1, 1f, 0f, 0f);
 			}
 
@@ -1095,7 +1095,7 @@ namespace Echoes {
 			heyYouExplode.SetPos(new Vector3(-pos, 10));
 
 			//vibrate controller to give some feedback (not during replays)
-			if(Game.Instance.GetState() != GameState.Replay && controllerNum < 4) {
+			if(Game.Instance.GetState() != GameState.Replay && controllerNum < Game.MAX_CONTROLLERS) {
 				Game.Instance.controller[controllerNum].Vibrate(1, 1, 1f, 0f, 0f);
 			}
 			if(Game.Instance.GetMode() == GameMode.Multiplayer) {
