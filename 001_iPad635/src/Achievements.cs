@@ -59,7 +59,7 @@ namespace Echoes
 
         public static void LoadContent()
         {
-            content = new AchievementContent[10];
+            content = new AchievementContent[(int)AchievementType.NUM_TROPHIES];
 
             content[0] = new AchievementContent("Cool Cat",       1f, "Textures\\E_Coolcat", "Textures\\B_Coolcat", "Textures\\S_Coolcat", "Textures\\G_Coolcat", "Textures\\J_Coolcat");
             content[1] = new AchievementContent("Speed Demon",    1f, "Textures\\E_Speeddemon", "Textures\\B_Speeddemon", "Textures\\S_Speeddemon", "Textures\\G_Speeddemon", "Textures\\J_Speeddemon");
@@ -630,7 +630,7 @@ namespace Echoes
         {
             int score = 0;
 
-            for (int i = 0; i < 10; ++i)
+            for (int i = 0; i < (int)AchievementType.NUM_TROPHIES; ++i)
             {
                 AchievementRank r = GetAchievement((AchievementType)i);    
                 switch(r)

@@ -232,7 +232,7 @@ namespace Echoes
 
 		private void InitAchievementStat()
 		{
-			for (int i = 0; i < 10; ++i)
+			for (int i = 0; i < (int)AchievementType.NUM_TROPHIES; ++i)
 				m_achievementStat.Add(0);
 		}
 
