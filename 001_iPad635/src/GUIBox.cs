@@ -82,9 +82,9 @@ internal class GUIBox
 
 			Vector2 pos = new (fillArea.X, fillArea.Y);
 
-			if ((alignment & 32) != 0)
+			if ((alignment & TextBox.Alignment.Bottom) != 0)
 			{
-				if ((alignment & 1) != 0 || (alignment & 4) != 0)
+				if ((alignment & TextBox.Alignment.Left) != 0 || (alignment & TextBox.Alignment.Right) != 0)
 				{
 					pos.Y = fillArea.Y+fillArea.Height-height;
 				}
@@ -93,16 +93,16 @@ internal class GUIBox
 					pos.Y = fillArea.Center.Y-(height/2);
 				}
 			}
-			else if ((alignment & 16) != 0)
+			else if ((alignment & TextBox.Alignment.CenterV) != 0)
 			{
 				pos.Y = fillArea.Center.Y-(height/2);
 			} 
 
-			if ((alignment & 4) != 0)
+			if ((alignment & TextBox.Alignment.Right) != 0)
 			{
 				pos.X = fillArea.X+fillArea.Width-width;
 			} 
-			else if ((alignment & 2) != 0)
+			else if ((alignment & TextBox.Alignment.CenterH) != 0)
 			{
 				pos.X = fillArea.Center.X-(width/2);
 			}
