@@ -511,10 +511,10 @@ namespace Echoes {
 				pos = snap.pos;
 				rot = snap.rot;
 			}
-			for(int blah = 0; blah < Game.Instance.GetNumPlayers(); blah++) {
-				if(blah != playerNum) {
-					if(Game.Instance.player[blah].IsBlowing()) {
-						Vector2 enemyPos = Game.Instance.player[blah].pos;
+			for(int other = 0; other < Game.Instance.GetNumPlayers(); other++) {
+				if(other != playerNum) {
+					if(Game.Instance.player[other].IsBlowing()) {
+						Vector2 enemyPos = Game.Instance.player[other].pos;
 						vel += Vector2.Normalize(pos - enemyPos) * BLOW_STRENGTH;
 					}
 				}
@@ -731,9 +731,9 @@ namespace Echoes {
 			PlayerGhostRotAdd += 2f * ghostScale * GHOST_SPIN_RATE;
 			rot -= ghostScale * GHOST_SPIN_RATE;
 			float ghostRot = rot + PlayerGhostRotAdd;
-			Vector2 blawOffset = new Vector2(bladesTexture.Width / 2, bladesTexture.Height / 2);
+			Vector2 bladesOffset = new Vector2(bladesTexture.Width / 2, bladesTexture.Height / 2);
 
-			Game.Instance.spriteBatch.Draw(bladesTexture, pos, null, Color.White, ghostRot, blawOffset, IMAGE_SCALE * playerScale, SpriteEffects.None, 0f);
+			Game.Instance.spriteBatch.Draw(bladesTexture, pos, null, Color.White, ghostRot, bladesOffset, IMAGE_SCALE * playerScale, SpriteEffects.None, 0f);
 			Color c = Color.White;
 			return c;
 		}
@@ -1074,9 +1074,9 @@ namespace Echoes {
 			}
 			//lose life and icon
 			if(lives > 0) {
-				float lifeSpcae = MathHelper.Clamp((float)(120 / lives), 0f, 40f);
+				float lifeSpace = MathHelper.Clamp((float)(120 / lives), 0f, 40f);
 				lives--;
-				Vector3 spawnPos = new Vector3(Game.Instance.textArea.Right - 8 - (lives * lifeSpcae), Game.Instance.textArea.Bottom - 15, 10);
+				Vector3 spawnPos = new Vector3(Game.Instance.textArea.Right - 8 - (lives * lifeSpace), Game.Instance.textArea.Bottom - 15, 10);
 				spawnPos.X = spawnPos.X * -1;
 				spawnPos.Y = spawnPos.Y * -1;
 				ParticleEmitter fx = Game.Instance.UIParticles.AddEmitter("Explosion");
