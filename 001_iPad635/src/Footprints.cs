@@ -14,10 +14,10 @@ namespace Echoes
             public float angle;
             public Vector2 pos;
 
-            public Footprint(float _angle, Vector2 _pos)
+            public Footprint(float angle, Vector2 pos)
             {
-                angle = _angle;
-                pos = _pos;
+                this.angle = angle;
+                this.pos = pos;
             }
         }
 
