@@ -435,14 +435,13 @@ namespace Echoes
 				return;
 			}
 
-			Vector2 a = pos;
-			Vector2 ap = Vector2.Normalize(a-new Vector2(400.0f, 300.0f));
-			float angle = (float)Math.Acos(Vector2.Dot(Vector2.UnitX, ap));
-			if (ap.Y < 0.0f)
+			Vector2 dir = Vector2.Normalize(pos-new Vector2(400.0f, 300.0f));
+			float angle = (float)Math.Acos(Vector2.Dot(Vector2.UnitX, dir));
+			if (dir.Y < 0.0f)
 			{
 				angle = -angle;
 			}
-			Game.Instance.DrawArrow(a, angle);
+			Game.Instance.DrawArrow(pos, angle);
 		}
 
 		public override void OnPlayerCollide(Player player)
@@ -547,11 +546,11 @@ namespace Echoes
 		private bool unlockSeen;
 		private float shakeTimer;
 
-		public AchievementZone(Vector2 p, float r, AchievementType a) : base(p, r)
+		public AchievementZone(Vector2 p, float r, AchievementType achievement) : base(p, r)
 		{
-			type = a;
+			type = achievement;
 			active = false;
-			unlockSeen = Achievements.Instance.GetAchievementSeen(a);
+			unlockSeen = Achievements.Instance.GetAchievementSeen(achievement);
 			shakeTimer = 0.0f;
 		}
 
@@ -591,17 +590,17 @@ namespace Echoes
 				texOrigin.Y += 2;
 			}
 
-			Vector2 a = pos + CalcJitter(shakeTimer);
-			a.Y += radius-48.0f;
+			Vector2 drawPos = pos + CalcJitter(shakeTimer);
+			drawPos.Y += radius-48.0f;
 
-			spriteBatch.Draw(tex, a, null, Color.White, 0.0f, texOrigin, texScale * IMAGE_SCALE, SpriteEffects.None, 0.0f);
+			spriteBatch.Draw(tex, drawPos, null, Color.White, 0.0f, texOrigin, texScale * IMAGE_SCALE, SpriteEffects.None, 0.0f);
 
 			tex = Achievements.GetTypeTexture(rank, type);
 			texOrigin = new Vector2(tex.Width / 2, tex.Height / 2);
 			texScale = Achievements.GetTypeScale(type);
-			a.Y += Achievements.GetRankOffset(rank);
+			drawPos.Y += Achievements.GetRankOffset(rank);
 
-			spriteBatch.Draw(tex, a, null, Color.White, 0.0f, texOrigin, texScale * IMAGE_SCALE, SpriteEffects.None, 0.0f);
+			spriteBatch.Draw(tex, drawPos, null, Color.White, 0.0f, texOrigin, texScale * IMAGE_SCALE, SpriteEffects.None, 0.0f);
 
 			spriteBatch.End();
 		}
@@ -697,9 +696,9 @@ namespace Echoes
 		private MultiplayerType mode;
 		public bool active;
 
-		public MultiplayerModeZone(Vector2 p, float r, MultiplayerType m) : base(p, r)
+		public MultiplayerModeZone(Vector2 p, float r, MultiplayerType multiplayerMode) : base(p, r)
 		{
-			mode = m;
+			mode = multiplayerMode;
 			active = false;
 		}
 
