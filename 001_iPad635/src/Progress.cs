@@ -75,77 +75,77 @@ namespace Echoes
 				m_modeProgress[(int)m] = l;
 		}
 
-		public bool GetUnlockSeen(int l)
+		public bool GetUnlockSeen(int index)
 		{
 			if(m_unlockSeen.Count < NUM_ENTERABLES)
 				InitUnlockSeen();
 
-			return m_unlockSeen[l];
+			return m_unlockSeen[index];
 		}
 
-		public void SetUnlockSeen(int l)
+		public void SetUnlockSeen(int index)
 		{
 			if(m_unlockSeen.Count < NUM_ENTERABLES)
 				InitUnlockSeen();
 
-			m_unlockSeen[l] = true;
+			m_unlockSeen[index] = true;
 		}
 
-		public void ResetUnlockSeen(int l)
+		public void ResetUnlockSeen(int index)
 		{
 			if(m_unlockSeen.Count < NUM_ENTERABLES)
 				InitUnlockSeen();
 
-			m_unlockSeen[l] = false;
+			m_unlockSeen[index] = false;
 		}
 
-		public bool GetLevelPlayed(int l)
+		public bool GetLevelPlayed(int index)
 		{
 			if (m_levelPlayed.Count < NUM_ENTERABLES)
 				InitLevelPlayed();
 
-			return m_levelPlayed[l];
+			return m_levelPlayed[index];
 		}
 
-		public void SetLevelPlayed(int l)
+		public void SetLevelPlayed(int index)
 		{
 			if (m_levelPlayed.Count < NUM_ENTERABLES)
 				InitLevelPlayed();
 
-			m_levelPlayed[l] = true;
+			m_levelPlayed[index] = true;
 		}
 
-		public void ResetLevelPlayed(int l)
+		public void ResetLevelPlayed(int index)
 		{
 			if (m_levelPlayed.Count < NUM_ENTERABLES)
 				InitLevelPlayed();
 
-			m_levelPlayed[l] = false;
+			m_levelPlayed[index] = false;
 		}
 
-		public bool GetTopScoreAchieved(int l)
+		public bool GetTopScoreAchieved(int index)
 		{
 			if (m_highestScoreAchieved.Count == 0)
 				InitHighestScoreAchieved();
 
-			return m_highestScoreAchieved[l] == 0;
+			return m_highestScoreAchieved[index] == 0;
 		}
 
-		public int GetHighestScoreAchieved(int l)
+		public int GetHighestScoreAchieved(int index)
 		{
 			if (m_highestScoreAchieved.Count == 0)
 				InitHighestScoreAchieved();
 
-			return m_highestScoreAchieved[l];
+			return m_highestScoreAchieved[index];
 		}
 
-		public void SetHighestScoreAchieved(int l, int s)
+		public void SetHighestScoreAchieved(int index, int trophy)
 		{
 			if (m_highestScoreAchieved.Count == 0)
 				InitHighestScoreAchieved();
 
-			if (m_highestScoreAchieved[l] == -1 || (s != -1 && s < m_highestScoreAchieved[l]))
-				m_highestScoreAchieved[l] = s;
+			if (m_highestScoreAchieved[index] == -1 || (trophy != -1 && trophy < m_highestScoreAchieved[index]))
+				m_highestScoreAchieved[index] = trophy;
 		}
 
 		public int GetNumTopScores()
@@ -162,20 +162,20 @@ namespace Echoes
 			return score;
 		}
 
-		public bool GetSecretCollected(int s)
+		public bool GetSecretCollected(int secret)
 		{
 			if (m_secretCollected.Count == 0)
 				InitSecretCollected();
 
-			return m_secretCollected[s];
+			return m_secretCollected[secret];
 		}
 
-		public void SetSecretCollected(int s)
+		public void SetSecretCollected(int secret)
 		{
 			if (m_secretCollected.Count == 0)
 				InitSecretCollected();
 
-			m_secretCollected[s] = true;
+			m_secretCollected[secret] = true;
 		}
 
 		public int GetAchievementStat(AchievementType type)
