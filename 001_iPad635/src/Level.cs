@@ -131,10 +131,10 @@ namespace Echoes
 
 			public bool HitTest(float x, float y)
 			{
-				Vector2 botRight = position - new Vector2((float)(texture.Width / 2), (float)(texture.Height / 2));
-				Vector2 topLeft = position + new Vector2((float)(texture.Width / 2), (float)(texture.Height / 2));
+				Vector2 topLeft = position - new Vector2(texture.Width / 2, texture.Height / 2);
+				Vector2 bottomRight = position + new Vector2(texture.Width / 2, texture.Height / 2);
 
-				return x > botRight.X && x < topLeft.X && y > botRight.Y && y < topLeft.Y;
+				return x > topLeft.X && x < bottomRight.X && y > topLeft.Y && y < bottomRight.Y;
 			}
 
 		}
@@ -171,10 +171,10 @@ namespace Echoes
 
 			public bool HitTest(float x, float y)
 			{
-				Vector2 botRight = position - new Vector2((float)(texture.Width / 2), (float)(texture.Height / 2));
-				Vector2 topLeft = position + new Vector2((float)(texture.Width / 2), (float)(texture.Height / 2));
+				Vector2 topLeft = position - new Vector2(texture.Width / 2, texture.Height / 2);
+				Vector2 bottomRight = position + new Vector2(texture.Width / 2, texture.Height / 2);
 
-				return x > botRight.X && x < topLeft.X && y > botRight.Y && y < topLeft.Y;
+				return x > topLeft.X && x < bottomRight.X && y > topLeft.Y && y < bottomRight.Y;
 			}
 		}
 		#endregion
@@ -275,10 +275,10 @@ namespace Echoes
 
 			public bool HitTest(float x, float y)
 			{
-				Vector2 botRight = position - new Vector2((float)radius, (float)radius);
-				Vector2 topLeft = position + new Vector2((float)radius, (float)radius);
+				Vector2 topLeft = position - new Vector2(radius, radius);
+				Vector2 bottomRight = position + new Vector2(radius, radius);
 
-				return x > botRight.X && x < topLeft.X && y > botRight.Y && y < topLeft.Y;
+				return x > topLeft.X && x < bottomRight.X && y > topLeft.Y && y < bottomRight.Y;
 			}
 
 		}
@@ -452,9 +452,9 @@ namespace Echoes
             }
 
 
-			foreach(ColLineList ll in lineGroups)
+			foreach(ColLineList lineGroup in lineGroups)
 			{
-				if(ll.Collision(with))
+				if(lineGroup.Collision(with))
 					col = true;			
 			}
 
@@ -697,41 +697,41 @@ namespace Echoes
 					lineGroups.Clear();
 
 					XmlNode collision = level["Collision"] ?? lev_xml.CreateElement("Collision");
-					foreach (XmlNode lgnode in collision.ChildNodes)
+					foreach (XmlNode lineGroupNode in collision.ChildNodes)
 					{
-						if (lgnode.Name.ToLower() == "LineGroup".ToLower())
+						if (lineGroupNode.Name.ToLower() == "LineGroup".ToLower())
 						{
-							ColLineList lg = new ColLineList();
-							XmlAttribute at = lgnode.Attributes["ColType"];
-							if (at != null)
+							ColLineList lineGroup = new ColLineList();
+							XmlAttribute colTypeAttr = lineGroupNode.Attributes["ColType"];
+							if (colTypeAttr != null)
 							{
-								lg.ColType = (ColSimpleShape2D.ShapeType)Enum.Parse(typeof(ColSimpleShape2D.ShapeType), at.Value, true);
+								lineGroup.ColType = (ColSimpleShape2D.ShapeType)Enum.Parse(typeof(ColSimpleShape2D.ShapeType), colTypeAttr.Value, true);
 							}
 							else
 							{
-								lg.ColType = ColSimpleShape2D.ShapeType.Solid;
+								lineGroup.ColType = ColSimpleShape2D.ShapeType.Solid;
 							}
 
-							foreach (XmlNode pnode in lgnode.ChildNodes)
+							foreach (XmlNode pointNode in lineGroupNode.ChildNodes)
 							{
-								if (pnode.Name.ToLower() == "Point".ToLower())
+								if (pointNode.Name.ToLower() == "Point".ToLower())
 								{
-									XmlAttribute xnode = pnode.Attributes["x"];
-									XmlAttribute ynode = pnode.Attributes["y"];
+									XmlAttribute xAttr = pointNode.Attributes["x"];
+									XmlAttribute yAttr = pointNode.Attributes["y"];
 
 									Vector2 v = new Vector2();
-									TryParse(xnode.Value, out v.X);
-									TryParse(ynode.Value, out v.Y);
+									TryParse(xAttr.Value, out v.X);
+									TryParse(yAttr.Value, out v.Y);
 
-									lg.AddPoint(-1, v);
+									lineGroup.AddPoint(-1, v);
 								}
 								else
 								{
-									Program.ShowMessage("Unrecognised LineGroup Item:\n\t" + pnode.Name + "\n\nIgnoring", "XML Error");
+									Program.ShowMessage("Unrecognised LineGroup Item:\n\t" + pointNode.Name + "\n\nIgnoring", "XML Error");
 								}
 							}
-							if (lg.Count > 1) //ignore invalid lines
-								lineGroups.Add(lg);
+							if (lineGroup.Count > 1) //ignore invalid lines
+								lineGroups.Add(lineGroup);
 						}
 					}
 				}
