@@ -194,11 +194,11 @@ namespace Echoes
             col.centre = new Vector3(pos,0);
 
             
-            int p = 0;
+            int collector = 0;
             float maxContactDistance = -1;
-            for (int p_num = 0; p_num < Game.Instance.GetNumPlayers(); p_num++)
+            for (int playerNum = 0; playerNum < Game.Instance.GetNumPlayers(); playerNum++)
             {
-                Player player = Game.Instance.player[p_num];
+                Player player = Game.Instance.player[playerNum];
 
                 if (!player.IsOutOfGame())
                 {
@@ -208,13 +208,13 @@ namespace Echoes
                     {
                         if (collected && deltaDistance > maxContactDistance)
                         {
-                            p = p_num;
+                            collector = playerNum;
                             maxContactDistance = deltaDistance;
                         }
                         else if (!collected)
                         {
                             this.collected = true;
-                            p = p_num;
+                            collector = playerNum;
                             maxContactDistance = deltaDistance;
                         }
                     }
@@ -223,7 +223,7 @@ namespace Echoes
 
             if (collected)
             {
-                Game.Instance.player[p].OnCrystalCollected(this);
+                Game.Instance.player[collector].OnCrystalCollected(this);
                 Game.Instance.OnCrystalCollected(this);
             }
             
@@ -309,11 +309,11 @@ namespace Echoes
 
             float index = glintTimer / (0.05f);
 
-            Texture2D texture1 = specialTextureList[0];
+            Texture2D texture = specialTextureList[0];
             if (((int)index >= textureList.Count*2) || ((int)index < 0))
-                texture1 = specialTextureList[(int)power];				
+                texture = specialTextureList[(int)power];				
             else if ((int)index >= textureList.Count)
-                texture1 = textureList[(int)index - textureList.Count];
+                texture = textureList[(int)index - textureList.Count];
 
             float scale = 1;
             
@@ -327,12 +327,12 @@ namespace Echoes
             if (comingSoon)
                 drawColor = new Color(255, 255, 255, 64);
         
-            Vector2 origin = new Vector2(texture1.Width/2, texture1.Height/2);
+            Vector2 origin = new Vector2(texture.Width/2, texture.Height/2);
 
            Game.Instance.spriteBatch.Begin(SpriteSortMode.Texture, BlendState.Additive, null, null, null, null, Game.Instance.SpriteScale);
 
 
-            Game.Instance.spriteBatch.Draw(texture1, pos, null, drawColor,
+            Game.Instance.spriteBatch.Draw(texture, pos, null, drawColor,
                 0, origin, IMAGE_SCALE * scale, SpriteEffects.None, 0);
 
             switch (this.power)
