@@ -381,7 +381,7 @@ namespace Echoes
                 for (int i = 0; i < numPredictionSteps; i++)
                 {
                     predictionTraversers[i].UpdateForce(TimeSpan.Zero);
-                    Vector2 pred_pos = CalcPos(ref predictionTraversers[i]);
+                    CalcPos(ref predictionTraversers[i]);
                 }
 
             }
@@ -516,7 +516,7 @@ namespace Echoes
             for (int i = 0; i < numPredictionSteps; i++)
             {
                 predictionTraversers[i].Update(gameTime.ElapsedGameTime);
-                Vector2 pred_pos = CalcPos(ref predictionTraversers[i]);
+                CalcPos(ref predictionTraversers[i]);
             }
 
             if (m_fadeState != FadeState.FadeFinished)
@@ -570,10 +570,10 @@ namespace Echoes
                 //so the end goal is determining the best victim
 
                 float myDist = Game.Instance.DistanceToClosestPlayer(pos);
-                float fredDist = Game.Instance.DistanceToClosestPlayer(predictionTraversers[0].pos);
+                float forwardDist = Game.Instance.DistanceToClosestPlayer(predictionTraversers[0].pos);
                 float fallBackDist = Game.Instance.DistanceToClosestPlayer(predictionTraversers[3].pos);
 
-                if (myDist < fredDist && myDist < fallBackDist)
+                if (myDist < forwardDist && myDist < fallBackDist)
                 {
                     //nothin' in sight - stop play
                     mainTraverser.pause = true;
@@ -594,7 +594,7 @@ namespace Echoes
                     }
 
                     //check to see if we should swap direction
-                    if (fallBackDist < fredDist)
+                    if (fallBackDist < forwardDist)
                     {
 
                         mainTraverser.playForward = !mainTraverser.playForward;
