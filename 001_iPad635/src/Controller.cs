@@ -258,8 +258,7 @@ namespace Echoes
 
         string ReplaceInString(string inStr, int at, char with)
         {
-            string outStr = inStr.Substring(0, at) + with + inStr.Substring(at + 1);
-            return outStr;
+            return inStr.Substring(0, at) + with + inStr.Substring(at + 1);
         }
 
 

@@ -44,9 +44,7 @@ namespace Echoes
 	
             if (File.Exists(localFileName))   
 			{
-				FileMode fm = FileMode.Open;
-				FileAccess fa = FileAccess.Read;
-				using (FileStream stream = File.Open(localFileName, fm, fa))
+				using (FileStream stream = File.Open(localFileName, FileMode.Open, FileAccess.Read))
 				{
 					if(stream.Length > 0) 
 					{

@@ -65,9 +65,8 @@ public class Flyer
     {
 		if (done == false)
 		{
-			float	scale = IMAGE_SCALE;
 			Vector2 origin = new Vector2(flyerTexture!.Width / 2, flyerTexture.Height / 2);
-			Game.Instance.spriteBatch.Draw(flyerTexture, pos, null, Color.White, 0.0f, origin, scale, SpriteEffects.None, 0.0f);	
+			Game.Instance.spriteBatch.Draw(flyerTexture, pos, null, Color.White, 0.0f, origin, IMAGE_SCALE, SpriteEffects.None, 0.0f);	
 		}
     }
 

@@ -601,7 +601,7 @@ namespace Echoes {
 					travelled += delta;
 					travelledSinceLastSnap += delta;
 
-					m_timeSinceLastSnap += new TimeSpan((long)gameTime.ElapsedGameTime.Ticks);
+					m_timeSinceLastSnap += new TimeSpan(gameTime.ElapsedGameTime.Ticks);
 					currentEcho.AddSnapshot(TimeSpan.FromSeconds(Game.Instance.echoLevelTime.TotalSeconds), pos, rot, travelled);
 					m_timeSinceLastSnap = new TimeSpan(0);
 					travelledSinceLastSnap = 0f;
@@ -734,8 +734,7 @@ namespace Echoes {
 			Vector2 bladesOffset = new Vector2(bladesTexture.Width / 2, bladesTexture.Height / 2);
 
 			Game.Instance.spriteBatch.Draw(bladesTexture, pos, null, Color.White, ghostRot, bladesOffset, IMAGE_SCALE * playerScale, SpriteEffects.None, 0f);
-			Color c = Color.White;
-			return c;
+			return Color.White;
 		}
 
 		public void Draw() {
@@ -773,12 +772,11 @@ namespace Echoes {
 					
 					//Draw Hat
 					float hatScale = hatScales[hatSize] * scale;
-					Texture2D drawHatTexture = hatTexture;
 					Color hatColor = Color.White;
 					if(IsGhosted()) {
 						hatColor = DrawBladesEffect();
 					}
-					Game.Instance.spriteBatch.Draw(drawHatTexture, pos, null, hatColor, rot, center, hatScale, SpriteEffects.None, 0f);
+					Game.Instance.spriteBatch.Draw(hatTexture, pos, null, hatColor, rot, center, hatScale, SpriteEffects.None, 0f);
 					//hat glow
 					if(IsSafe())
 						DrawHatGlow();
