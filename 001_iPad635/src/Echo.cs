@@ -631,7 +631,7 @@ namespace Echoes
 
                     float scale = MIN_SCALE + (MAX_SCALE - MIN_SCALE) * punch * IMAGE_SCALE;
                     float swirlRot = MAX_ROT * punch;
-                    Color col = new Color((byte)MAX_ALPHA, (byte)MAX_ALPHA, (byte)MAX_ALPHA, (byte)((float)MAX_ALPHA * (1.0f - punch)));
+                    Color col = new Color((byte)MAX_ALPHA, (byte)MAX_ALPHA, (byte)MAX_ALPHA, (byte)(MAX_ALPHA * (1.0f - punch)));
                     Vector2 swirlCentre = new Vector2(swirlTexture.Width / 2, swirlTexture.Height / 2);
 
                     Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
@@ -795,7 +795,7 @@ namespace Echoes
 
                 int numFootprints = (int)(snapshotList[snapshotList.Count - 1].travelled / 50.0f);
 
-                float distBetweenPlacements = (snapshotList[snapshotList.Count - 1].travelled - 10) / (float)numFootprints;
+                float distBetweenPlacements = (snapshotList[snapshotList.Count - 1].travelled - 10) / numFootprints;
 
                 if (fresh == true)
                     distBetweenPlacements = 50.0f;

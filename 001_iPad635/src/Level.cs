@@ -258,7 +258,7 @@ namespace Echoes
 
 				if (radius > 0)
 				{
-					scale = ((float)radius) / ((float)(texture.Width / 2));
+					scale = radius / (texture.Width / 2);
 				}
 
 				Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
@@ -270,7 +270,7 @@ namespace Echoes
 
 			public override float GetRadius()
 			{
-				return (float)radius;
+				return radius;
 			}
 
 			public bool HitTest(float x, float y)
@@ -352,7 +352,7 @@ namespace Echoes
 			// Distance that we are shifting the screen to the left by.
 			int adjustment = (int)(width - 800.0f) / 2;
 
-			screen_bounds = new Rectangle((int)-adjustment, 0, (int)800 + adjustment * 2, 600);
+			screen_bounds = new Rectangle(-adjustment, 0, 800 + adjustment * 2, 600);
 
 		}
 
@@ -429,25 +429,25 @@ namespace Echoes
 			Col cObj = with.CollisionObj;
             if(cObj.Bottom > screen_bounds.Bottom)
             {
-                with.OnCollide(new Vector2(0.0f, (float)(screen_bounds.Bottom - cObj.Bottom)));
+                with.OnCollide(new Vector2(0.0f, screen_bounds.Bottom - cObj.Bottom));
                 col = true;
             }
 
             if(cObj.Top < screen_bounds.Top)
             {
-                with.OnCollide(new Vector2(0.0f, (float)(screen_bounds.Top - cObj.Top)));
+                with.OnCollide(new Vector2(0.0f, screen_bounds.Top - cObj.Top));
                 col = true;
             }
 
             if(cObj.Left < screen_bounds.Left)
             {
-                with.OnCollide(new Vector2((float)(screen_bounds.Left - cObj.Left), 0.0f));
+                with.OnCollide(new Vector2(screen_bounds.Left - cObj.Left, 0.0f));
                 col = true;
             }
 
             if(cObj.Right > screen_bounds.Right)
             {
-                with.OnCollide(new Vector2((float)(screen_bounds.Right - cObj.Right), 0.0f));
+                with.OnCollide(new Vector2(screen_bounds.Right - cObj.Right, 0.0f));
                 col = true;
             }
 
@@ -503,7 +503,7 @@ namespace Echoes
 				//foreground
 				float actualScale = (float)Game.Instance.GraphicsDevice.Viewport.Height / backgroundTexture.Height;
 				float imageWidth = backgroundTexture.Width * actualScale;
-				float screenHeight = (float)Game.Instance.GraphicsDevice.Viewport.Height;
+				float screenHeight = Game.Instance.GraphicsDevice.Viewport.Height;
 				float scale = Game.Instance.TVScreenScale;
 				Vector2 tvOffset = Game.Instance.TVScreenOffset;
 				

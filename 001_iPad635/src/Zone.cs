@@ -166,7 +166,7 @@ namespace Echoes
 			alphaEffect.CurrentTechnique = alphaEffect.Techniques["warp"];
 			alphaEffect.Parameters["time"].SetValue(Game.Instance.level.m_effect_time);
 			alphaEffect.Parameters["timeReverse"].SetValue(Game.Instance.level.m_effect_time2);
-			Game.Instance.spriteBatch.Draw(imgTex, pos, null, Color.White, 0.0f, new Vector2((float)imgTex.Width,(float) imgTex.Height) / 2.0f, tex_scale, SpriteEffects.None, 0.0f);
+			Game.Instance.spriteBatch.Draw(imgTex, pos, null, Color.White, 0.0f, new Vector2(imgTex.Width, imgTex.Height) / 2.0f, tex_scale, SpriteEffects.None, 0.0f);
 			Game.Instance.spriteBatch.End();
 		}
 		
@@ -368,7 +368,7 @@ namespace Echoes
 								Game.Instance.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
 
 								//draw trophy icon
-								Vector2 trophyOrigin = new Vector2((float)(linkTrophyTexture[rank].Width / 2), linkTrophyTexture[rank].Height / 2 - 20.0f);
+								Vector2 trophyOrigin = new Vector2(linkTrophyTexture[rank].Width / 2, linkTrophyTexture[rank].Height / 2 - 20.0f);
 								Game.Instance.spriteBatch.Draw(linkTrophyTexture[rank], pos, null, Color.White, 0.0f, trophyOrigin, IMAGE_SCALE * 0.4f, SpriteEffects.None, 0.0f);
 
 								//end batch
