@@ -391,7 +391,7 @@ namespace Echoes
                 if (poisonFromRing.ReadyToClear())
                 {
                     ParticleEmitter e = Game.Instance.Particles.AddEmitter("Splash");
-                    e.SetPos(new Vector3(-pos, cheapAssRadius));
+                    e.SetPos(new Vector3(-pos, 10.0f));
                     state = EchoState.Dead;
                     if (Game.Instance.GetMode() != GameMode.Multiplayer && Game.Instance.GetMode() != GameMode.Cooperative)
                     {
@@ -450,7 +450,7 @@ namespace Echoes
                             Game.Instance.player[i].OnEchoCollided(this);
                             Game.Instance.OnEchoCollided(this);
                             ParticleEmitter e = Game.Instance.Particles.AddEmitter("EchoJuice");
-                            e.SetPos(new Vector3(-pos, cheapAssRadius));
+                            e.SetPos(new Vector3(-pos, 10.0f));
                             state = EchoState.Dead;
                             return;
                         }
@@ -981,7 +981,7 @@ namespace Echoes
             if (state != EchoState.Dead)
             {
                 ParticleEmitter e = Game.Instance.Particles.AddEmitter("Explosion");
-                e.SetPos(new Vector3(-pos, cheapAssRadius));
+                e.SetPos(new Vector3(-pos, 10.0f));
                 state = EchoState.Dead;
             }
         }
@@ -989,7 +989,7 @@ namespace Echoes
         public void TriggerPuff()
         {
             ParticleEmitter e = Game.Instance.Particles.AddEmitter("MiniExplosion");
-            e.SetPos(new Vector3(-pos, cheapAssRadius));
+            e.SetPos(new Vector3(-pos, 10.0f));
         }
 
         public Vector2 GetInitialPos()
@@ -1018,7 +1018,7 @@ namespace Echoes
                 return;
 
             ParticleEmitter e = Game.Instance.Particles.AddEmitter("Splash");
-            e.SetPos(new Vector3(-pos, cheapAssRadius));
+            e.SetPos(new Vector3(-pos, 10.0f));
             state = EchoState.Dead;
         }
 
@@ -1047,7 +1047,7 @@ namespace Echoes
             {
                 state = EchoState.Dead;
                 ParticleEmitter e = Game.Instance.Particles.AddEmitter("EchoJuice");
-                e.SetPos(new Vector3(-pos, cheapAssRadius));
+                e.SetPos(new Vector3(-pos, 10.0f));
             }
 
             if (state != EchoState.Playing)
