@@ -189,7 +189,7 @@ namespace Echoes
 
 		public override float GetRadius()
 		{
-			return radius+5.0f;
+			return radius+Player.SAFE_ZONE_BUFFER;
 		}
 	}
 
