@@ -157,28 +157,28 @@ namespace Echoes
                 {
                     vibCurTime -= (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-                    float l = 0;
-                    float r = 0;
+                    float leftMotor = 0;
+                    float rightMotor = 0;
                     if ( vibCurTime > 0 )
                     {
                         float amt = vibCurTime / vibTotalTime;
-                        l = vibLFreqEnd + ( vibLFreqStart - vibLFreqEnd ) * amt;
-                        r = vibRFreqEnd + ( vibRFreqStart - vibRFreqEnd ) * amt;
+                        leftMotor = vibLFreqEnd + ( vibLFreqStart - vibLFreqEnd ) * amt;
+                        rightMotor = vibRFreqEnd + ( vibRFreqStart - vibRFreqEnd ) * amt;
                     }
 
                     switch ( playerNum )
                     {
                         case 0:
-                            GamePad.SetVibration(PlayerIndex.One, l, r);
+                            GamePad.SetVibration(PlayerIndex.One, leftMotor, rightMotor);
                             break;
                         case 1:
-                            GamePad.SetVibration(PlayerIndex.Two, l, r);
+                            GamePad.SetVibration(PlayerIndex.Two, leftMotor, rightMotor);
                             break;
                         case 2:
-                            GamePad.SetVibration(PlayerIndex.Three, l, r);
+                            GamePad.SetVibration(PlayerIndex.Three, leftMotor, rightMotor);
                             break;
                         case 3:
-                            GamePad.SetVibration(PlayerIndex.Four, l, r);
+                            GamePad.SetVibration(PlayerIndex.Four, leftMotor, rightMotor);
                             break;
                     }
                 }
