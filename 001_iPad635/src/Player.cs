@@ -1047,8 +1047,8 @@ namespace Echoes {
 				case GameMode.CandyStore:
 					//reset candy train
 					crystalsInRow = 0;
-					foreach(var echoPower in Game.Instance.echoList) {//kill echo trains
-						echoPower.Kill();
+					foreach(var trainEcho in Game.Instance.echoList) {//kill echo trains
+						trainEcho.Kill();
 					}
 					return;
 				case GameMode.Multiplayer:
