@@ -66,7 +66,7 @@ public class ColLineList
 	public bool Collision(CollidableObject with)
 	{
 		bool collided = false;
-		Ixrero.Col withCol = with.CollisionObj;
+		Col withCol = with.CollisionObj;
 		Vector3	projDir;
 
 		if ((ColObj != null) && (ColObj!.Collision(withCol, out projDir)))

@@ -86,7 +86,7 @@ namespace Echoes
                 if (playForward == false)
                     ticks *= -1;
 
-                if (Game.Instance.GetMode() == Echoes.GameMode.Hippy)
+                if (Game.Instance.GetMode() == GameMode.Hippy)
                     UpdateHippy(t, ticks, false);
                 else
                     UpdateNormal(t, ticks);
@@ -101,7 +101,7 @@ namespace Echoes
                 if (playForward == false)
                     ticks *= -1;
 
-                if (Game.Instance.GetMode() == Echoes.GameMode.Hippy)
+                if (Game.Instance.GetMode() == GameMode.Hippy)
                     UpdateHippy(t, ticks, true);
                 else
                     UpdateNormal(t, ticks);

@@ -307,18 +307,18 @@ namespace Echoes
 			}
 			set
 			{
-				string filename = System.IO.Path.GetFullPath(value);
+				string filename = Path.GetFullPath(value);
 
 				string noExt = filename;
-				if (!System.IO.File.Exists(noExt) && !System.IO.File.Exists(noExt + ".xnb"))
+				if (!File.Exists(noExt) && !File.Exists(noExt + ".xnb"))
 				{
 					noExt = noExt.Replace(".bmp", "").Replace(".png", "");
 
-					if (!System.IO.File.Exists(noExt) && !System.IO.File.Exists(noExt + ".xnb"))
+					if (!File.Exists(noExt) && !File.Exists(noExt + ".xnb"))
 					{
 						noExt += "_image";
 
-						if (!System.IO.File.Exists(noExt) && !System.IO.File.Exists(noExt + ".xnb"))
+						if (!File.Exists(noExt) && !File.Exists(noExt + ".xnb"))
 							return;
 					}
 				}					
@@ -329,7 +329,7 @@ namespace Echoes
 				{
 					try
 					{
-						newTex = Game.Instance.Content.Load<Texture2D>(System.IO.Path.GetRelativePath(Game.Instance.Content.RootDirectory, noExt));
+						newTex = Game.Instance.Content.Load<Texture2D>(Path.GetRelativePath(Game.Instance.Content.RootDirectory, noExt));
 					}
 					catch
 					{
@@ -618,7 +618,7 @@ namespace Echoes
 
 			levelFilename = filename;
 
-			if (System.IO.File.Exists(filename))
+			if (File.Exists(filename))
 			{
 				XmlDocument lev_xml = new XmlDocument();
 				lev_xml.XmlResolver = null;
@@ -632,7 +632,7 @@ namespace Echoes
 					return;
 				}
 
-				string foldername = filename.Substring(0, filename.LastIndexOf(System.IO.Path.GetFileName(filename)));
+				string foldername = filename.Substring(0, filename.LastIndexOf(Path.GetFileName(filename)));
 
 				XmlNode level = lev_xml["EchoesLevel"];
 				if (level != null)
@@ -642,13 +642,13 @@ namespace Echoes
 					{						
 						XmlAttribute filenameAttr = backgroundNode.Attributes["filename"];
 
-						if (System.IO.Path.IsPathRooted(filenameAttr.Value))
+						if (Path.IsPathRooted(filenameAttr.Value))
 						{
 							background = filenameAttr.Value;
 						}
 						else
 						{
-							string fullFile = System.IO.Path.Combine(foldername, filenameAttr.Value);
+							string fullFile = Path.Combine(foldername, filenameAttr.Value);
 
 							background = fullFile;
 						}

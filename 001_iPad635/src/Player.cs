@@ -84,7 +84,7 @@ namespace Echoes {
 
 		TimeSpan animTime;
 
-		Ixrero.ColSphere col;
+		ColSphere col;
 		int score;
 		int lives;
 

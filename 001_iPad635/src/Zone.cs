@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Ixrero;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -17,13 +18,13 @@ namespace Echoes
 
 		protected Vector2 pos;
 		protected float radius;
-		private Ixrero.ColSphere col;
+		private ColSphere col;
 		
 		public Zone(Vector2 p, float r)
 		{
 			pos = p;
 			radius = r;
-			col = new Ixrero.ColSphere(new Vector3(pos, 0.0f), radius);
+			col = new ColSphere(new Vector3(pos, 0.0f), radius);
 		}
 
 		public virtual Vector2 GetPos()
@@ -36,7 +37,7 @@ namespace Echoes
 			return radius;
 		}
 
-		public Ixrero.ColSphere GetColSphere()
+		public ColSphere GetColSphere()
 		{
 			return col;
 		}
@@ -284,7 +285,7 @@ namespace Echoes
 				if (shakeTimer <= 0.0f)
 				{
 					//show flash explosion animation
-					Ixrero.ParticleEmitter flashEmitter = Game.Instance.UIParticles.AddEmitter("Flash");
+					ParticleEmitter flashEmitter = Game.Instance.UIParticles.AddEmitter("Flash");
 					flashEmitter.SetPos(new Vector3(-pos, 10.0f));
 
 					//and wait a bit before showing arrow
@@ -562,7 +563,7 @@ namespace Echoes
 				if (shakeTimer <= 0.0f)
 				{
 					//show flash explosion animation
-					Ixrero.ParticleEmitter flashEmitter = Game.Instance.UIParticles.AddEmitter("Flash");
+					ParticleEmitter flashEmitter = Game.Instance.UIParticles.AddEmitter("Flash");
 					flashEmitter.SetPos(new Vector3(-pos, 10.0f));
 
 					unlockSeen = true;
