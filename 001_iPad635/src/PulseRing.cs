@@ -117,25 +117,25 @@ namespace Echoes
 
             if (IsBig())
             {
-                Vector2 pos1 = pos - new Vector2(curScale * whiteRingTexture.Width / 2, curScale * whiteRingTexture.Height / 2);
-                Vector2 pos2 = pos - new Vector2(MAX_SCALE * IMAGE_SCALE * whiteRingTexture.Width / 2, MAX_SCALE * IMAGE_SCALE * whiteRingTexture.Height / 2);
+                Vector2 ringPos = pos - new Vector2(curScale * whiteRingTexture.Width / 2, curScale * whiteRingTexture.Height / 2);
+                Vector2 extentsPos = pos - new Vector2(MAX_SCALE * IMAGE_SCALE * whiteRingTexture.Width / 2, MAX_SCALE * IMAGE_SCALE * whiteRingTexture.Height / 2);
                 Game.Instance.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
-                Game.Instance.spriteBatch.Draw(whiteRingExtentsTexture, pos2, null,
+                Game.Instance.spriteBatch.Draw(whiteRingExtentsTexture, extentsPos, null,
                     new Color((byte)255, (byte)255, (byte)255, (byte)64), 0, Vector2.Zero, MAX_SCALE * IMAGE_SCALE, SpriteEffects.None, 1f);
 
-                Game.Instance.spriteBatch.Draw(whiteRingTexture, pos1, null,
+                Game.Instance.spriteBatch.Draw(whiteRingTexture, ringPos, null,
                     colour, 0, Vector2.Zero, curScale, SpriteEffects.None, 0);
                 Game.Instance.spriteBatch.End();
             }
             else
             {
-                Vector2 pos1 = pos - new Vector2(curScale * pulseRingTexture.Width / 2, curScale * pulseRingTexture.Height / 2);
-                Vector2 pos2 = pos - new Vector2(MAX_SCALE * IMAGE_SCALE * pulseRingTexture.Width / 2, MAX_SCALE * IMAGE_SCALE * pulseRingTexture.Height / 2);
+                Vector2 ringPos = pos - new Vector2(curScale * pulseRingTexture.Width / 2, curScale * pulseRingTexture.Height / 2);
+                Vector2 extentsPos = pos - new Vector2(MAX_SCALE * IMAGE_SCALE * pulseRingTexture.Width / 2, MAX_SCALE * IMAGE_SCALE * pulseRingTexture.Height / 2);
                 Game.Instance.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, null, Game.Instance.SpriteScale);
-                Game.Instance.spriteBatch.Draw(pulseRingExtentsTexture, pos2, null,
+                Game.Instance.spriteBatch.Draw(pulseRingExtentsTexture, extentsPos, null,
                     new Color((byte)255, (byte)255, (byte)255, (byte)64), 0, Vector2.Zero, MAX_SCALE * IMAGE_SCALE, SpriteEffects.None, 1f);
 
-                Game.Instance.spriteBatch.Draw(pulseRingTexture, pos1, null,
+                Game.Instance.spriteBatch.Draw(pulseRingTexture, ringPos, null,
                     colour, 0, Vector2.Zero, curScale, SpriteEffects.None, 0);
                 Game.Instance.spriteBatch.End();
             
