@@ -118,8 +118,7 @@ namespace Echoes
 			}
 
 			// Now store trophy in save data if this is a first.
-			Progress progInstance = Progress.Instance;
-			ProgressRecord prog = progInstance.GetProgress();
+			ProgressRecord prog = Progress.Instance.GetProgress();
 
 			int levelUnlockNum = -1;
 			if (mode == GameMode.Normal)
