@@ -61,19 +61,19 @@ namespace Echoes
             public int      m_waypoint;
             public bool     firstUpdate;
 
-            public SnapshotTraverser(TimeSpan t, float s, bool f, bool r, Echo e)
+            public SnapshotTraverser(TimeSpan startTime, float scale, bool forward, bool canReverse, Echo owner)
             {
-                time        = t;
-                timeScale   = s;
-                playForward = f;
+                time        = startTime;
+                timeScale   = scale;
+                playForward = forward;
                 pause       = false;
                 pos         = Vector2.Zero;
                 rot         = 0.0f;
 
-                reversable  = r;
-                echo        = e;
+                reversable  = canReverse;
+                echo        = owner;
 
-                m_waypoint  = (playForward) ? 0 : e.GetPathCount() - 1;
+                m_waypoint  = (playForward) ? 0 : owner.GetPathCount() - 1;
                 firstUpdate = true;
             }
 
