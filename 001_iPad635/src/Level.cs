@@ -523,17 +523,17 @@ namespace Echoes
 		/// </summary>
 		public Rectangle GetSrcRectangle(Texture2D zone, Vector2 pos, float zoneScale)
 		{
-			float backShift = backgroundTexture.Width * (600.0f / (float)backgroundTexture.Height);
+			float backShift = backgroundTexture.Width * (600.0f / backgroundTexture.Height);
 			Vector3 halfShift = new Vector3((backShift - 800.0f) / 2.0f, 0, 0);
 
-			float backgroundScale = (float)backgroundTexture.Height / 600.0f;
+			float backgroundScale = backgroundTexture.Height / 600.0f;
 			float halfWidthf = zone.Width / 2;
 			float halfHeightf = zone.Height / 2;
 
 			float xPos = pos.X + (int)halfShift.X - halfWidthf*zoneScale;
 			float yPos = pos.Y - halfHeightf * zoneScale;
 
-			return new Rectangle( (int)(xPos * backgroundScale), (int)(yPos * backgroundScale), (int)((float)zone.Width * zoneScale * backgroundScale), (int)((float)zone.Height * zoneScale * backgroundScale));
+			return new Rectangle( (int)(xPos * backgroundScale), (int)(yPos * backgroundScale), (int)(zone.Width * zoneScale * backgroundScale), (int)(zone.Height * zoneScale * backgroundScale));
 		}
 
 		/// <summary>
@@ -556,13 +556,13 @@ namespace Echoes
 
 			Vector2 newPos = new Vector2( xPos, yPos ) * SCREEN_SCALE;
 
-			Vector2 centre = new Vector2(Game.Instance.GraphicsDevice.Viewport.Width / 2, (float)(Game.Instance.GraphicsDevice.Viewport.Height / 2));
+			Vector2 centre = new Vector2(Game.Instance.GraphicsDevice.Viewport.Width / 2, Game.Instance.GraphicsDevice.Viewport.Height / 2);
 			newPos -= centre;
 			newPos *= scale;
 			newPos += centre;
 			newPos += tvOffset;
 
-			return new Rectangle( (int)newPos.X, (int)newPos.Y, (int)((float)zone.Width * zoneScale * SCREEN_SCALE * scale), (int)((float)zone.Height * zoneScale * SCREEN_SCALE * scale));
+			return new Rectangle( (int)newPos.X, (int)newPos.Y, (int)(zone.Width * zoneScale * SCREEN_SCALE * scale), (int)(zone.Height * zoneScale * SCREEN_SCALE * scale));
 		}
 
 		public void DrawSafeZoneEffect(Texture2D zone, Vector2 pos, float zoneScale)
