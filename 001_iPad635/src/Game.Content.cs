@@ -162,7 +162,7 @@ namespace Echoes
             levelNameBox.imgFont = imgFont;
             levelNameBox.maxSize.Y = 35f;
             levelNameBox.text = null;
-            levelNameBox.position = new Vector2(textArea.Left - SURVIVAL_KILL_SCORE_BONUS, textArea.Top);
+            levelNameBox.position = new Vector2(textArea.Left - 10, textArea.Top);
             levelNameBox.bgPosition = new Vector2(textBGArea.Left, textBGArea.Top);
             levelNameBox.txtColour = txtColour;
             levelNameBox.bkgColour = bkgColour;
@@ -175,7 +175,7 @@ namespace Echoes
             profileNameBox.text = null;
             profileNameBox.scale = GAME_OVER_TIME_JUMP_1;
             profileNameBox.alignment = TextBox.Alignment.Bottom | TextBox.Alignment.Left;
-            profileNameBox.position = new Vector2(textArea.Left - SURVIVAL_KILL_SCORE_BONUS, textArea.Bottom);
+            profileNameBox.position = new Vector2(textArea.Left - 10, textArea.Bottom);
             profileNameBox.bgPosition = new Vector2(textBGArea.Left, textBGArea.Bottom);
             profileNameBox.txtColour = txtColour;
             profileNameBox.bkgColour = bkgColour;
@@ -188,7 +188,7 @@ namespace Echoes
             scoreBox.imgFont = imgFont;
             scoreBox.maxSize.Y = 35f;
             scoreBox.alignment = TextBox.Alignment.Top | TextBox.Alignment.Right;
-            scoreBox.position = new Vector2(textArea.Right + SURVIVAL_KILL_SCORE_BONUS, textArea.Top);
+            scoreBox.position = new Vector2(textArea.Right + 10, textArea.Top);
             scoreBox.bgPosition = new Vector2(textBGArea.Right, textBGArea.Top);
             scoreBox.txtColour = txtColour;
             scoreBox.bkgColour = bkgColour;
@@ -202,7 +202,7 @@ namespace Echoes
             timeBox.minSize.X = 124f;
             timeBox.maxSize.Y = 35f;
             timeBox.alignment = TextBox.Alignment.Bottom | TextBox.Alignment.Left;
-            timeBox.position = new Vector2(textArea.Left - SURVIVAL_KILL_SCORE_BONUS, textArea.Bottom);
+            timeBox.position = new Vector2(textArea.Left - 10, textArea.Bottom);
             timeBox.bgPosition = new Vector2(textBGArea.Left, textBGArea.Bottom);
             timeBox.txtColour = txtColour;
             timeBox.bkgColour = bkgColour;
@@ -244,7 +244,7 @@ namespace Echoes
             lifeBox.minSize.X = 124f;
             lifeBox.minSize.Y = 35f;
             lifeBox.alignment = TextBox.Alignment.Bottom | TextBox.Alignment.Right;
-            lifeBox.position = new Vector2(textArea.Right + SURVIVAL_KILL_SCORE_BONUS, textArea.Bottom);
+            lifeBox.position = new Vector2(textArea.Right + 10, textArea.Bottom);
             lifeBox.bgPosition = new Vector2(textBGArea.Right, textBGArea.Bottom);
             lifeBox.txtColour = txtColour;
             lifeBox.bkgColour = bkgColour;

@@ -235,7 +235,7 @@ namespace Echoes
 			Vector2 vector2 = new Vector2(textArea.Right, textArea.Bottom);
 			if (multiplayerType == MultiplayerType.TUG_O_WAR)
 			{
-				Rectangle rectangle = new Rectangle(30, SURVIVAL_KILL_SCORE_BONUS, 740, 580);
+				Rectangle rectangle = new Rectangle(30, 10, 740, 580);
 				vector = new Vector2(rectangle.Left, rectangle.Bottom);
 				vector2 = new Vector2(rectangle.Right, rectangle.Bottom);
 			}
@@ -323,12 +323,12 @@ namespace Echoes
 			int milliseconds = time.Milliseconds;
 			string text = "0";
 			string text2 = minutes + ":";
-			if (seconds < SURVIVAL_KILL_SCORE_BONUS)
+			if (seconds < 10)
 			{
 				text2 += text;
 			}
 			text2 = text2 + seconds + ":";
-			if (milliseconds < SURVIVAL_KILL_SCORE_BONUS)
+			if (milliseconds < 10)
 			{
 				text2 = text2 + text + text;
 			}

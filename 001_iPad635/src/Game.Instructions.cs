@@ -573,7 +573,7 @@ namespace Echoes
 				case 7:
 					text = "Every time you clear the level\n";
 					text += "of Echoes with a Pulse Chain,\n";
-					text += "you get a " + SURVIVAL_KILL_SCORE_BONUS * 25 + " point bonus.\n\n";
+					text += "you get a " + SURVIVAL_CLEAR_SCORE_BONUS + " point bonus.\n\n";
 					break;
 				case 12:
 					text = "Any points you score with less\n";
