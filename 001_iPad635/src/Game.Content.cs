@@ -138,7 +138,7 @@ namespace Echoes
                      "Which she thought was totally Gnarly.");
 
             // Adjust horizontal alignment for wider resolutions.
-            float extendedHorizArea = GraphicsDevice.Viewport.AspectRatio * SURVIVAL_MAX_TIME;
+            float extendedHorizArea = GraphicsDevice.Viewport.AspectRatio * 600f;
             int hHorizDelta = (int)((extendedHorizArea - 800f) / 2);
 
             textArea = new Rectangle(defaultTextArea.X - hHorizDelta, defaultTextArea.Y, defaultTextArea.Width + hHorizDelta * 2, defaultTextArea.Height);
@@ -211,7 +211,7 @@ namespace Echoes
             screenBox = new TextBox();
             screenBox.font = font;
             screenBox.imgFont = imgFont;
-            screenBox.minSize.X = SURVIVAL_MAX_TIME;
+            screenBox.minSize.X = 600f;
             screenBox.minSize.Y = 300f;
             screenBox.alignment = TextBox.Alignment.CenterH | TextBox.Alignment.CenterV;
 

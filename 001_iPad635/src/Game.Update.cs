@@ -24,14 +24,14 @@ namespace Echoes
         {
             TVScreenOffset = newOffset;
             TVScreenScale = newScale;
-            float aspectConversion = GraphicsDevice.Viewport.Height / SURVIVAL_MAX_TIME;
+            float aspectConversion = GraphicsDevice.Viewport.Height / 600.0f;
 
             Matrix scaleMatrix = Matrix.CreateScale(newScale, newScale, 1);
             Matrix aspectScaleMatrix = Matrix.CreateScale(aspectConversion, aspectConversion, 1.0f);
-            float widthDif = GraphicsDevice.Viewport.AspectRatio * SURVIVAL_MAX_TIME;
-            float heightDif = SURVIVAL_MAX_TIME;
+            float widthDif = GraphicsDevice.Viewport.AspectRatio * 600.0f;
+            float heightDif = 600.0f;
 
-            Vector3 centeringMovement = new Vector3((widthDif - (800.0f * newScale)) / 2.0f, (heightDif - (SURVIVAL_MAX_TIME * newScale)) / 2.0f, 0);
+            Vector3 centeringMovement = new Vector3((widthDif - (800.0f * newScale)) / 2.0f, (heightDif - (600.0f * newScale)) / 2.0f, 0);
             Vector3 offsetMovement = new Vector3(newOffset.X, newOffset.Y, 0);
 
             SpriteScale = scaleMatrix * Matrix.CreateTranslation(centeringMovement) * aspectScaleMatrix * Matrix.CreateTranslation(offsetMovement);
