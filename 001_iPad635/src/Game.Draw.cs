@@ -587,7 +587,7 @@ namespace Echoes
 				int i = (row == 6 && highScorePos > 6) ? highScorePos : row;
 				rowY += lineHeight;
 				Vector2 position = new Vector2(screenBox.position.X - 170f, rowY);
-				spriteBatch.DrawString(font, (i + 1) + ". " + CropPlayerName(names[i], SURVIVAL_CLEAR_SCORE_BONUS), position, txtColour, 0f, Vector2.Zero, screenBox.scale, SpriteEffects.None, 0f);
+				spriteBatch.DrawString(font, (i + 1) + ". " + CropPlayerName(names[i], 250), position, txtColour, 0f, Vector2.Zero, screenBox.scale, SpriteEffects.None, 0f);
 				position.X = screenBox.position.X + 200f - font.MeasureString(scores[i]).X * screenBox.scale;
 				spriteBatch.DrawString(font, scores[i], position, txtColour, 0f, Vector2.Zero, screenBox.scale, SpriteEffects.None, 0f);
 				if (trophies[i] >= 0)

@@ -7,8 +7,8 @@ namespace Echoes
             spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteSortMode.Texture, Microsoft.Xna.Framework.Graphics.BlendState.Additive, null, null, null, null, SpriteScale);
             string modeName = GetMultiplayerModeString(multiplayerType);
             MultiplayerStatsRecord stats = MultiplayerStats.Instance.GetMultiplayerStats(modeName, pendingLevel);
-            string firstName = CropPlayerName(GetPlayerName(0), SURVIVAL_CLEAR_SCORE_BONUS);
-            string secondName = CropPlayerName(GetPlayerName(1), SURVIVAL_CLEAR_SCORE_BONUS);
+            string firstName = CropPlayerName(GetPlayerName(0), 250);
+            string secondName = CropPlayerName(GetPlayerName(1), 250);
             bool flipped = MultiplayerStats.OrderIsFlipped(firstName, secondName);
             string modeText = "";
             string firstWinsText = "";

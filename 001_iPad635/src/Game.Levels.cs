@@ -663,7 +663,7 @@ namespace Echoes
                     if (currentLevelName != null &&
                         currentLevelName.CompareTo("ModeMap") == 0)
                     {
-                        profileNameBox.text = CropPlayerName(GetPlayerName(0), SURVIVAL_CLEAR_SCORE_BONUS);
+                        profileNameBox.text = CropPlayerName(GetPlayerName(0), 250);
                         AdjustProfileBox();
                     }
                     else
