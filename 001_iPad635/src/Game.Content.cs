@@ -173,7 +173,7 @@ namespace Echoes
             profileNameBox.imgFont = imgFont;
             profileNameBox.maxSize.Y = 35f;
             profileNameBox.text = null;
-            profileNameBox.scale = GAME_OVER_TIME_JUMP_1;
+            profileNameBox.scale = 0.9f;
             profileNameBox.alignment = TextBox.Alignment.Bottom | TextBox.Alignment.Left;
             profileNameBox.position = new Vector2(textArea.Left - 10, textArea.Bottom);
             profileNameBox.bgPosition = new Vector2(textBGArea.Left, textBGArea.Bottom);

@@ -259,7 +259,7 @@ namespace Echoes
 				if (trophyBounceTimer > 0f)
 				{
 					rotation = trophyBounceTimer / 0.5f * (float)Math.PI * 4f;
-					num += GAME_OVER_TIME_JUMP_3 * MakePulsey(trophyBounceTimer, 1f / 4f);
+					num += 0.3f * MakePulsey(trophyBounceTimer, 1f / 4f);
 				}
 				vector3 = vector * currentTrophyRatio + vector2 * (1f - currentTrophyRatio);
 				vector3.Y -= ARROW_BOUNCE_HEIGHT;

@@ -56,7 +56,7 @@ namespace Echoes
             hatOrigin = new Microsoft.Xna.Framework.Vector2(hatTexture.Width / 2, hatTexture.Height / 2);
             hatScale = 0.1f + 1.4f * (1f - share);
             spriteBatch.Draw(hatTexture, hatPosition, null, Microsoft.Xna.Framework.Color.White, 0f, hatOrigin, hatScale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
-            float textScale = GAME_OVER_TIME_JUMP_1;
+            float textScale = 0.9f;
             float textY = 400f;
             spriteBatch.DrawString(font, modeText, new Microsoft.Xna.Framework.Vector2(130f, textY), txtColour, 0f, Microsoft.Xna.Framework.Vector2.Zero, textScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             spriteBatch.DrawString(font, gamesText, new Microsoft.Xna.Framework.Vector2(530f, textY + 40f), txtColour, 0f, Microsoft.Xna.Framework.Vector2.Zero, textScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
@@ -286,7 +286,7 @@ namespace Echoes
             position.X = 400f;
             spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             string message = GetLevelUnlockString(popUpUnlockMode);
-            Microsoft.Xna.Framework.Vector2 messageSize = font.MeasureString(message) * GAME_OVER_TIME_JUMP_1;
+            Microsoft.Xna.Framework.Vector2 messageSize = font.MeasureString(message) * 0.9f;
             texture = GetLevelUnlockTex(popUpUnlockMode, popUpUnlockLevel);
             messageSize.X += texture.Width * IMAGE_SCALE;
             origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
@@ -306,12 +306,12 @@ namespace Echoes
             spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             position.X += texture.Width * IMAGE_SCALE / 2f;
             position.Y -= 50f;
-            spriteBatch.DrawString(font, message, position, Microsoft.Xna.Framework.Color.White, 0f, Microsoft.Xna.Framework.Vector2.Zero, GAME_OVER_TIME_JUMP_1, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.DrawString(font, message, position, Microsoft.Xna.Framework.Color.White, 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.9f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             position.X -= 4f;
             position.Y -= 4f;
             position.X += 2f;
             position.Y += 2f;
-            spriteBatch.DrawString(font, message, position, txtColour, 0f, Microsoft.Xna.Framework.Vector2.Zero, GAME_OVER_TIME_JUMP_1, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.DrawString(font, message, position, txtColour, 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.9f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
         }
 
         protected void DrawScore(Microsoft.Xna.Framework.GameTime gameTime)
@@ -369,7 +369,7 @@ namespace Echoes
             Microsoft.Xna.Framework.Vector2 position = startAt;
             if (timeText.CompareTo("forever") == 0)
             {
-                scale = GAME_OVER_TIME_JUMP_1;
+                scale = 0.9f;
                 position.Y += 3f;
             }
             else if (scale > 1f)

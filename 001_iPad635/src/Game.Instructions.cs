@@ -184,7 +184,7 @@ namespace Echoes
 					break;
 			}
 
-			screenBox.scale = Game.GAME_OVER_TIME_JUMP_1;
+			screenBox.scale = 0.9f;
 
 			return text;
 		}
@@ -249,7 +249,7 @@ namespace Echoes
 					break;
 			}
 
-			screenBox.scale = Game.GAME_OVER_TIME_JUMP_1;
+			screenBox.scale = 0.9f;
 
 			if (text.Length == 0)
 			{
@@ -541,7 +541,7 @@ namespace Echoes
 					break;
 			}
 
-			screenBox.scale = Game.GAME_OVER_TIME_JUMP_1;
+			screenBox.scale = 0.9f;
 
 			if (text.Length == 0)
 			{
@@ -584,7 +584,7 @@ namespace Echoes
 					break;
 			}
 
-			screenBox.scale = Game.GAME_OVER_TIME_JUMP_1;
+			screenBox.scale = 0.9f;
 
 			if (text.Length == 0)
 			{
@@ -618,7 +618,7 @@ namespace Echoes
 					break;
 			}
 
-			screenBox.scale = Game.GAME_OVER_TIME_JUMP_1;
+			screenBox.scale = 0.9f;
 
 			if (text.Length == 0)
 			{
@@ -666,7 +666,7 @@ namespace Echoes
 					break;
 			}
 
-			screenBox.scale = Game.GAME_OVER_TIME_JUMP_1;
+			screenBox.scale = 0.9f;
 
 			if (text.Length == 0)
 			{
@@ -774,7 +774,7 @@ namespace Echoes
 			}
 			else if (this.IsTimeVeryLow())
 			{
-				scale = 1 + MakePulsey(this.GetTimeRemaining(), GAME_OVER_TIME_JUMP_2) * 0.4f;
+				scale = 1 + MakePulsey(this.GetTimeRemaining(), 0.6f) * 0.4f;
 			}
 			else if (this.IsTimeLow())
 			{

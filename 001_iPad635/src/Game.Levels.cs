@@ -894,7 +894,7 @@ namespace Echoes
 
                 if (Game.debugTipIndex != 31)
                 {
-                    screenBox.scale = GAME_OVER_TIME_JUMP_1;
+                    screenBox.scale = 0.9f;
                 }
                 else
                 {

@@ -925,7 +925,7 @@ namespace Echoes
                         if (popUpType == AchievementType.TreasureSeeker)
                             screenBox.scale = 0.8f;
                         else
-                            screenBox.scale = GAME_OVER_TIME_JUMP_1;
+                            screenBox.scale = 0.9f;
                         moreBox.text = "<Ok> or <Cancel> to Close";
                         break;
 
@@ -1041,7 +1041,7 @@ namespace Echoes
                             screenBox.position = optionsPos;
                             screenBox.bgPosition = optionsBGPos;
                             screenBox.bgTexture = HUDoptions;
-                            screenBox.scale = GAME_OVER_TIME_JUMP_1;
+                            screenBox.scale = 0.9f;
                             moreBox.text = null;
                             bigMoreBox.text = null;
                         }
