@@ -28,7 +28,7 @@ namespace Echoes
 				Vector2 lengthAsZerosNew = GetLengthAsZeros(s);
 				pos = new Vector2(textArea.Right - lengthAsZerosNew.X, textArea.Top - 5);
 				HackDrawScore(s, pos);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew.X - ARROW_BOUNCE_HEIGHT, textArea.Top + 15);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew.X - 20f, textArea.Top + 15);
 				vector = new Vector2(uiCrystalTexture.Width / 2, uiCrystalTexture.Height / 2);
 				Instance.spriteBatch.Draw(uiCrystalTexture, pos, null, Color.White, 0f, vector, 11f / 18f, SpriteEffects.None, 0f);
 				break;
@@ -42,7 +42,7 @@ namespace Echoes
 				Vector2 lengthAsZerosNew3 = GetLengthAsZeros(text2);
 				pos = new Vector2(textArea.Right - lengthAsZerosNew3.X, textArea.Top - 5);
 				HackDrawScore(text2, pos);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew3.X - ARROW_BOUNCE_HEIGHT, textArea.Top + 15);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew3.X - 20f, textArea.Top + 15);
 				vector3 = new Vector2(uiJackpotTexture.Width / 2, uiJackpotTexture.Height / 2);
 				Instance.spriteBatch.Draw(uiJackpotTexture, pos, null, Color.White, 0f, vector3, 11f / 18f, SpriteEffects.None, 0f);
 				break;
@@ -56,7 +56,7 @@ namespace Echoes
 				Vector2 lengthAsZerosNew2 = GetLengthAsZeros(text);
 				pos = new Vector2(textArea.Right - lengthAsZerosNew2.X, textArea.Top - 5);
 				HackDrawScore(text, pos);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew2.X - ARROW_BOUNCE_HEIGHT, textArea.Top + 15);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew2.X - 20f, textArea.Top + 15);
 				vector2 = new Vector2(uiSurvivalTexture.Width / 2, uiSurvivalTexture.Height / 2);
 				Instance.spriteBatch.Draw(uiSurvivalTexture, pos, null, Color.White, 0f, vector2, 11f / 18f, SpriteEffects.None, 0f);
 				break;
@@ -66,7 +66,7 @@ namespace Echoes
 				Vector2 lengthAsZerosNew4 = GetLengthAsZeros(text3);
 				pos = new Vector2(textArea.Right - lengthAsZerosNew4.X, textArea.Top - 5);
 				HackDrawScore(text3, pos);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew4.X - ARROW_BOUNCE_HEIGHT, textArea.Top + 15);
+				pos = new Vector2(textArea.Right - lengthAsZerosNew4.X - 20f, textArea.Top + 15);
 				Vector2 vector4 = new Vector2(uiClockworkTexture.Width / 2, uiClockworkTexture.Height / 2);
 				Instance.spriteBatch.Draw(uiClockworkTexture, pos, null, Color.White, 0f, vector4, 11f / 18f, SpriteEffects.None, 0f);
 				break;
@@ -251,7 +251,7 @@ namespace Echoes
 			if (multiplayerType == MultiplayerType.TUG_O_WAR)
 			{
 				Vector2 vector3 = (vector + vector2) * 0.5f;
-				vector3.Y -= ARROW_BOUNCE_HEIGHT;
+				vector3.Y -= 20f;
 				Vector2 origin = new Vector2(ropeTexture.Width / 2, ropeTexture.Height / 2);
 				spriteBatch.Draw(ropeTexture, vector3, null, Color.White, 0f, origin, IMAGE_SCALE, SpriteEffects.None, 0f);
 				float num = 2f / 5f;
@@ -262,7 +262,7 @@ namespace Echoes
 					num += 0.3f * MakePulsey(trophyBounceTimer, 1f / 4f);
 				}
 				vector3 = vector * currentTrophyRatio + vector2 * (1f - currentTrophyRatio);
-				vector3.Y -= ARROW_BOUNCE_HEIGHT;
+				vector3.Y -= 20f;
 				Vector2 origin2 = new Vector2(trophyTexture.Width / 2, trophyTexture.Height / 2);
 				spriteBatch.Draw(trophyTexture, vector3, null, Color.White, rotation, origin2, num * IMAGE_SCALE, SpriteEffects.None, 0f);
 			}
@@ -275,13 +275,13 @@ namespace Echoes
 				float num2 = (float)i / (float)(GetNumPlayers() - 1);
 				winBox.bkgColour = playerTint[i];
 				winBox.position = vector * (1f - num2) + vector2 * num2;
-				winBox.position.Y -= ARROW_BOUNCE_HEIGHT;
+				winBox.position.Y -= 20f;
 				float scale = 0.81f;
 				Vector2 origin3 = new Vector2(winTexture[i].Width / 2, winTexture[i].Height / 2);
 				Vector2 position2 = new Vector2(winBox.position.X, winBox.position.Y);
 				if (multiplayerType != MultiplayerType.TUG_O_WAR)
 				{
-					position2.X -= ARROW_BOUNCE_HEIGHT;
+					position2.X -= 20f;
 				}
 				spriteBatch.Draw(winTexture[i], position2, null, Color.White, 0f, origin3, scale * IMAGE_SCALE, SpriteEffects.None, 0f);
 			}

@@ -84,7 +84,7 @@ namespace Echoes
             Microsoft.Xna.Framework.Vector2 position = new Microsoft.Xna.Framework.Vector2(280f, 170f);
             if (popUpRank == AchievementRank.JewelEncrusted)
             {
-                position.Y += ARROW_BOUNCE_HEIGHT;
+                position.Y += 20f;
             }
             spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             texture = Achievements.GetTypeTexture(popUpRank, popUpType);
