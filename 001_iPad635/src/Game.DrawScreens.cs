@@ -120,7 +120,7 @@ namespace Echoes
                     }
                     else
                     {
-                        spriteBatch.Draw(instructionTexture[BOUNTY_SCORE_TO_WIN], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+                        spriteBatch.Draw(instructionTexture[13], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
                     }
                     origin = new Microsoft.Xna.Framework.Vector2(instructionTexture[16].Width / 2, instructionTexture[16].Height / 2);
                     spriteBatch.Draw(instructionTexture[16], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
@@ -302,7 +302,7 @@ namespace Echoes
             }
             position = popUpUnlockMessageDownPos * (1f - slide) + popUpUnlockMessageUpPos * slide;
             position.X = 385f - messageSize.X / 2f + texture.Width * IMAGE_SCALE / 2f;
-            position.Y -= BASE_SURVIVAL_TIME;
+            position.Y -= 10f;
             spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
             position.X += texture.Width * IMAGE_SCALE / 2f;
             position.Y -= 50f;
@@ -544,7 +544,7 @@ namespace Echoes
                     break;
             }
             timeBox.txtColour = txtColour;
-            if (FreezeTimer > VICTORY_TIME)
+            if (FreezeTimer > 1.5f)
             {
                 if ((int)(runTime.TotalSeconds * 4.0) % 2 == 0)
                 {

@@ -209,7 +209,7 @@ namespace Echoes
                 // if no controller input has been made for a while, show movement tip...
                 if (mode == GameMode.Overworld && Progress.Instance.GetProgress().TutorialStage == 0)
                 {
-                    if( primaryPlayer < 4 && controller[primaryPlayer].GetTimeSinceLastMovement() > Game.BASE_SURVIVAL_TIME)
+                    if( primaryPlayer < 4 && controller[primaryPlayer].GetTimeSinceLastMovement() > 10f)
                     {
                         moreBox.text = "Use <MovementString> to move";
                     }

@@ -950,7 +950,7 @@ namespace Echoes
                         delta.Y = -Instance.controller[primaryPlayer].GetKeyValue(ControllerItem.MoveVert);
                     }
 
-                    if ((delta.LengthSquared() > trophyMinMoveDelta) && (player[0].GetState() == PlayerState.Playing))
+                    if ((delta.LengthSquared() > 0.01f) && (player[0].GetState() == PlayerState.Playing))
                     {
                         CountDownTimer = 0;
                     }
