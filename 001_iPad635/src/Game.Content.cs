@@ -593,11 +593,11 @@ namespace Echoes
             }
             if (mode == GameMode.CandyStore)
             {
-                candyStoreTimer = 60f;
+                candyStoreTimer = BASE_CANDY_STORE_TIME;
             }
             if (mode == GameMode.Multiplayer && multiplayerType == MultiplayerType.BOUNTY)
             {
-                bountyTimer = 60f;
+                bountyTimer = BASE_BOUNTY_TIME;
             }
 
             if (mode == GameMode.Overworld)
@@ -658,7 +658,7 @@ namespace Echoes
             }
 
             gameState = GameState.GameOver;
-            gameOverTimer = 1.2f;
+            gameOverTimer = GAME_OVER_TIME;
 
             if (mode != GameMode.Multiplayer)
             {

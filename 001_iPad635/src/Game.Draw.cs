@@ -258,7 +258,7 @@ namespace Echoes
 				float rotation = 0f;
 				if (trophyBounceTimer > 0f)
 				{
-					rotation = trophyBounceTimer / 0.5f * (float)Math.PI * 4f;
+					rotation = trophyBounceTimer / trophyBounceDuration * (float)Math.PI * 4f;
 					num += 0.3f * MakePulsey(trophyBounceTimer, 1f / 4f);
 				}
 				vector3 = vector * currentTrophyRatio + vector2 * (1f - currentTrophyRatio);
@@ -424,7 +424,7 @@ namespace Echoes
 			{
 				float amount = 1f - (float)levelTime.TotalSeconds / SURVIVAL_MAX_TIME;
 				amount = MathHelper.Clamp(amount, 0f, 1f);
-				survivalTimer += 2f * amount;
+				survivalTimer += BONUS_SURVIVAL_TIME * amount;
 			}
 			if (!crystal.IsSecretCrystal() && !crystal.WasDropped())
 			{
@@ -491,27 +491,27 @@ namespace Echoes
 				break;
 			}
 			Vector2 iRiseDir = new Vector2(0f, -1f);
-			Riser riser = new Riser(iText, crystal.GetPos(), iRiseDir, 0.5f, 1f, Color.White);
+			Riser riser = new Riser(iText, crystal.GetPos(), iRiseDir, PowerUpMessageTime, 1f, Color.White);
 			AddRiser(riser);
 		}
 
 		public void OnScoreCollected(string text, Vector2 pos, float scale, Color col)
 		{
 			Vector2 iRiseDir = new Vector2(0f, 0f - scale);
-			Riser riser = new Riser(text, pos, iRiseDir, 0.5f, scale, col);
+			Riser riser = new Riser(text, pos, iRiseDir, ScoreUpMessageTime, scale, col);
 			AddRiser(riser);
 		}
 
 		public void StartTrophyBounce()
 		{
-			trophyBounceTimer = 0.5f;
+			trophyBounceTimer = trophyBounceDuration;
 		}
 
 		public void OnEchoCollided(Echo echo)
 		{
 			if (mode == GameMode.Survival)
 			{
-				survivalTimer -= 4f;
+				survivalTimer -= PENALTY_SURVIVAL_TIME;
 			}
 		}
 

@@ -134,13 +134,13 @@ namespace Echoes
             Microsoft.Xna.Framework.Vector2 origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
             float scale = 1f;
             float slide = 1f;
-            if (PopUpTimer + 0.5f > 3f)
+            if (PopUpTimer + PopUpMessageSlideTime > PopUpMessageTime)
             {
-                slide = (3f - PopUpTimer) / 0.5f;
+                slide = (PopUpMessageTime - PopUpTimer) / PopUpMessageSlideTime;
             }
-            else if (PopUpTimer < 0.5f)
+            else if (PopUpTimer < PopUpMessageSlideTime)
             {
-                slide = PopUpTimer / 0.5f;
+                slide = PopUpTimer / PopUpMessageSlideTime;
             }
             Microsoft.Xna.Framework.Vector2 position = popUpMessageDownPos * (1f - slide) + popUpMessageUpPos * slide;
             if (popUpRank == AchievementRank.JewelEncrusted)
@@ -274,13 +274,13 @@ namespace Echoes
             Microsoft.Xna.Framework.Vector2 origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
             float scale = 1f;
             float slide = 1f;
-            if (PopUpTimer + 0.5f > 3f)
+            if (PopUpTimer + PopUpMessageSlideTime > PopUpMessageTime)
             {
-                slide = (3f - PopUpTimer) / 0.5f;
+                slide = (PopUpMessageTime - PopUpTimer) / PopUpMessageSlideTime;
             }
-            else if (PopUpTimer < 0.5f)
+            else if (PopUpTimer < PopUpMessageSlideTime)
             {
-                slide = PopUpTimer / 0.5f;
+                slide = PopUpTimer / PopUpMessageSlideTime;
             }
             Microsoft.Xna.Framework.Vector2 position = popUpUnlockMessageDownPos * (1f - slide) + popUpUnlockMessageUpPos * slide;
             position.X = 400f;
@@ -292,13 +292,13 @@ namespace Echoes
             origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
             scale = 1f;
             slide = 1f;
-            if (PopUpTimer + 0.5f > 3f)
+            if (PopUpTimer + PopUpMessageSlideTime > PopUpMessageTime)
             {
-                slide = (3f - PopUpTimer) / 0.5f;
+                slide = (PopUpMessageTime - PopUpTimer) / PopUpMessageSlideTime;
             }
-            else if (PopUpTimer < 0.5f)
+            else if (PopUpTimer < PopUpMessageSlideTime)
             {
-                slide = PopUpTimer / 0.5f;
+                slide = PopUpTimer / PopUpMessageSlideTime;
             }
             position = popUpUnlockMessageDownPos * (1f - slide) + popUpUnlockMessageUpPos * slide;
             position.X = 385f - messageSize.X / 2f + texture.Width * IMAGE_SCALE / 2f;
@@ -523,11 +523,11 @@ namespace Echoes
                     }
                     if (gameState == GameState.Playing)
                     {
-                        if (candyStoreTimer < 5f)
+                        if (candyStoreTimer < CANDY_STORE_RED_WARNING)
                         {
                             timeBox.bkgColour = Microsoft.Xna.Framework.Color.Red;
                         }
-                        else if (candyStoreTimer < 15f)
+                        else if (candyStoreTimer < CANDY_STORE_YELLOW_WARNING)
                         {
                             timeBox.bkgColour = Microsoft.Xna.Framework.Color.Yellow;
                         }

@@ -685,9 +685,9 @@ namespace Echoes
 			switch (mode)
 			{				
 				case GameMode.CandyStore:
-					return candyStoreTimer < 15;
+					return candyStoreTimer < CANDY_STORE_YELLOW_WARNING;
 				case GameMode.Multiplayer:
-					return multiplayerType == MultiplayerType.BOUNTY && bountyTimer < 15;
+					return multiplayerType == MultiplayerType.BOUNTY && bountyTimer < BOUNTY_YELLOW_WARNING;
 				case GameMode.Survival:
 					return survivalTimer < 4;
 				default:
@@ -723,9 +723,9 @@ namespace Echoes
 			switch (mode)
 			{
 				case GameMode.CandyStore:
-					return candyStoreTimer < 5;
+					return candyStoreTimer < CANDY_STORE_RED_WARNING;
 				case GameMode.Multiplayer:
-					return multiplayerType == MultiplayerType.BOUNTY && bountyTimer < 5;
+					return multiplayerType == MultiplayerType.BOUNTY && bountyTimer < BOUNTY_RED_WARNING;
 				case GameMode.Survival:
 					return survivalTimer < 2;
 				default:

@@ -86,7 +86,7 @@ namespace Echoes
                     {
                         for (int p = 0; p < GetNumPlayers(); p++)
                         {
-                            if (player[p].GetScore() >= 8)
+                            if (player[p].GetScore() >= GAUNTLET_SCORE_TO_WIN)
                             {
                                 retVal++;
                             }
@@ -112,7 +112,7 @@ namespace Echoes
                         int p;
                         for (p = 0; p < GetNumPlayers(); p++)
                         {
-                            if (player[p].GetScore() >= 6)
+                            if (player[p].GetScore() >= TUG_O_WAR_SCORE_TO_WIN)
                             {
                                 retVal = p;
                             }
@@ -125,7 +125,7 @@ namespace Echoes
                     {
                         for (int p = 0; p < GetNumPlayers(); p++)
                         {
-                            if (player[p].GetScore() >= 8)
+                            if (player[p].GetScore() >= GAUNTLET_SCORE_TO_WIN)
                             {
                                 retVal = p;
                             }
@@ -570,7 +570,7 @@ namespace Echoes
             {
                 if (pendingAnouncement.Count > 0)
                 {
-                    PopUpTimer = 3.0f;
+                    PopUpTimer = PopUpMessageTime;
                     popUpType = pendingAnouncement[0].type;
                     popUpRank = pendingAnouncement[0].rank;
                     popUpUnlockMode = pendingAnouncement[0].mode;
@@ -1046,7 +1046,7 @@ namespace Echoes
         }
         public void DrawArrow(Vector2 at, float rot)
         {
-            float modulator = ((float)runTime.TotalSeconds % 1.0f) / 1.0f; // 1 second period
+            float modulator = ((float)runTime.TotalSeconds % ARROW_BOUNCE_INTERVAL) / ARROW_BOUNCE_INTERVAL; // 1 second period
             modulator = Math.Abs(modulator * 2 - 1);
             Vector2 position = at;
             Vector2 origin = new Vector2(arrowTexture.Width, arrowTexture.Height / 2);

@@ -179,7 +179,7 @@ namespace Echoes
 
                 if (controller[primaryPlayer].IsKeyPressed(ControllerItem.Replay))
                 {
-                    newOffset = new Vector2(0, 0);
+                    newOffset = new Vector2(DEFAULT_TV_OFFSET_X, DEFAULT_TV_OFFSET_Y);
                     newScale = DEFAULT_TV_SCALE;
                 }
                 else if (controller[primaryPlayer].IsKeyPressed(ControllerItem.Reset))
