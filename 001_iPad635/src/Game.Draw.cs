@@ -22,53 +22,53 @@ namespace Echoes
 				pos = new Vector2(textArea.Left + 20, textArea.Bottom - 40);
 				HackDrawTime((float)levelTime.TotalSeconds, pos);
 				pos = new Vector2(textArea.Left, textArea.Bottom - 20);
-				Vector2 vector = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
-				Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, vector, 2f / 3f, SpriteEffects.None, 0f);
-				string s = player[0].GetScore() + "/" + crystalList.Count;
-				Vector2 lengthAsZerosNew = GetLengthAsZeros(s);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew.X, textArea.Top - 5);
-				HackDrawScore(s, pos);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew.X - 20f, textArea.Top + 15);
-				vector = new Vector2(uiCrystalTexture.Width / 2, uiCrystalTexture.Height / 2);
-				Instance.spriteBatch.Draw(uiCrystalTexture, pos, null, Color.White, 0f, vector, 11f / 18f, SpriteEffects.None, 0f);
+				Vector2 arcadeIconOrigin = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, arcadeIconOrigin, 2f / 3f, SpriteEffects.None, 0f);
+				string arcadeScore = player[0].GetScore() + "/" + crystalList.Count;
+				Vector2 arcadeScoreSize = GetLengthAsZeros(arcadeScore);
+				pos = new Vector2(textArea.Right - arcadeScoreSize.X, textArea.Top - 5);
+				HackDrawScore(arcadeScore, pos);
+				pos = new Vector2(textArea.Right - arcadeScoreSize.X - 20f, textArea.Top + 15);
+				arcadeIconOrigin = new Vector2(uiCrystalTexture.Width / 2, uiCrystalTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiCrystalTexture, pos, null, Color.White, 0f, arcadeIconOrigin, 11f / 18f, SpriteEffects.None, 0f);
 				break;
 			case GameMode.CandyStore:
 				pos = new Vector2(textArea.Left + 20, textArea.Bottom - 40);
 				HackDrawTime(candyStoreTimer, pos);
 				pos = new Vector2(textArea.Left, textArea.Bottom - 20);
-				Vector2 vector3 = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
-				Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, vector3, 2f / 3f, SpriteEffects.None, 0f);
-				string text2 = player[0].GetScore().ToString();
-				Vector2 lengthAsZerosNew3 = GetLengthAsZeros(text2);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew3.X, textArea.Top - 5);
-				HackDrawScore(text2, pos);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew3.X - 20f, textArea.Top + 15);
-				vector3 = new Vector2(uiJackpotTexture.Width / 2, uiJackpotTexture.Height / 2);
-				Instance.spriteBatch.Draw(uiJackpotTexture, pos, null, Color.White, 0f, vector3, 11f / 18f, SpriteEffects.None, 0f);
+				Vector2 jackpotIconOrigin = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, jackpotIconOrigin, 2f / 3f, SpriteEffects.None, 0f);
+				string jackpotScore = player[0].GetScore().ToString();
+				Vector2 jackpotScoreSize = GetLengthAsZeros(jackpotScore);
+				pos = new Vector2(textArea.Right - jackpotScoreSize.X, textArea.Top - 5);
+				HackDrawScore(jackpotScore, pos);
+				pos = new Vector2(textArea.Right - jackpotScoreSize.X - 20f, textArea.Top + 15);
+				jackpotIconOrigin = new Vector2(uiJackpotTexture.Width / 2, uiJackpotTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiJackpotTexture, pos, null, Color.White, 0f, jackpotIconOrigin, 11f / 18f, SpriteEffects.None, 0f);
 				break;
 			case GameMode.Survival:
 				pos = new Vector2(textArea.Left + 20, textArea.Bottom - 40);
 				HackDrawTime(survivalTimer, pos);
 				pos = new Vector2(textArea.Left, textArea.Bottom - 20);
-				Vector2 vector2 = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
-				Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, vector2, 2f / 3f, SpriteEffects.None, 0f);
-				string text = player[0].GetScore().ToString();
-				Vector2 lengthAsZerosNew2 = GetLengthAsZeros(text);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew2.X, textArea.Top - 5);
-				HackDrawScore(text, pos);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew2.X - 20f, textArea.Top + 15);
-				vector2 = new Vector2(uiSurvivalTexture.Width / 2, uiSurvivalTexture.Height / 2);
-				Instance.spriteBatch.Draw(uiSurvivalTexture, pos, null, Color.White, 0f, vector2, 11f / 18f, SpriteEffects.None, 0f);
+				Vector2 survivalIconOrigin = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, survivalIconOrigin, 2f / 3f, SpriteEffects.None, 0f);
+				string survivalScore = player[0].GetScore().ToString();
+				Vector2 survivalScoreSize = GetLengthAsZeros(survivalScore);
+				pos = new Vector2(textArea.Right - survivalScoreSize.X, textArea.Top - 5);
+				HackDrawScore(survivalScore, pos);
+				pos = new Vector2(textArea.Right - survivalScoreSize.X - 20f, textArea.Top + 15);
+				survivalIconOrigin = new Vector2(uiSurvivalTexture.Width / 2, uiSurvivalTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiSurvivalTexture, pos, null, Color.White, 0f, survivalIconOrigin, 11f / 18f, SpriteEffects.None, 0f);
 				break;
 			case GameMode.Hippy:
 			{
-				string text3 = (scoreBox.text = player[0].GetScore().ToString());
-				Vector2 lengthAsZerosNew4 = GetLengthAsZeros(text3);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew4.X, textArea.Top - 5);
-				HackDrawScore(text3, pos);
-				pos = new Vector2(textArea.Right - lengthAsZerosNew4.X - 20f, textArea.Top + 15);
-				Vector2 vector4 = new Vector2(uiClockworkTexture.Width / 2, uiClockworkTexture.Height / 2);
-				Instance.spriteBatch.Draw(uiClockworkTexture, pos, null, Color.White, 0f, vector4, 11f / 18f, SpriteEffects.None, 0f);
+				string clockworkScore = (scoreBox.text = player[0].GetScore().ToString());
+				Vector2 clockworkScoreSize = GetLengthAsZeros(clockworkScore);
+				pos = new Vector2(textArea.Right - clockworkScoreSize.X, textArea.Top - 5);
+				HackDrawScore(clockworkScore, pos);
+				pos = new Vector2(textArea.Right - clockworkScoreSize.X - 20f, textArea.Top + 15);
+				Vector2 clockworkIconOrigin = new Vector2(uiClockworkTexture.Width / 2, uiClockworkTexture.Height / 2);
+				Instance.spriteBatch.Draw(uiClockworkTexture, pos, null, Color.White, 0f, clockworkIconOrigin, 11f / 18f, SpriteEffects.None, 0f);
 				break;
 			}
 			case GameMode.Multiplayer:
@@ -76,10 +76,10 @@ namespace Echoes
 				{
 					pos = new Vector2(textArea.Right + 20, textArea.Top - 5);
 					HackDrawTimeBackwards(bountyTimer, pos);
-					Vector2 lengthAsZerosNew5 = GetLengthAsZeros(FormatTimeString(bountyTimer * 100f));
-					pos = new Vector2(textArea.Right - lengthAsZerosNew5.X * GetTimeScale() + 25f, textArea.Top + 15);
-					Vector2 vector5 = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
-					Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, vector5, 2f / 3f, SpriteEffects.None, 0f);
+					Vector2 bountyTimeSize = GetLengthAsZeros(FormatTimeString(bountyTimer * 100f));
+					pos = new Vector2(textArea.Right - bountyTimeSize.X * GetTimeScale() + 25f, textArea.Top + 15);
+					Vector2 bountyIconOrigin = new Vector2(uiTimerTexture.Width / 2, uiTimerTexture.Height / 2);
+					Instance.spriteBatch.Draw(uiTimerTexture, pos, null, Color.White, 0f, bountyIconOrigin, 2f / 3f, SpriteEffects.None, 0f);
 				}
 				break;
 			}
@@ -96,19 +96,19 @@ namespace Echoes
 			lifeBox.Draw(spriteBatch);
 			if (player[0].GetLives() > 0)
 			{
-				float num = MathHelper.Clamp((float)(120 / player[0].GetLives()), 0f, 40f);
+				float lifeSpacing = MathHelper.Clamp((float)(120 / player[0].GetLives()), 0f, 40f);
 				for (int i = 0; i < player[0].GetLives(); i++)
 				{
-					Vector2 pos = new Vector2(textArea.Right - 8 - (float)i * num, textArea.Bottom - 15);
-					Vector2 vector = new Vector2(lifeTexture.Width / 2, lifeTexture.Height / 2);
+					Vector2 pos = new Vector2(textArea.Right - 8 - i * lifeSpacing, textArea.Bottom - 15);
+					Vector2 origin = new Vector2(lifeTexture.Width / 2, lifeTexture.Height / 2);
 					if (player[0].ExtraLifeTimer <= 0f || i != player[0].GetLives() - 1 || (gameState != GameState.Playing && gameState != GameState.Replay))
 					{
-						Instance.spriteBatch.Draw(lifeTexture, pos, null, Color.White, 0f, vector, 2f / 3f, SpriteEffects.None, 0f);
+						Instance.spriteBatch.Draw(lifeTexture, pos, null, Color.White, 0f, origin, 2f / 3f, SpriteEffects.None, 0f);
 						continue;
 					}
-					float num3 = player[0].ExtraLifeTimer / 0.5f;
-					Vector2 position = player[0].ExtraLifePos * num3 + pos * (1f - num3);
-					Instance.spriteBatch.Draw(lifeTexture, position, null, Color.White, 0f, vector, 2f / 3f, SpriteEffects.None, 0f);
+					float extraLifeSlide = player[0].ExtraLifeTimer / 0.5f;
+					Vector2 position = player[0].ExtraLifePos * extraLifeSlide + pos * (1f - extraLifeSlide);
+					Instance.spriteBatch.Draw(lifeTexture, position, null, Color.White, 0f, origin, 2f / 3f, SpriteEffects.None, 0f);
 				}
 			}
 			spriteBatch.End();
@@ -183,8 +183,8 @@ namespace Echoes
 			{
 				return;
 			}
-			int num = (int)CountDownTimer;
-			if (num <= 0 || num > 3)
+			int secondsLeft = (int)CountDownTimer;
+			if (secondsLeft <= 0 || secondsLeft > 3)
 			{
 				return;
 			}
@@ -198,9 +198,9 @@ namespace Echoes
 			{
 				position = player[0].pos;
 			}
-			position.X -= countdownTexture[num - 1].Width / 2;
-			position.Y -= countdownTexture[num - 1].Height / 2;
-			spriteBatch.Draw(countdownTexture[num - 1], position, Color.White);
+			position.X -= countdownTexture[secondsLeft - 1].Width / 2;
+			position.Y -= countdownTexture[secondsLeft - 1].Height / 2;
+			spriteBatch.Draw(countdownTexture[secondsLeft - 1], position, Color.White);
 			spriteBatch.End();
 		}
 
