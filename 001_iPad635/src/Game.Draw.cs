@@ -206,41 +206,41 @@ namespace Echoes
 
 		private void UpdateTrophyPos(GameTime gameTime)
 		{
-			float num = ((float)player[0].GetScore() + 6f) / 12f;
-			float num2 = num - currentTrophyRatio;
-			if (Math.Abs(num2) < 0.01f * gameTime.ElapsedGameTime.TotalSeconds)
+			float targetRatio = (player[0].GetScore() + 6f) / 12f;
+			float ratioDifference = targetRatio - currentTrophyRatio;
+			if (Math.Abs(ratioDifference) < trophyMinMoveDelta * gameTime.ElapsedGameTime.TotalSeconds)
 			{
-				currentTrophyRatio = num;
+				currentTrophyRatio = targetRatio;
 				return;
 			}
-			float num3 = Math.Abs(num2 / trophyMaxMoveFrom);
-			if (num3 > 1f)
+			float moveFraction = Math.Abs(ratioDifference / trophyMaxMoveFrom);
+			if (moveFraction > 1f)
 			{
-				num3 = 1f;
+				moveFraction = 1f;
 			}
-			float num4 = trophyMinMoveDelta + 0.14f * num3;
-			if (num2 > 0f)
+			float moveSpeed = trophyMinMoveDelta + 0.14f * moveFraction;
+			if (ratioDifference > 0f)
 			{
-				currentTrophyRatio += num4 * (float)gameTime.ElapsedGameTime.TotalSeconds;
+				currentTrophyRatio += moveSpeed * (float)gameTime.ElapsedGameTime.TotalSeconds;
 			}
 			else
 			{
-				currentTrophyRatio -= num4 * (float)gameTime.ElapsedGameTime.TotalSeconds;
+				currentTrophyRatio -= moveSpeed * (float)gameTime.ElapsedGameTime.TotalSeconds;
 			}
 		}
 
 		protected void DrawWins(GameTime gameTime)
 		{
-			Vector2 vector = new Vector2(textArea.Left, textArea.Bottom);
-			Vector2 vector2 = new Vector2(textArea.Right, textArea.Bottom);
+			Vector2 leftEnd = new Vector2(textArea.Left, textArea.Bottom);
+			Vector2 rightEnd = new Vector2(textArea.Right, textArea.Bottom);
 			if (multiplayerType == MultiplayerType.TUG_O_WAR)
 			{
 				Rectangle rectangle = new Rectangle(30, 10, 740, 580);
-				vector = new Vector2(rectangle.Left, rectangle.Bottom);
-				vector2 = new Vector2(rectangle.Right, rectangle.Bottom);
+				leftEnd = new Vector2(rectangle.Left, rectangle.Bottom);
+				rightEnd = new Vector2(rectangle.Right, rectangle.Bottom);
 			}
-			vector.X += 48f;
-			vector2.X -= 48f;
+			leftEnd.X += 48f;
+			rightEnd.X -= 48f;
 			if (multiplayerType != MultiplayerType.TUG_O_WAR)
 			{
 				lifeBox.text = "";
@@ -250,21 +250,21 @@ namespace Echoes
 			}
 			if (multiplayerType == MultiplayerType.TUG_O_WAR)
 			{
-				Vector2 vector3 = (vector + vector2) * 0.5f;
-				vector3.Y -= 20f;
-				Vector2 origin = new Vector2(ropeTexture.Width / 2, ropeTexture.Height / 2);
-				spriteBatch.Draw(ropeTexture, vector3, null, Color.White, 0f, origin, IMAGE_SCALE, SpriteEffects.None, 0f);
-				float num = 2f / 5f;
+				Vector2 position = (leftEnd + rightEnd) * 0.5f;
+				position.Y -= 20f;
+				Vector2 ropeOrigin = new Vector2(ropeTexture.Width / 2, ropeTexture.Height / 2);
+				spriteBatch.Draw(ropeTexture, position, null, Color.White, 0f, ropeOrigin, IMAGE_SCALE, SpriteEffects.None, 0f);
+				float trophyScale = 2f / 5f;
 				float rotation = 0f;
 				if (trophyBounceTimer > 0f)
 				{
 					rotation = trophyBounceTimer / trophyBounceDuration * (float)Math.PI * 4f;
-					num += 0.3f * MakePulsey(trophyBounceTimer, 1f / 4f);
+					trophyScale += 0.3f * MakePulsey(trophyBounceTimer, 1f / 4f);
 				}
-				vector3 = vector * currentTrophyRatio + vector2 * (1f - currentTrophyRatio);
-				vector3.Y -= 20f;
-				Vector2 origin2 = new Vector2(trophyTexture.Width / 2, trophyTexture.Height / 2);
-				spriteBatch.Draw(trophyTexture, vector3, null, Color.White, rotation, origin2, num * IMAGE_SCALE, SpriteEffects.None, 0f);
+				position = leftEnd * currentTrophyRatio + rightEnd * (1f - currentTrophyRatio);
+				position.Y -= 20f;
+				Vector2 trophyOrigin = new Vector2(trophyTexture.Width / 2, trophyTexture.Height / 2);
+				spriteBatch.Draw(trophyTexture, position, null, Color.White, rotation, trophyOrigin, trophyScale * IMAGE_SCALE, SpriteEffects.None, 0f);
 			}
 			foreach (Flyer flyer in flyerList)
 			{
@@ -272,28 +272,28 @@ namespace Echoes
 			}
 			for (int i = 0; i < GetNumPlayers(); i++)
 			{
-				float num2 = (float)i / (float)(GetNumPlayers() - 1);
+				float playerRatio = (float)i / (float)(GetNumPlayers() - 1);
 				winBox.bkgColour = playerTint[i];
-				winBox.position = vector * (1f - num2) + vector2 * num2;
+				winBox.position = leftEnd * (1f - playerRatio) + rightEnd * playerRatio;
 				winBox.position.Y -= 20f;
 				float scale = 0.81f;
-				Vector2 origin3 = new Vector2(winTexture[i].Width / 2, winTexture[i].Height / 2);
-				Vector2 position2 = new Vector2(winBox.position.X, winBox.position.Y);
+				Vector2 hatOrigin = new Vector2(winTexture[i].Width / 2, winTexture[i].Height / 2);
+				Vector2 hatPosition = new Vector2(winBox.position.X, winBox.position.Y);
 				if (multiplayerType != MultiplayerType.TUG_O_WAR)
 				{
-					position2.X -= 20f;
+					hatPosition.X -= 20f;
 				}
-				spriteBatch.Draw(winTexture[i], position2, null, Color.White, 0f, origin3, scale * IMAGE_SCALE, SpriteEffects.None, 0f);
+				spriteBatch.Draw(winTexture[i], hatPosition, null, Color.White, 0f, hatOrigin, scale * IMAGE_SCALE, SpriteEffects.None, 0f);
 			}
 			if (multiplayerType != MultiplayerType.TUG_O_WAR)
 			{
-				float num3 = (vector2.X - vector.X) / (float)(GetNumPlayers() - 1);
+				float scoreSpacing = (rightEnd.X - leftEnd.X) / (GetNumPlayers() - 1);
 				for (int j = 0; j < GetNumPlayers(); j++)
 				{
-					float num4 = 1f + 1f * player[j].GetCollectedPulseScale();
-					Vector2 vector4 = font.MeasureString("0") * num4;
-					Vector2 position3 = new Vector2(vector.X + num3 * (float)j + 15f, 573f - vector4.Y / 2f);
-					spriteBatch.DrawString(font, player[j].GetScore().ToString(), position3, txtColour, 0f, Vector2.Zero, num4, SpriteEffects.None, 0f);
+					float scoreScale = 1f + 1f * player[j].GetCollectedPulseScale();
+					Vector2 scoreSize = font.MeasureString("0") * scoreScale;
+					Vector2 scorePosition = new Vector2(leftEnd.X + scoreSpacing * j + 15f, 573f - scoreSize.Y / 2f);
+					spriteBatch.DrawString(font, player[j].GetScore().ToString(), scorePosition, txtColour, 0f, Vector2.Zero, scoreScale, SpriteEffects.None, 0f);
 				}
 			}
 		}
