@@ -321,32 +321,31 @@ namespace Echoes
 			int minutes = time.Minutes;
 			int seconds = time.Seconds;
 			int milliseconds = time.Milliseconds;
-			string text = "0";
-			string text2 = minutes + ":";
+			string zero = "0";
+			string timeText = minutes + ":";
 			if (seconds < 10)
 			{
-				text2 += text;
+				timeText += zero;
 			}
-			text2 = text2 + seconds + ":";
+			timeText = timeText + seconds + ":";
 			if (milliseconds < 10)
 			{
-				text2 = text2 + text + text;
+				timeText = timeText + zero + zero;
 			}
 			else if (milliseconds < 100)
 			{
-				text2 = text2 + text + milliseconds.ToString().Substring(0, 1);
+				timeText = timeText + zero + milliseconds.ToString().Substring(0, 1);
 			}
 			else
 			{
-				text2 += milliseconds.ToString().Substring(0, 2);
+				timeText += milliseconds.ToString().Substring(0, 2);
 			}
-			return text2;
+			return timeText;
 		}
 
 		public static string FormatTimeString(float time)
 		{
-			TimeSpan time2 = new TimeSpan((long)(time * 100000f));
-			return FormatTimeString(time2);
+			return FormatTimeString(new TimeSpan((long)(time * 100000f)));
 		}
 
 		protected override void OnDeactivated(object sender, EventArgs args)
@@ -406,18 +405,18 @@ namespace Echoes
 			}
 			if (crystal.GetPowerupType() == PowerupType.Secret)
 			{
-				ProgressRecord progress2 = Progress.Instance.GetProgress();
-				progress2.SetSecretCollected(crystal.GetSecretCrystalNumber());
-				Progress.Instance.SubmitProgress(progress2);
+				ProgressRecord progress = Progress.Instance.GetProgress();
+				progress.SetSecretCollected(crystal.GetSecretCrystalNumber());
+				Progress.Instance.SubmitProgress(progress);
 			}
 			if (Instance.GetMode() == GameMode.Hippy)
 			{
-				ProgressRecord progress3 = Progress.Instance.GetProgress();
-				if (!progress3.GetSecretCollected(3) && player[0].GetScore() == 100 && Instance.GetLevelName().CompareTo("CCrow") == 0)
+				ProgressRecord progress = Progress.Instance.GetProgress();
+				if (!progress.GetSecretCollected(3) && player[0].GetScore() == 100 && Instance.GetLevelName().CompareTo("CCrow") == 0)
 				{
-					Crystal crystal2 = new Crystal((int)zoneList[0].GetPos().X, (int)zoneList[0].GetPos().Y, 0, PowerupType.Secret, false);
-					crystal2.SetSecretCrystalNumber(3);
-					crystalList.Add(crystal2);
+					Crystal secretCrystal = new Crystal((int)zoneList[0].GetPos().X, (int)zoneList[0].GetPos().Y, 0, PowerupType.Secret, false);
+					secretCrystal.SetSecretCrystalNumber(3);
+					crystalList.Add(secretCrystal);
 				}
 			}
 			if (mode == GameMode.Survival)
@@ -554,24 +553,24 @@ namespace Echoes
 
 		public static bool TestCollision(Vector2 c1, float r1, Vector2 c2, float r2)
 		{
-			float num = r1 + r2;
-			num *= num;
-			float num2 = (c1 - c2).LengthSquared();
-			return num2 <= num;
+			float radii = r1 + r2;
+			radii *= radii;
+			float distanceSquared = (c1 - c2).LengthSquared();
+			return distanceSquared <= radii;
 		}
 
 		public static float GetCollisionOverlap(Vector2 c1, float r1, Vector2 c2, float r2)
 		{
-			float num = r1 + r2;
-			num *= num;
-			float num2 = (c1 - c2).LengthSquared();
-			return num - num2;
+			float radii = r1 + r2;
+			radii *= radii;
+			float distanceSquared = (c1 - c2).LengthSquared();
+			return radii - distanceSquared;
 		}
 
 		public static Vector2 GetCollisionPoint(Vector2 c1, float r1, Vector2 c2, float r2)
 		{
-			float num = (r1 + r2 - (c1 - c2).Length()) / 2f;
-			return c1 + Vector2.Normalize(c2 - c1) * (r1 - num);
+			float halfOverlap = (r1 + r2 - (c1 - c2).Length()) / 2f;
+			return c1 + Vector2.Normalize(c2 - c1) * (r1 - halfOverlap);
 		}
 
 		protected void DrawHighScores(GameMode tableMode, string tableLevel)
