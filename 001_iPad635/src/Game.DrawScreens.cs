@@ -1,10 +1,13 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
 namespace Echoes
 {
     public partial class Game : Ixrero.IxreroGame
     {
-        private void DrawMultiplayerGameOver(Microsoft.Xna.Framework.GameTime gameTime)
+        private void DrawMultiplayerGameOver(GameTime gameTime)
         {
-            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteSortMode.Texture, Microsoft.Xna.Framework.Graphics.BlendState.Additive, null, null, null, null, SpriteScale);
+            spriteBatch.Begin(SpriteSortMode.Texture, BlendState.Additive, null, null, null, null, SpriteScale);
             string modeName = GetMultiplayerModeString(multiplayerType);
             MultiplayerStatsRecord stats = MultiplayerStats.Instance.GetMultiplayerStats(modeName, pendingLevel);
             string firstName = CropPlayerName(GetPlayerName(0), 250);
@@ -46,55 +49,55 @@ namespace Echoes
             {
                 share = (firstWins + 0.5f * draws) / stats.NumGames;
             }
-            Microsoft.Xna.Framework.Graphics.Texture2D hatTexture = Player.colourHatTexture[0];
-            Microsoft.Xna.Framework.Vector2 hatPosition = new Microsoft.Xna.Framework.Vector2(350f, 410f);
-            Microsoft.Xna.Framework.Vector2 hatOrigin = new Microsoft.Xna.Framework.Vector2(hatTexture.Width / 2, hatTexture.Height / 2);
+            Texture2D hatTexture = Player.colourHatTexture[0];
+            Vector2 hatPosition = new Vector2(350f, 410f);
+            Vector2 hatOrigin = new Vector2(hatTexture.Width / 2, hatTexture.Height / 2);
             float hatScale = 0.1f + 1.4f * share;
-            spriteBatch.Draw(hatTexture, hatPosition, null, Microsoft.Xna.Framework.Color.White, 0f, hatOrigin, hatScale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(hatTexture, hatPosition, null, Color.White, 0f, hatOrigin, hatScale * IMAGE_SCALE, SpriteEffects.None, 0f);
             hatTexture = Player.colourHatTexture[1];
-            hatPosition = new Microsoft.Xna.Framework.Vector2(450f, 410f);
-            hatOrigin = new Microsoft.Xna.Framework.Vector2(hatTexture.Width / 2, hatTexture.Height / 2);
+            hatPosition = new Vector2(450f, 410f);
+            hatOrigin = new Vector2(hatTexture.Width / 2, hatTexture.Height / 2);
             hatScale = 0.1f + 1.4f * (1f - share);
-            spriteBatch.Draw(hatTexture, hatPosition, null, Microsoft.Xna.Framework.Color.White, 0f, hatOrigin, hatScale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(hatTexture, hatPosition, null, Color.White, 0f, hatOrigin, hatScale * IMAGE_SCALE, SpriteEffects.None, 0f);
             float textScale = 0.9f;
             float textY = 400f;
-            spriteBatch.DrawString(font, modeText, new Microsoft.Xna.Framework.Vector2(130f, textY), txtColour, 0f, Microsoft.Xna.Framework.Vector2.Zero, textScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
-            spriteBatch.DrawString(font, gamesText, new Microsoft.Xna.Framework.Vector2(530f, textY + 40f), txtColour, 0f, Microsoft.Xna.Framework.Vector2.Zero, textScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
-            Microsoft.Xna.Framework.Vector2 textSize = font.MeasureString(firstWinsText);
-            Microsoft.Xna.Framework.Vector2 textOrigin = new Microsoft.Xna.Framework.Vector2(textSize.X / 2f, 0f);
-            spriteBatch.DrawString(font, firstWinsText, new Microsoft.Xna.Framework.Vector2(350f, textY + 40f), txtColour, 0f, textOrigin, textScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.DrawString(font, modeText, new Vector2(130f, textY), txtColour, 0f, Vector2.Zero, textScale, SpriteEffects.None, 0f);
+            spriteBatch.DrawString(font, gamesText, new Vector2(530f, textY + 40f), txtColour, 0f, Vector2.Zero, textScale, SpriteEffects.None, 0f);
+            Vector2 textSize = font.MeasureString(firstWinsText);
+            Vector2 textOrigin = new Vector2(textSize.X / 2f, 0f);
+            spriteBatch.DrawString(font, firstWinsText, new Vector2(350f, textY + 40f), txtColour, 0f, textOrigin, textScale, SpriteEffects.None, 0f);
             textSize = font.MeasureString("V");
-            textOrigin = new Microsoft.Xna.Framework.Vector2(textSize.X / 2f, 0f);
-            spriteBatch.DrawString(font, "V", new Microsoft.Xna.Framework.Vector2(400f, textY + 48f), txtColour, 0f, textOrigin, 0.65f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            textOrigin = new Vector2(textSize.X / 2f, 0f);
+            spriteBatch.DrawString(font, "V", new Vector2(400f, textY + 48f), txtColour, 0f, textOrigin, 0.65f, SpriteEffects.None, 0f);
             textSize = font.MeasureString(secondWinsText);
-            textOrigin = new Microsoft.Xna.Framework.Vector2(textSize.X / 2f, 0f);
-            spriteBatch.DrawString(font, secondWinsText, new Microsoft.Xna.Framework.Vector2(450f, textY + 40f), txtColour, 0f, textOrigin, textScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            textOrigin = new Vector2(textSize.X / 2f, 0f);
+            spriteBatch.DrawString(font, secondWinsText, new Vector2(450f, textY + 40f), txtColour, 0f, textOrigin, textScale, SpriteEffects.None, 0f);
             spriteBatch.End();
         }
 
-        protected void DrawAchievements(Microsoft.Xna.Framework.GameTime gameTime)
+        protected void DrawAchievements(GameTime gameTime)
         {
         }
 
-        protected void DrawAchievementInfo(Microsoft.Xna.Framework.GameTime gameTime)
+        protected void DrawAchievementInfo(GameTime gameTime)
         {
-            Microsoft.Xna.Framework.Graphics.Texture2D texture = Achievements.GetRankTexture(popUpRank);
-            Microsoft.Xna.Framework.Vector2 origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
+            Texture2D texture = Achievements.GetRankTexture(popUpRank);
+            Vector2 origin = new Vector2(texture.Width / 2, texture.Height / 2);
             float scale = 1f;
-            Microsoft.Xna.Framework.Vector2 position = new Microsoft.Xna.Framework.Vector2(280f, 170f);
+            Vector2 position = new Vector2(280f, 170f);
             if (popUpRank == AchievementRank.JewelEncrusted)
             {
                 position.Y += 20f;
             }
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Color.White, 0f, origin, scale * IMAGE_SCALE, SpriteEffects.None, 0f);
             texture = Achievements.GetTypeTexture(popUpRank, popUpType);
-            origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
+            origin = new Vector2(texture.Width / 2, texture.Height / 2);
             scale = Achievements.GetTypeScale(popUpType);
             position.Y += Achievements.GetRankOffset(popUpRank);
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Color.White, 0f, origin, scale * IMAGE_SCALE, SpriteEffects.None, 0f);
             position.X += 52f;
             position.Y -= 18f;
-            spriteBatch.DrawString(font, Achievements.GetTypeName(popUpType), position, Microsoft.Xna.Framework.Color.White);
+            spriteBatch.DrawString(font, Achievements.GetTypeName(popUpType), position, Color.White);
             position.X -= 4f;
             position.Y -= 4f;
             position.X += 2f;
@@ -113,25 +116,25 @@ namespace Echoes
                     {
                         secretIndex = 1;
                     }
-                    origin = new Microsoft.Xna.Framework.Vector2(instructionTexture[17].Width / 2, instructionTexture[17].Height / 2);
+                    origin = new Vector2(instructionTexture[17].Width / 2, instructionTexture[17].Height / 2);
                     if (Progress.Instance.GetProgress().GetSecretCollected(secretIndex))
                     {
-                        spriteBatch.Draw(instructionTexture[17], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+                        spriteBatch.Draw(instructionTexture[17], new Vector2(380 + i * 60, 210f), null, Color.White, 0f, origin, IMAGE_SCALE, SpriteEffects.None, 0f);
                     }
                     else
                     {
-                        spriteBatch.Draw(instructionTexture[13], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+                        spriteBatch.Draw(instructionTexture[13], new Vector2(380 + i * 60, 210f), null, Color.White, 0f, origin, IMAGE_SCALE, SpriteEffects.None, 0f);
                     }
-                    origin = new Microsoft.Xna.Framework.Vector2(instructionTexture[16].Width / 2, instructionTexture[16].Height / 2);
-                    spriteBatch.Draw(instructionTexture[16], new Microsoft.Xna.Framework.Vector2(380 + i * 60, 210f), null, Microsoft.Xna.Framework.Color.White, 0f, origin, IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+                    origin = new Vector2(instructionTexture[16].Width / 2, instructionTexture[16].Height / 2);
+                    spriteBatch.Draw(instructionTexture[16], new Vector2(380 + i * 60, 210f), null, Color.White, 0f, origin, IMAGE_SCALE, SpriteEffects.None, 0f);
                 }
             }
         }
 
-        protected void DrawAchievementPopUp(Microsoft.Xna.Framework.GameTime gameTime)
+        protected void DrawAchievementPopUp(GameTime gameTime)
         {
-            Microsoft.Xna.Framework.Graphics.Texture2D texture = Achievements.GetRankTexture(popUpRank);
-            Microsoft.Xna.Framework.Vector2 origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
+            Texture2D texture = Achievements.GetRankTexture(popUpRank);
+            Vector2 origin = new Vector2(texture.Width / 2, texture.Height / 2);
             float scale = 1f;
             float slide = 1f;
             if (PopUpTimer + PopUpMessageSlideTime > PopUpMessageTime)
@@ -142,20 +145,20 @@ namespace Echoes
             {
                 slide = PopUpTimer / PopUpMessageSlideTime;
             }
-            Microsoft.Xna.Framework.Vector2 position = popUpMessageDownPos * (1f - slide) + popUpMessageUpPos * slide;
+            Vector2 position = popUpMessageDownPos * (1f - slide) + popUpMessageUpPos * slide;
             if (popUpRank == AchievementRank.JewelEncrusted)
             {
                 position.Y += 25f;
             }
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Color.White, 0f, origin, scale * IMAGE_SCALE, SpriteEffects.None, 0f);
             texture = Achievements.GetTypeTexture(popUpRank, popUpType);
-            origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
+            origin = new Vector2(texture.Width / 2, texture.Height / 2);
             scale = Achievements.GetTypeScale(popUpType);
             position.Y += Achievements.GetRankOffset(popUpRank);
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Color.White, 0f, origin, scale * IMAGE_SCALE, SpriteEffects.None, 0f);
             position.X += 52f;
             position.Y -= 18f;
-            spriteBatch.DrawString(font, Achievements.GetTypeName(popUpType), position, Microsoft.Xna.Framework.Color.White);
+            spriteBatch.DrawString(font, Achievements.GetTypeName(popUpType), position, Color.White);
             position.X -= 4f;
             position.Y -= 4f;
             position.X += 2f;
@@ -163,15 +166,15 @@ namespace Echoes
             spriteBatch.DrawString(font, Achievements.GetTypeName(popUpType), position, txtColour);
         }
 
-        public void DrawReplay(Microsoft.Xna.Framework.GameTime gameTime)
+        public void DrawReplay(GameTime gameTime)
         {
-            Microsoft.Xna.Framework.Vector2 origin = new Microsoft.Xna.Framework.Vector2(replayTexture.Width / 2, replayTexture.Height / 2);
+            Vector2 origin = new Vector2(replayTexture.Width / 2, replayTexture.Height / 2);
             float scale = 1f;
             float pulse = MakePulsey((float)gameTime.TotalGameTime.TotalSeconds, 2f);
-            Microsoft.Xna.Framework.Vector2 position = new Microsoft.Xna.Framework.Vector2(400f, 50f);
-            Microsoft.Xna.Framework.Color colour = Microsoft.Xna.Framework.Color.White;
+            Vector2 position = new Vector2(400f, 50f);
+            Color colour = Color.White;
             colour.A = (byte)(64f + 191f * pulse);
-            spriteBatch.Draw(replayTexture, position, null, colour, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(replayTexture, position, null, colour, 0f, origin, scale * IMAGE_SCALE, SpriteEffects.None, 0f);
         }
 
         public int GetNumUnlockTex(GameMode mode, int level)
@@ -183,7 +186,7 @@ namespace Echoes
             return level > 0 ? 1 : 0;
         }
 
-        public Microsoft.Xna.Framework.Graphics.Texture2D GetLevelUnlockTex(GameMode mode, int level)
+        public Texture2D GetLevelUnlockTex(GameMode mode, int level)
         {
             GameMode selectedMode = mode;
             switch (selectedMode)
@@ -203,7 +206,7 @@ namespace Echoes
             }
         }
 
-        public Microsoft.Xna.Framework.Graphics.Texture2D GetNormalLevelUnlockTex(int level)
+        public Texture2D GetNormalLevelUnlockTex(int level)
         {
             if (level > 0 && level <= 32)
             {
@@ -212,7 +215,7 @@ namespace Echoes
             return null;
         }
 
-        public Microsoft.Xna.Framework.Graphics.Texture2D GetCandyLevelUnlockTex(int level)
+        public Texture2D GetCandyLevelUnlockTex(int level)
         {
             if (level > 0 && level <= 8)
             {
@@ -221,7 +224,7 @@ namespace Echoes
             return null;
         }
 
-        public Microsoft.Xna.Framework.Graphics.Texture2D GetSurvivalLevelUnlockTex(int level)
+        public Texture2D GetSurvivalLevelUnlockTex(int level)
         {
             if (level > 0 && level <= 8)
             {
@@ -230,7 +233,7 @@ namespace Echoes
             return null;
         }
 
-        public Microsoft.Xna.Framework.Graphics.Texture2D GetHippyLevelUnlockTex(int level)
+        public Texture2D GetHippyLevelUnlockTex(int level)
         {
             if (level > 0 && level <= 8)
             {
@@ -239,7 +242,7 @@ namespace Echoes
             return null;
         }
 
-        public Microsoft.Xna.Framework.Graphics.Texture2D GetMultiplayerLevelUnlockTex(int level)
+        public Texture2D GetMultiplayerLevelUnlockTex(int level)
         {
             if (level > 0 && level <= 8)
             {
@@ -268,10 +271,10 @@ namespace Echoes
             }
         }
 
-        protected void DrawLevelUnlockPopUp(Microsoft.Xna.Framework.GameTime gameTime)
+        protected void DrawLevelUnlockPopUp(GameTime gameTime)
         {
-            Microsoft.Xna.Framework.Graphics.Texture2D texture = HudPopUp;
-            Microsoft.Xna.Framework.Vector2 origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
+            Texture2D texture = HudPopUp;
+            Vector2 origin = new Vector2(texture.Width / 2, texture.Height / 2);
             float scale = 1f;
             float slide = 1f;
             if (PopUpTimer + PopUpMessageSlideTime > PopUpMessageTime)
@@ -282,14 +285,14 @@ namespace Echoes
             {
                 slide = PopUpTimer / PopUpMessageSlideTime;
             }
-            Microsoft.Xna.Framework.Vector2 position = popUpUnlockMessageDownPos * (1f - slide) + popUpUnlockMessageUpPos * slide;
+            Vector2 position = popUpUnlockMessageDownPos * (1f - slide) + popUpUnlockMessageUpPos * slide;
             position.X = 400f;
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Color.White, 0f, origin, scale * IMAGE_SCALE, SpriteEffects.None, 0f);
             string message = GetLevelUnlockString(popUpUnlockMode);
-            Microsoft.Xna.Framework.Vector2 messageSize = font.MeasureString(message) * 0.9f;
+            Vector2 messageSize = font.MeasureString(message) * 0.9f;
             texture = GetLevelUnlockTex(popUpUnlockMode, popUpUnlockLevel);
             messageSize.X += texture.Width * IMAGE_SCALE;
-            origin = new Microsoft.Xna.Framework.Vector2(texture.Width / 2, texture.Height / 2);
+            origin = new Vector2(texture.Width / 2, texture.Height / 2);
             scale = 1f;
             slide = 1f;
             if (PopUpTimer + PopUpMessageSlideTime > PopUpMessageTime)
@@ -303,18 +306,18 @@ namespace Echoes
             position = popUpUnlockMessageDownPos * (1f - slide) + popUpUnlockMessageUpPos * slide;
             position.X = 385f - messageSize.X / 2f + texture.Width * IMAGE_SCALE / 2f;
             position.Y -= 10f;
-            spriteBatch.Draw(texture, position, null, Microsoft.Xna.Framework.Color.White, 0f, origin, scale * IMAGE_SCALE, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.Draw(texture, position, null, Color.White, 0f, origin, scale * IMAGE_SCALE, SpriteEffects.None, 0f);
             position.X += texture.Width * IMAGE_SCALE / 2f;
             position.Y -= 50f;
-            spriteBatch.DrawString(font, message, position, Microsoft.Xna.Framework.Color.White, 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.9f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.DrawString(font, message, position, Color.White, 0f, Vector2.Zero, 0.9f, SpriteEffects.None, 0f);
             position.X -= 4f;
             position.Y -= 4f;
             position.X += 2f;
             position.Y += 2f;
-            spriteBatch.DrawString(font, message, position, txtColour, 0f, Microsoft.Xna.Framework.Vector2.Zero, 0.9f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+            spriteBatch.DrawString(font, message, position, txtColour, 0f, Vector2.Zero, 0.9f, SpriteEffects.None, 0f);
         }
 
-        protected void DrawScore(Microsoft.Xna.Framework.GameTime gameTime)
+        protected void DrawScore(GameTime gameTime)
         {
             if (OnMapScreen())
             {
@@ -324,7 +327,7 @@ namespace Echoes
             {
                 return;
             }
-            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteSortMode.Texture, Microsoft.Xna.Framework.Graphics.BlendState.Additive, null, null, null, null, SpriteScale);
+            spriteBatch.Begin(SpriteSortMode.Texture, BlendState.Additive, null, null, null, null, SpriteScale);
             switch (mode)
             {
                 case GameMode.CandyStore:
@@ -353,7 +356,7 @@ namespace Echoes
             spriteBatch.End();
         }
 
-        protected void HackDrawTime(float timer, Microsoft.Xna.Framework.Vector2 startAt)
+        protected void HackDrawTime(float timer, Vector2 startAt)
         {
             if (timer < 0f)
             {
@@ -365,8 +368,8 @@ namespace Echoes
             float colonWidth = font.MeasureString(":").X;
             string timeText = FormatTimeString(timer * 100f);
             float scale = GetTimeScale();
-            Microsoft.Xna.Framework.Color colour = GetTimeColour();
-            Microsoft.Xna.Framework.Vector2 position = startAt;
+            Color colour = GetTimeColour();
+            Vector2 position = startAt;
             if (timeText.CompareTo("forever") == 0)
             {
                 scale = 0.9f;
@@ -385,7 +388,7 @@ namespace Echoes
                     padding = (digitWidth - font.MeasureString(character).X) / 2f;
                 }
                 position.X += padding * scale;
-                spriteBatch.DrawString(font, character, position, colour, 0f, Microsoft.Xna.Framework.Vector2.Zero, scale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+                spriteBatch.DrawString(font, character, position, colour, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
                 if (character[0] == ':')
                 {
                     position.X += (colonWidth - padding) * scale;
@@ -397,7 +400,7 @@ namespace Echoes
             }
         }
 
-        protected void HackDrawTimeBackwards(float timer, Microsoft.Xna.Framework.Vector2 startAt)
+        protected void HackDrawTimeBackwards(float timer, Vector2 startAt)
         {
             if (timer < 0f)
             {
@@ -409,8 +412,8 @@ namespace Echoes
             float colonWidth = font.MeasureString(":").X;
             string timeText = FormatTimeString(timer * 100f);
             float scale = GetTimeScale();
-            Microsoft.Xna.Framework.Color colour = GetTimeColour();
-            Microsoft.Xna.Framework.Vector2 position = startAt;
+            Color colour = GetTimeColour();
+            Vector2 position = startAt;
             if (scale > 1f)
             {
                 position.Y -= font.MeasureString("0").Y * (scale - 1f) / 2f;
@@ -431,19 +434,19 @@ namespace Echoes
                 {
                     position.X -= (digitWidth - padding) * scale;
                 }
-                spriteBatch.DrawString(font, character, position, colour, 0f, Microsoft.Xna.Framework.Vector2.Zero, scale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+                spriteBatch.DrawString(font, character, position, colour, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
                 position.X -= padding * scale;
             }
         }
 
-        protected void HackDrawScore(string text, Microsoft.Xna.Framework.Vector2 startAt)
+        protected void HackDrawScore(string text, Vector2 startAt)
         {
             scoreBox.text = " ";
             scoreBox.Draw(spriteBatch);
             float scale = 1f;
             float digitWidth = font.MeasureString("0").X * scale;
             float slashWidth = font.MeasureString("/").X * scale;
-            Microsoft.Xna.Framework.Vector2 position = startAt;
+            Vector2 position = startAt;
             for (int index = 0; index < text.Length; index++)
             {
                 string character = text.Substring(index, 1);
@@ -453,7 +456,7 @@ namespace Echoes
                     padding = (digitWidth - font.MeasureString(character).X) / 2f;
                 }
                 position.X += padding;
-                spriteBatch.DrawString(font, character, position, txtColour, 0f, Microsoft.Xna.Framework.Vector2.Zero, scale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+                spriteBatch.DrawString(font, character, position, txtColour, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
                 if (character[0] == '/')
                 {
                     position.X += (slashWidth - padding);
@@ -465,13 +468,13 @@ namespace Echoes
             }
         }
 
-        protected void DrawTime(Microsoft.Xna.Framework.GameTime gameTime)
+        protected void DrawTime(GameTime gameTime)
         {
             if (OnMapScreen() || mode == GameMode.Multiplayer || mode == GameMode.Cooperative)
             {
                 return;
             }
-            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteSortMode.Texture, Microsoft.Xna.Framework.Graphics.BlendState.Additive, null, null, null, null, SpriteScale);
+            spriteBatch.Begin(SpriteSortMode.Texture, BlendState.Additive, null, null, null, null, SpriteScale);
             switch (mode)
             {
                 case GameMode.Survival:
@@ -487,11 +490,11 @@ namespace Echoes
                     {
                         if (Instance.player[0].JustHurt())
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Red;
+                            timeBox.bkgColour = Color.Red;
                         }
                         else if (Instance.player[0].JustCollected())
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Green;
+                            timeBox.bkgColour = Color.Green;
                         }
                         else if ((int)(gameTime.TotalGameTime.TotalSeconds * 5) % 2 == 0)
                         {
@@ -499,11 +502,11 @@ namespace Echoes
                         }
                         else if (IsTimeVeryLow())
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Red;
+                            timeBox.bkgColour = Color.Red;
                         }
                         else if (IsTimeLow())
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Yellow;
+                            timeBox.bkgColour = Color.Yellow;
                         }
                         else
                         {
@@ -525,11 +528,11 @@ namespace Echoes
                     {
                         if (candyStoreTimer < CANDY_STORE_RED_WARNING)
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Red;
+                            timeBox.bkgColour = Color.Red;
                         }
                         else if (candyStoreTimer < CANDY_STORE_YELLOW_WARNING)
                         {
-                            timeBox.bkgColour = Microsoft.Xna.Framework.Color.Yellow;
+                            timeBox.bkgColour = Color.Yellow;
                         }
                         else
                         {
@@ -548,28 +551,28 @@ namespace Echoes
             {
                 if ((int)(runTime.TotalSeconds * 4.0) % 2 == 0)
                 {
-                    timeBox.txtColour = new Microsoft.Xna.Framework.Color(192, 0, 0);
+                    timeBox.txtColour = new Color(192, 0, 0);
                 }
             }
             else if (FreezeTimer > 0.5f)
             {
                 if ((int)(runTime.TotalSeconds * 8.0) % 2 == 0)
                 {
-                    timeBox.txtColour = new Microsoft.Xna.Framework.Color(224, 0, 0);
+                    timeBox.txtColour = new Color(224, 0, 0);
                 }
             }
             else if (FreezeTimer > 0f && (int)(runTime.TotalSeconds * 16.0) % 2 == 0)
             {
-                timeBox.txtColour = new Microsoft.Xna.Framework.Color(255, 0, 0);
+                timeBox.txtColour = new Color(255, 0, 0);
             }
             timeBox.Draw(spriteBatch);
             spriteBatch.End();
         }
 
-        protected Microsoft.Xna.Framework.Vector2 GetLengthAsZeros(string text)
+        protected Vector2 GetLengthAsZeros(string text)
         {
-            Microsoft.Xna.Framework.Vector2 zeroSize = font.MeasureString("0");
-            return new Microsoft.Xna.Framework.Vector2(zeroSize.X * text.Length, zeroSize.Y);
+            Vector2 zeroSize = font.MeasureString("0");
+            return new Vector2(zeroSize.X * text.Length, zeroSize.Y);
         }
     }
 }
