@@ -13,13 +13,11 @@ namespace Echoes
             string firstName = CropPlayerName(GetPlayerName(0), 250);
             string secondName = CropPlayerName(GetPlayerName(1), 250);
             bool flipped = MultiplayerStats.OrderIsFlipped(firstName, secondName);
-            string modeText = "";
             string firstWinsText = "";
             string secondWinsText = "";
             string gamesText = "";
             int firstWins = 0;
             int secondWins = 0;
-            modeText = modeName;
             gamesText = "of " + stats.NumGames;
             if (stats.NumGames == 0)
             {
@@ -61,7 +59,7 @@ namespace Echoes
             spriteBatch.Draw(hatTexture, hatPosition, null, Color.White, 0f, hatOrigin, hatScale * IMAGE_SCALE, SpriteEffects.None, 0f);
             float textScale = 0.9f;
             float textY = 400f;
-            spriteBatch.DrawString(font, modeText, new Vector2(130f, textY), txtColour, 0f, Vector2.Zero, textScale, SpriteEffects.None, 0f);
+            spriteBatch.DrawString(font, modeName, new Vector2(130f, textY), txtColour, 0f, Vector2.Zero, textScale, SpriteEffects.None, 0f);
             spriteBatch.DrawString(font, gamesText, new Vector2(530f, textY + 40f), txtColour, 0f, Vector2.Zero, textScale, SpriteEffects.None, 0f);
             Vector2 textSize = font.MeasureString(firstWinsText);
             Vector2 textOrigin = new Vector2(textSize.X / 2f, 0f);
@@ -188,8 +186,7 @@ namespace Echoes
 
         public Texture2D GetLevelUnlockTex(GameMode mode, int level)
         {
-            GameMode selectedMode = mode;
-            switch (selectedMode)
+            switch (mode)
             {
                 case GameMode.Normal:
                     return GetNormalLevelUnlockTex(level);
@@ -253,8 +250,7 @@ namespace Echoes
 
         public string GetLevelUnlockString(GameMode mode)
         {
-            GameMode selectedMode = mode;
-            switch (selectedMode)
+            switch (mode)
             {
                 case GameMode.Normal:
                     return "Unlocked:\nNew Arcade Level";
@@ -333,17 +329,10 @@ namespace Echoes
                 case GameMode.CandyStore:
                 case GameMode.Hippy:
                 case GameMode.Survival:
-                    TextBox box = scoreBox;
-                    string padding = " ";
-                    int score = player[0].GetScore();
-                    box.text = padding + score.ToString() + " ";
+                    scoreBox.text = " " + player[0].GetScore().ToString() + " ";
                     break;
                 case GameMode.Cooperative:
-                    TextBox coopBox = scoreBox;
-                    string collectedText = crystalsCollected.ToString();
-                    string separator = "/";
-                    int required = GetNumCrystalsForCoop();
-                    coopBox.text = collectedText + separator + required.ToString();
+                    scoreBox.text = crystalsCollected.ToString() + "/" + GetNumCrystalsForCoop().ToString();
                     break;
                 case GameMode.Multiplayer:
                     scoreBox.text = " " + FormatTimeString(bountyTimer * 100f) + " ";
