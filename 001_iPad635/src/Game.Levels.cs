@@ -818,13 +818,13 @@ namespace Echoes
                 numPlayers = n;
             }
         }
-        public void ShowLevelInfo(string l, GameMode m, int unlockAt)
+        public void ShowLevelInfo(string levelName, GameMode levelMode, int unlockAt)
         {
             gameState = GameState.LevelInfo;
             highScorePos = -1;
-            pendingLevel = l;
-            pendingMode = m;
-            if ((m != GameMode.Overworld) && (m != GameMode.Credits) && (m != GameMode.Options))
+            pendingLevel = levelName;
+            pendingMode = levelMode;
+            if ((levelMode != GameMode.Overworld) && (levelMode != GameMode.Credits) && (levelMode != GameMode.Options))
             {
                 levelUnlock = unlockAt;
             }
@@ -834,11 +834,11 @@ namespace Echoes
             }
             UpdateScreenText();
         }
-        public void ShowLockedInfo(string l, GameMode m, int unlockAt)
+        public void ShowLockedInfo(string levelName, GameMode levelMode, int unlockAt)
         {
             gameState = GameState.LockedInfo;
-            pendingLevel = l;
-            pendingMode = m;
+            pendingLevel = levelName;
+            pendingMode = levelMode;
             levelUnlock = unlockAt;
             UpdateScreenText();
         }
@@ -976,11 +976,11 @@ namespace Echoes
         {
             return multiplayerType;
         }
-        public void SetMultiplayerMode(MultiplayerType m)
+        public void SetMultiplayerMode(MultiplayerType multiplayerMode)
         {
-            multiplayerType = m;
+            multiplayerType = multiplayerMode;
             ProgressRecord progress = Progress.Instance.GetProgress();
-            progress.MultiplayerMode = m;
+            progress.MultiplayerMode = multiplayerMode;
             Progress.Instance.SubmitProgress(progress);
         }
         private void UpdateClockworkMap(GameTime gameTime)

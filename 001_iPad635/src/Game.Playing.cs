@@ -21,11 +21,11 @@ namespace Echoes
         {
             // some times we'll "freeze" the player (usually for a few seconds)
             TimeSpan transitionTime = new TimeSpan();
-            GameTime test;
+            GameTime unfrozenGameTime;
 
             // we'll "lerp" the time up or down over a few frames, but also elude to that in the audio
             transitionTime = new TimeSpan((long)(gameTime.ElapsedGameTime.Ticks * freezeAmount));
-            test = new GameTime(gameTime.TotalGameTime, gameTime.ElapsedGameTime);
+            unfrozenGameTime = new GameTime(gameTime.TotalGameTime, gameTime.ElapsedGameTime);
             GameTime transitionGameTime = new GameTime(gameTime.TotalGameTime, transitionTime);
             gameTime = transitionGameTime;
 
@@ -34,13 +34,13 @@ namespace Echoes
                 e.Update(gameTime);
             }
 
-            gameTime = test;
+            gameTime = unfrozenGameTime;
 
             for (int i = 0; i < GetNumPlayers(); i++)
             {
                 if (Game.Instance.UnfrozenPlayer == i)
                 {
-                    gameTime = test;
+                    gameTime = unfrozenGameTime;
                 }
                 else
                 {
@@ -77,7 +77,7 @@ namespace Echoes
                 }
             }
 
-            gameTime = test;
+            gameTime = unfrozenGameTime;
 
             foreach (Zone e in zoneList)
             {
@@ -144,19 +144,19 @@ namespace Echoes
         public string CropPlayerName(string name, int maxWidth)
         {
             float width = font.MeasureString(name).X;
-            int num = 0;
+            int charsCut = 0;
             while (width > maxWidth)
             {
-                num++;
-                width = font.MeasureString(name.Substring(0, name.Length - num)).X;
+                charsCut++;
+                width = font.MeasureString(name.Substring(0, name.Length - charsCut)).X;
             }
-            if (num == 0)
+            if (charsCut == 0)
             {
                 return name;
             }
             else
             {
-                return name.Substring(0, name.Length - num) + "...";
+                return name.Substring(0, name.Length - charsCut) + "...";
             }
         }
 

@@ -110,16 +110,16 @@ namespace Echoes {
         public GameDifficulty difficulty;
 
         private void Gamer_SignedIn(object sender, SignedInEventArgs e) {
-            int sgn = (int)e.Gamer.PlayerIndex;
+            int playerIndex = (int)e.Gamer.PlayerIndex;
             if (primaryPlayer == 255) {
-                primaryPlayer = sgn;
+                primaryPlayer = playerIndex;
                 player[0].controllerNum = primaryPlayer;
                 if (gameState != GameState.LevelSelect && gameState != GameState.InitSignIn && gameState != GameState.MemorySelect) {
                     LoadPlayerSaveData();
                     LoadLevel("ModeMap", GameMode.Overworld);
                 }               
             } else if (secondaryPlayer == 255) {
-                secondaryPlayer = sgn;
+                secondaryPlayer = playerIndex;
                 player[1].controllerNum = secondaryPlayer;
                 if (gameState != GameState.LevelSelect && gameState != GameState.InitSignIn && gameState != GameState.MemorySelect
                     && mode == GameMode.Multiplayer) {
