@@ -39,10 +39,10 @@ namespace Echoes
 		{
 			public TipIndex index;
 			public int chance;
-			public TipPair(TipIndex i, int c)
+			public TipPair(TipIndex index, int chance)
 			{
-				index = i;
-				chance = c;
+				this.index = index;
+				this.chance = chance;
 			}
 		}
 
