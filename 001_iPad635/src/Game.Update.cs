@@ -910,8 +910,8 @@ namespace Echoes
 
                 for (int i = 0; i < pulseRingList.Count; ++i)
                 {
-                    PulseRing instance = pulseRingList[i];
-                    instance.Update(gameTime);
+                    PulseRing pulseRing = pulseRingList[i];
+                    pulseRing.Update(gameTime);
                 }
 
                 for (int i = pulseRingList.Count - 1; i >= 0; --i)
