@@ -7,8 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
-using System.IO.IsolatedStorage;
-using System.Xml.Serialization;
 
 using Ixrero;
 #endregion

@@ -1,5 +1,4 @@
 using System;
-using System.Timers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -7,7 +6,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
-using Microsoft.Xna.Framework.Media;
 using Ixrero.IO;
 using Ixrero;
 using Ixrero.GamerServices;
