@@ -116,24 +116,23 @@ namespace Echoes
 
 		protected void DrawMarketing(GameTime gameTime)
 		{
-			int num = 0;
-			num = ((gameState != GameState.Marketing) ? viewMarketingIndex : ((imageCatgory != 0) ? fridaysImage : (3 + raskullsImage)));
-			Texture2D texture2D = marketingTexture[num];
-			Vector2 vector = new Vector2(base.GraphicsDevice.Viewport.Width, base.GraphicsDevice.Viewport.Height);
-			float num2 = vector.X / (float)texture2D.Width;
-			if (base.GraphicsDevice.Viewport.AspectRatio > 1.35f)
+			int imageIndex = ((gameState != GameState.Marketing) ? viewMarketingIndex : ((imageCatgory != 0) ? fridaysImage : (3 + raskullsImage)));
+			Texture2D texture = marketingTexture[imageIndex];
+			Vector2 screenSize = new Vector2(GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height);
+			float scale = screenSize.X / texture.Width;
+			if (GraphicsDevice.Viewport.AspectRatio > 1.35f)
 			{
-				num2 *= 4f / 5f;
+				scale *= 4f / 5f;
 			}
-			float num3 = ((float)base.GraphicsDevice.Viewport.Width - (float)texture2D.Width * num2) / 2f;
-			float num4 = ((float)base.GraphicsDevice.Viewport.Height - (float)texture2D.Height * num2) / 3f;
-			if (base.GraphicsDevice.Viewport.AspectRatio > 1.35f)
+			float left = (GraphicsDevice.Viewport.Width - texture.Width * scale) / 2f;
+			float top = (GraphicsDevice.Viewport.Height - texture.Height * scale) / 3f;
+			if (GraphicsDevice.Viewport.AspectRatio > 1.35f)
 			{
-				num4 *= 1f / 2f;
+				top *= 1f / 2f;
 			}
 			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
-			spriteBatch.Draw(blackTexture, new Rectangle(0, 0, (int)vector.X, (int)vector.Y), Color.White);
-			spriteBatch.Draw(texture2D, new Vector2(num3, num4), null, Color.White, 0f, Vector2.Zero, num2, SpriteEffects.None, 0f);
+			spriteBatch.Draw(blackTexture, new Rectangle(0, 0, (int)screenSize.X, (int)screenSize.Y), Color.White);
+			spriteBatch.Draw(texture, new Vector2(left, top), null, Color.White, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
 			spriteBatch.End();
 			if (marketingTimer <= 0f)
 			{
@@ -148,23 +147,22 @@ namespace Echoes
 
 		protected void DrawUpsell(GameTime gameTime)
 		{
-			Texture2D texture2D = null;
-			texture2D = ((viewUpsellIndex < upsellTexture.Count) ? upsellTexture[viewUpsellIndex] : upsellTexture[upsellTexture.Count - 1]);
-			Vector2 vector = new Vector2(base.GraphicsDevice.Viewport.Width, base.GraphicsDevice.Viewport.Height);
-			float num = vector.X / (float)texture2D.Width;
-			if (base.GraphicsDevice.Viewport.AspectRatio > 1.35f)
+			Texture2D texture = ((viewUpsellIndex < upsellTexture.Count) ? upsellTexture[viewUpsellIndex] : upsellTexture[upsellTexture.Count - 1]);
+			Vector2 screenSize = new Vector2(GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height);
+			float scale = screenSize.X / texture.Width;
+			if (GraphicsDevice.Viewport.AspectRatio > 1.35f)
 			{
-				num *= 4f / 5f;
+				scale *= 4f / 5f;
 			}
-			float num2 = ((float)base.GraphicsDevice.Viewport.Width - (float)texture2D.Width * num) / 2f;
-			float num3 = ((float)base.GraphicsDevice.Viewport.Height - (float)texture2D.Height * num) / 3f;
-			if (base.GraphicsDevice.Viewport.AspectRatio > 1.35f)
+			float left = (GraphicsDevice.Viewport.Width - texture.Width * scale) / 2f;
+			float top = (GraphicsDevice.Viewport.Height - texture.Height * scale) / 3f;
+			if (GraphicsDevice.Viewport.AspectRatio > 1.35f)
 			{
-				num3 *= 1f / 2f;
+				top *= 1f / 2f;
 			}
 			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
-			spriteBatch.Draw(blackTexture, new Rectangle(0, 0, (int)vector.X, (int)vector.Y), Color.White);
-			spriteBatch.Draw(texture2D, new Vector2(num2, num3), null, Color.White, 0f, Vector2.Zero, num, SpriteEffects.None, 0f);
+			spriteBatch.Draw(blackTexture, new Rectangle(0, 0, (int)screenSize.X, (int)screenSize.Y), Color.White);
+			spriteBatch.Draw(texture, new Vector2(left, top), null, Color.White, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
 			spriteBatch.End();
 			if (marketingTimer <= 0f)
 			{
